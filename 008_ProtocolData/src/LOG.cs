@@ -1,0 +1,7 @@
+namespace Protocol.Data
+{
+    /// <summary>
+    /// Values are LOGIN 0, STAFF 1, TRIP 2, so inserting a member earlier renumbers the later ones.
+    /// </summary>
+    public enum LOG { LOGIN = 0, STAFF, TRIP }
+}

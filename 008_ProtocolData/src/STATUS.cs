@@ -1,0 +1,7 @@
+namespace Protocol.Data
+{
+    /// <summary>
+    /// Numbering differs from IDS1_STATUS after POSTED: here DELETED is 11, there it is 8.
+    /// </summary>
+    public enum STATUS : sbyte { UNSET = 0, NEW, ACTIVE, DISPATCHED, PICKED_UP, DELIVERED, VERIFIED, POSTED, INVOICED, SCHEDULED, FINALISED, DELETED, LIMBO, UNKNOWN }
+}
