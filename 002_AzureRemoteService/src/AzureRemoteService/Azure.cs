@@ -29,6 +29,13 @@ namespace AzureRemoteService
 		/// </summary>
 		public static SLOT Slot = SLOT.PRODUCTION;
 
+		/// <summary>
+		/// The address given on the command line as /ENDPOINT=&lt;address&gt; (e.g. a server on this machine).
+		/// When set, every new client connects there instead of the slot or carrier end point.
+		/// </summary>
+		public static string EndPointOverride = Array.Find(Environment.GetCommandLineArgs(), A => A.Trim().StartsWith(END_POINT_ARGUMENT, StringComparison.OrdinalIgnoreCase))?.Trim().Substring(END_POINT_ARGUMENT.Length);
+		public const string END_POINT_ARGUMENT = "/ENDPOINT=";
+
 		public enum AZURE_CONNECTION_STATUS { ERROR, TIME_ERROR, OK, }
 		public enum SLOT { PRODUCTION, ALPHAC, BETA, ALPHA_TRW, ALPHAR, SCHEDULES }
 
@@ -188,7 +195,7 @@ namespace AzureRemoteService
 			/// Returns the endpoint to use based on the end point chosen and the carrier
 			/// </summary>
 			protected static string GetEndpoint(string carrierId)
-				=> Slot switch
+				=> EndPointOverride ?? Slot switch
 					{
 						SLOT.ALPHA_TRW  => ALPHA_TRW_END_POINT,
 						SLOT.SCHEDULES  => SCHEDULES_END_POINT,
@@ -326,7 +333,7 @@ namespace AzureRemoteService
 
 				// Tickets are time limited encodings - they can only be decoded within a certain amount of time
 				string Result
-					= await (isDriver ? RequestLoginAsDriver : RequestLogin)(ProgramName,
+					= await (isDriver ? (Func<string, string, string, string, string, string, string, string, Task<string>>)RequestLoginAsDriver : RequestLogin)(ProgramName,
 														CarrierId.ToTimeLimitedToken(),
 														UserName.ToTimeLimitedToken(),
 														password.ToTimeLimitedToken(),

@@ -11,7 +11,6 @@ using Protocol.Data;
 using Protocol.Data.Customers.Priority;
 using System.Net;
 using _Customers = Protocol.Data._Customers;
-using SystemExtensions;
 
 namespace Ids
 {

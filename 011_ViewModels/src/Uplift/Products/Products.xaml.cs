@@ -23,7 +23,6 @@ namespace ViewModels.Uplift.Products
 
         private void BtnAddUpdate_Click(object sender, RoutedEventArgs e)
         {
-            // Every handler does nothing until a ProductsModel is set as the DataContext.
             ProductsModel model = DataContext as ProductsModel;
             if (model != null)
             {
@@ -52,6 +51,17 @@ namespace ViewModels.Uplift.Products
                     model.Execute_Delete();
                 }
             }
+        }
+
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
+        {
+            if (lvProducts.SelectedItem != null)
+                LvProducts_MouseDoubleClick(null, null);
+        }
+
+        private void BtnClear_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ProductsModel)?.Execute_Clear();
         }
 
         /// <summary>

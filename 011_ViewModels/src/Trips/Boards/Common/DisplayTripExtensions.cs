@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
-using SyviDex.Annotations;
 using Protocol.Data;
 
 namespace ViewModels.Trips.Boards.Common
@@ -18,7 +17,7 @@ namespace ViewModels.Trips.Boards.Common
 				DisplayTrip.STATUS.UNPICKUPABLE => "Cannot pick-up",
 				DisplayTrip.STATUS.UNDELIVERABLE => "Undeliverable",
 				DisplayTrip.STATUS.UNDELIVERABLE_NEW => "Undeliverable",
-				_ => TripExtensions.AsString(status)
+				_ => TripExtensions.AsString((STATUS)status)
 			};
 		}
 	}

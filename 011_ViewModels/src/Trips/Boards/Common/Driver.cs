@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 using Protocol.Data;
 
 namespace ViewModels.Trips.Boards.Common

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using Protocol.Data;
 using Utils;
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 
 namespace ViewModels.Trips.Boards.Common
 {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 using Protocol.Data;
 using Utils;
 
