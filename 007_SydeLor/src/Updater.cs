@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -17,6 +18,11 @@ namespace SydeLor
         private const string UPDATES_FOLDER = @"Pelrimex\Software Updates\";
 
         private const int DEFAULT_POLLING_INTERVAL_IN_MINUTES = 60;
+
+        /// <summary>
+        /// The update server's base address: the appSettings key "UpdateUri" in the program's .config file, else BASE_URI.
+        /// </summary>
+        public static string BaseUri = ConfigurationManager.AppSettings["UpdateUri"] ?? BASE_URI;
 
         private readonly uint CurrentVersionNumber;
         private readonly string InstallerExeName;
@@ -56,7 +62,7 @@ namespace SydeLor
 
             void SetUris(string reseller)
             {
-                var baseUri = $"{BASE_URI}/{baseFolder}/{reseller}/";
+                var baseUri = $"{BaseUri.TrimEnd('/')}/{baseFolder}/{reseller}/";
 
                 VersionUri = new Uri(baseUri + versionTextFileName);
                 InstallExeUri = new Uri(baseUri + installerExeName);

@@ -320,6 +320,25 @@ namespace Protocol.Data
         [JsonIgnore]
         public string CountryCode { get { return Cc; } set { Cc = value; } }
 
+        /// <summary>
+        /// Whether the company is offered among the pickup, delivery or customer addresses; null
+        /// when the account does not say.
+        /// </summary>
+        public bool? Sp { get; set; }
+
+        [JsonIgnore]
+        public bool? ShowForPickUpAddresses { get { return Sp; } set { Sp = value; } }
+
+        public bool? Sd { get; set; }
+
+        [JsonIgnore]
+        public bool? ShowForDeliveryAddresses { get { return Sd; } set { Sd = value; } }
+
+        public bool? Sc { get; set; }
+
+        [JsonIgnore]
+        public bool? ShowForCustomerAddresses { get { return Sc; } set { Sc = value; } }
+
         public CompanyByAccountSummary()
         {
         }
@@ -338,6 +357,9 @@ namespace Protocol.Data
             Region = c.Region;
             PostalCode = c.PostalCode;
             CountryCode = c.CountryCode;
+            ShowForPickUpAddresses = c.ShowForPickUpAddresses;
+            ShowForDeliveryAddresses = c.ShowForDeliveryAddresses;
+            ShowForCustomerAddresses = c.ShowForCustomerAddresses;
         }
     }
 

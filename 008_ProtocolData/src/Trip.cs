@@ -392,14 +392,16 @@ namespace Protocol.Data
         /// both are indexed by the enum number.
         /// </summary>
         public static readonly STATUS[] StatusAsArray = { STATUS.UNSET, STATUS.NEW, STATUS.ACTIVE, STATUS.DISPATCHED, STATUS.PICKED_UP, STATUS.DELIVERED,
-                                 STATUS.VERIFIED,STATUS.POSTED, STATUS.INVOICED, STATUS.SCHEDULED, STATUS.FINALISED, STATUS.DELETED, STATUS.LIMBO, STATUS.UNKNOWN };
+                                 STATUS.VERIFIED,STATUS.POSTED, STATUS.INVOICED, STATUS.SCHEDULED, STATUS.FINALISED, STATUS.DELETED, STATUS.LIMBO, STATUS.UNKNOWN,
+                                 STATUS.PAID };
         public static readonly string[] StatusAsStringArray = { "UNSET", "NEW", "ACTIVE", "DISPATCHED", "PICKED UP", "DELIVERED",
-                                           "VERIFIED","POSTED", "INVOICED", "SCHEDULED", "FINALISED", "DELETED", "LIMBO", "UNKNOWN"
+                                           "VERIFIED","POSTED", "INVOICED", "SCHEDULED", "FINALISED", "DELETED", "LIMBO", "UNKNOWN",
+                                           "PAID"
                                          };
         /// <summary>
-        /// Any value outside 0 to 13 is shown as UNKNOWN so the array index stays in range.
+        /// Any value outside the array (0 to 14) is shown as UNKNOWN so the index stays in range.
         /// </summary>
-        public static string AsString(this STATUS status) => StatusAsStringArray[(int)((int)status >= 0 && (int)status <= 13 ? status : STATUS.UNKNOWN)];
+        public static string AsString(this STATUS status) => StatusAsStringArray[(int)((int)status >= 0 && (int)status < StatusAsStringArray.Length ? status : STATUS.UNKNOWN)];
         /// <summary>
         /// Matching ignores case and outer spaces; PICKED UP needs its space, and text that matches
         /// nothing, or the word UNKNOWN itself, gives UNKNOWN. A null string throws.
@@ -407,7 +409,7 @@ namespace Protocol.Data
         public static STATUS AsStatus(this string txt)
         {
             txt = txt.Trim().ToUpper();
-            for (var s = STATUS.UNSET; s < STATUS.UNKNOWN; s++) if (StatusAsStringArray[(int)s] == txt) return s;
+            foreach (var s in StatusAsArray) if (s != STATUS.UNKNOWN && StatusAsStringArray[(int)s] == txt) return s;
             return STATUS.UNKNOWN;
         }
         /// <summary>

@@ -286,7 +286,7 @@ namespace ViewModels {
                 public static bool Show(string text) {
                     bool Busy = true, Result = false;
                     Application.Current.Dispatcher.Invoke(() => {
-                        ViewModels.Dialogues.Confirm Dialog = new(text) {
+                        ViewModels.Dialogues.Confirm Dialog = new(Dictionary.AsString(text)) {
                             Owner = Windows.CurrentWindow
 						};
                         if (Dialog.DataContext is ConfirmModel Model)

@@ -12,10 +12,10 @@ namespace Lower.Tests
 		[Fact]
 		public void CsvReadsQuotedCellsAndWritesThemBack()
 		{
-			var Csv = new Csv("Name,Street,City\r\n\"Smith, J\",1 High St,\"Say \"\"Hi\"\"\"\r\nJones,,Perth\r\n");
+			var Csv = new Csv("Name,Street,City\r\n\"Smith, J\",1 High St,\"Say \"\"Hi\"\" now\"\r\nJones,,Perth\r\n");
 			Assert.Equal(3, Csv.RowCount);
 			Assert.Equal("Smith, J", (string)Csv[1][0]);
-			Assert.Equal("Say \"Hi\"", (string)Csv[1][2]);
+			Assert.Equal("Say \"Hi\" now", (string)Csv[1][2]);
 			Assert.Equal("", (string)Csv[2][1]);
 
 			var File = Path.GetTempFileName();

@@ -94,6 +94,8 @@ namespace Lower.Tests
 			Assert.Equal("PICKED UP", STATUS.PICKED_UP.AsString());
 			Assert.Equal(STATUS.PICKED_UP, " picked up ".AsStatus());
 			Assert.Equal(STATUS.UNKNOWN, "lost".AsStatus());
+			Assert.Equal(STATUS.PAID, STATUS.PAID.AsString().AsStatus());
+			Assert.Equal("UNKNOWN", ((STATUS)15).AsString());
 		}
 	}
 }

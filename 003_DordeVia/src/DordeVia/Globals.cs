@@ -42,12 +42,13 @@ namespace DordeVia
 		}
 
 		/// <summary>
-		/// AU resolves to "Resources/Dictionaries/Languages/Australian/_General.xaml".
+		/// AUSTRALIAN resolves to "Resources/Dictionaries/Languages/Australian/_General.xaml".
 		/// </summary>
 		private static readonly Dictionary<MainWindowModel.LANGUAGE, DictPath> LanguageDictionary = new Dictionary<MainWindowModel.LANGUAGE, DictPath>
 																									 {
-																										 [MainWindowModel.LANGUAGE.AU] = new DictPath { BasePath = "Australian", Dictionaries = new List<string> { "_General.xaml" } },
-																										 [MainWindowModel.LANGUAGE.CA] = new DictPath { BasePath = "Canadian", Dictionaries = new List<string> { "_General.xaml" } },
+																										 [MainWindowModel.LANGUAGE.DEFAULT] = new DictPath { BasePath = "", Dictionaries = new List<string>() },
+																										 [MainWindowModel.LANGUAGE.AUSTRALIAN] = new DictPath { BasePath = "Australian", Dictionaries = new List<string> { "_General.xaml" } },
+																										 [MainWindowModel.LANGUAGE.CANADIAN] = new DictPath { BasePath = "Canadian", Dictionaries = new List<string> { "_General.xaml" } },
 																										 [MainWindowModel.LANGUAGE.US] = new DictPath { BasePath = "Us", Dictionaries = new List<string> { "_General.xaml" } }
 																									 };
 
@@ -71,7 +72,7 @@ namespace DordeVia
 					// stacking merged dictionaries.
 					Dictionaries.RemoveResourceDictionaryContainingKey(LANGUAGE_OVERRIDE);
 
-					if (value != MainWindowModel.LANGUAGE.GB) foreach (string dict in dictPath.Dictionaries) Dictionaries.MergedResourceDictionary($"{path}{dict}").Add(LANGUAGE_OVERRIDE, 0);
+					if (value != MainWindowModel.LANGUAGE.DEFAULT) foreach (string dict in dictPath.Dictionaries) Dictionaries.MergedResourceDictionary($"{path}{dict}").Add(LANGUAGE_OVERRIDE, 0);
 				}
 			}
 		}
@@ -145,12 +146,12 @@ namespace DordeVia
 			private static string _Terminology;
 
 			/// <summary>
-			/// Only AU has terminologies. Keys are compared after upper-casing, so "lanvaria" matches
+			/// Only AUSTRALIAN has terminologies. Keys are compared after upper-casing, so "lanvaria" matches
 			/// LANVARIA.
 			/// </summary>
 			private static readonly Dictionary<MainWindowModel.LANGUAGE, Dictionary<string, DictPath>> TerminologyDictionary = new Dictionary<MainWindowModel.LANGUAGE, Dictionary<string, DictPath>>
 																															   {
-																																   [MainWindowModel.LANGUAGE.AU] = new Dictionary<string, DictPath> { { LANVARIA, LanvariaTerminology } },
+																																   [MainWindowModel.LANGUAGE.AUSTRALIAN] = new Dictionary<string, DictPath> { { LANVARIA, LanvariaTerminology } },
 																															   };
 
 			public static string Terminology

@@ -42,16 +42,16 @@ namespace DordeVia
             // created on sign-out.
             Instance = this;
 
-            Globals.FindStringResource = Globals.Dictionary.AsString;
-            Globals.FindStringArrayResource = Globals.Dictionary.AsStringArray;
-            Globals.FindColorResource = Globals.Dictionary.AsColor;
-            Globals.FindSolidColorBrush = Globals.Dictionary.AsSolidColorBrush;
+            ViewModels.Globals.FindStringResource = Globals.Dictionary.AsString;
+            ViewModels.Globals.FindStringArrayResource = Globals.Dictionary.AsStringArray;
+            ViewModels.Globals.FindColorResource = Globals.Dictionary.AsColor;
+            ViewModels.Globals.FindSolidColorBrush = Globals.Dictionary.AsSolidColorBrush;
 
-            Globals.SetColorResource = Globals.Dictionary.SetColor;
-            Globals.SetSolidBrushResource = Globals.Dictionary.SetSolidBrush;
+            ViewModels.Globals.SetColorResource = Globals.Dictionary.SetColor;
+            ViewModels.Globals.SetSolidBrushResource = Globals.Dictionary.SetSolidBrush;
 
             // Passed to the updater as the installed version it compares against.
-            Globals.CurrentVersion.CURRENT_VERSION = 427;
+            ViewModels.Globals.CurrentVersion.CURRENT_VERSION = 427;
 
             Globals.Language = (MainWindowModel.LANGUAGE)Properties.Settings.Default.CurrentLanguage;
 
@@ -179,7 +179,7 @@ namespace DordeVia
 
                 Globals.Terminologies.Terminology = companyName;
                 Model.Account = companyName.Capitalise();
-                Model.Updater = new SydeLor.Updater(Globals.CurrentVersion.CURRENT_VERSION, "CurrentVersion.txt", "Client/" + Model.Slot.Capitalise(), "IdsClientSetup.exe", (_, _) => Dispatcher.InvokeAsync(() => Model.UpdateAvailable = true), companyName, 60);
+                Model.Updater = new SydeLor.Updater(ViewModels.Globals.CurrentVersion.CURRENT_VERSION, "CurrentVersion.txt", "Client/" + Model.Slot.Capitalise(), "IdsClientSetup.exe", (_, _) => Dispatcher.InvokeAsync(() => Model.UpdateAvailable = true), companyName, 60);
             };
 
             Model.OnSignOut = DoSignOut;
@@ -227,7 +227,7 @@ namespace DordeVia
                         {
                             LastPing = online;
 
-                            Window.IsEnabled = online;
+                            IsEnabled = online;
                         }
 
                         if (online)
@@ -237,7 +237,7 @@ namespace DordeVia
                 catch { }
             };
 
-            Globals.Login._SignOut = DoSignOut;
+            ViewModels.Globals.Login._SignOut = DoSignOut;
         }
 
         private void MiDeleteLocalSettings_Click(object sender, RoutedEventArgs e)

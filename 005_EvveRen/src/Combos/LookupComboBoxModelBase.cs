@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using EvveRen.Annotations;
+using JetBrains.Annotations;
 using EvveRen.Virtualisation;
 using ViewModelsBase;
 using XamlViewModel.Wpf;
@@ -151,7 +151,7 @@ namespace EvveRen.Combos
         #region ItemsProvider Interface
 
         // ReSharper disable once InconsistentlySynchronizedField
-        public override IEnumerable<ALookupComboBoxModelBase.LookupItemBase> GetItems() => Items;
+        public override IEnumerable<LookupItemBase> GetItems() => Items;
 
         #region Abstracts
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Text;
 using System.Windows.Input;
-using ViewModelsBase;
 using CommandViewModel;
 using Ids;
 using Protocol.Data;

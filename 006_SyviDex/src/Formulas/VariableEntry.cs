@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.Runtime.CompilerServices;
 using CommandViewModel;
-using CommandViewModel.Annotations;
+using JetBrains.Annotations;
 using Ids;
 using Protocol.Data;
 using XamlViewModel.Wpf;

@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using Ids;
 using Protocol.Data;
 using XamlViewModel.Wpf;
-using ViewModelsBase;
 using AzureRemoteService;
 
 namespace SyviDex.Images

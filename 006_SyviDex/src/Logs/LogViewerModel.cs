@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Ids;
-using ViewModelsBase;
 using Protocol.Data;
 using XamlViewModel.Wpf;
 using AzureRemoteService;

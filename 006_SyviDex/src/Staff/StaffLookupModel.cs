@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AzureRemoteService;
-using ViewModelsBase;
 using EvveRen.Combos;
 using Protocol.Data;
 using Utils;

@@ -1,7 +1,4 @@
-using Messages;
-using SystemParser;
 using Utils;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.AuditTrails

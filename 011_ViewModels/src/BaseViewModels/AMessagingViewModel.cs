@@ -32,26 +32,17 @@ namespace ViewModels.BaseViewModels
     protected const int DEFAULT_TIME_TO_LIVE_IN_HOURS = 1;
 
     /// <summary>
-    /// Default filter. STATUS.DELETED is not listed, so with these filters messages carrying that
-    /// status are dropped before any action is taken.
+    /// Default filter: the statuses of trips on a board, and DELETED, which takes a trip off it.
+    /// Messages carrying any other status are dropped before any action is taken.
     /// </summary>
     protected static readonly STATUS[] AllStatusFilters = new[]
                                                           {
-                                                            STATUS.OPEN,
-                                                            STATUS.PENDING,
-                                                            STATUS.PRINTED,
-                                                            STATUS.ASSIGNED,
-                                                            STATUS.ARRIVED_AT_SHIPPER,
-                                                            STATUS.PENDING_LOAD,
-                                                            STATUS.IN_TRANSIT,
-                                                            STATUS.ARRIVED_AT_RECEIVER,
-                                                            STATUS.PENDING_UNLOAD,
+                                                            STATUS.NEW,
+                                                            STATUS.ACTIVE,
+                                                            STATUS.DISPATCHED,
+                                                            STATUS.PICKED_UP,
                                                             STATUS.DELIVERED,
-                                                            STATUS.STANDBY,
-                                                            STATUS.IMPOUND,
-                                                            STATUS.AT_FUELING,
-                                                            STATUS.EN_ROUTE,
-                                                            STATUS.DROPPED
+                                                            STATUS.DELETED
                                                           };
 
     /// <summary>
@@ -88,9 +79,9 @@ namespace ViewModels.BaseViewModels
     /// <summary>
     /// Does nothing for an empty id list. Otherwise it retries every 10 s with no limit until the
     /// request succeeds, so a caller awaiting it may never resume while the server fails. Only
-    /// DELETED and ASSIGNED are logged.
+    /// DELETED and DISPATCHED are logged.
     /// </summary>
-    protected async Task UpdateStatus(string program, STATUS status, STATUS1 status1, STATUS2 status2, List<string> tripIds, string driver = "", TripUpdateStatus.BROADCAST broadcast = TripUpdateStatus.BROADCAST.BROADCAST_NONE, TripUpdateStatusBase.DEVICE_STATUS deviceStatus = TripUpdateStatusBase.DEVICE_STATUS.NONE)
+    protected async Task UpdateStatus(string program, STATUS status, STATUS1 status1, STATUS2 status2, List<string> tripIds, string driver = "", TripUpdateStatus.BROADCAST broadcast = TripUpdateStatus.BROADCAST.NONE, TripUpdateStatusBase.DEVICE_STATUS deviceStatus = TripUpdateStatusBase.DEVICE_STATUS.UNSET)
     {
       if (tripIds.Count > 0)
       {
@@ -112,7 +103,7 @@ namespace ViewModels.BaseViewModels
             switch (status)
             {
               case STATUS.DELETED:            Windows.Logging.WriteLogLine("DELETED Trips: " + TripIds); break;
-              case STATUS.ASSIGNED:           Windows.Logging.WriteLogLine("Trips: " + TripIds + " - Assigned to driver: " + driver); break;
+              case STATUS.DISPATCHED:         Windows.Logging.WriteLogLine("Trips: " + TripIds + " - Assigned to driver: " + driver); break;
             }
 
             break;
@@ -156,11 +147,11 @@ namespace ViewModels.BaseViewModels
 
                                             switch (UpdateMessage.Action)
                                             {
-                                              // DELETE messages carry enough to act on directly.
-                                              // DELETED and DROPPED remove the trip, and any other
+                                              // UPDATE_STATUS messages carry enough to act on directly.
+                                              // DELETED removes the trip, and any other
                                               // status only updates it. All handlers run on the UI
                                               // thread.
-                                              case TripUpdateMessage.ACTION.DELETE:
+                                              case TripUpdateMessage.ACTION.UPDATE_STATUS:
                                                 Dispatcher.Invoke(() =>
                                                                   {
                                                                     foreach (string TripId in UpdateMessage.TripIdList)
@@ -168,7 +159,6 @@ namespace ViewModels.BaseViewModels
                                                                       switch (UpdateMessage.Status)
                                                                       {
                                                                         case STATUS.DELETED:
-                                                                        case STATUS.DROPPED:
                                                                           OnRemoveTrip(TripId);
                                                                           break;
 
@@ -180,8 +170,8 @@ namespace ViewModels.BaseViewModels
                                                                   });
                                                 break;
 
-                                              case TripUpdateMessage.ACTION.UPDATE:
-                                                // UPDATE needs a server round trip, so it retries
+                                              case TripUpdateMessage.ACTION.UPDATE_TRIP:
+                                                // UPDATE_TRIP needs a server round trip, so it retries
                                                 // every 10 s until it succeeds. Later messages in
                                                 // the batch wait meanwhile.
                                                 while (true)
@@ -191,7 +181,6 @@ namespace ViewModels.BaseViewModels
                                                     switch (UpdateMessage.Status)
                                                     {
                                                       case STATUS.DELETED:
-                                                      case STATUS.DROPPED:
                                                         foreach (string TripId in UpdateMessage.TripIdList) OnRemoveTrip(TripId);
                                                         break;
 
@@ -210,7 +199,6 @@ namespace ViewModels.BaseViewModels
                                                                                 switch (Trip.Status1)
                                                                                 {
                                                                                   case STATUS.DELETED:
-                                                                                  case STATUS.DROPPED:
                                                                                     OnRemoveTrip(Trip.TripId);
                                                                                     break;
 

@@ -63,8 +63,8 @@ namespace ViewModels.Convertors
 
                         // Clip the bitmap to only the sublock we want to draw in, so nothing extends outside the given block.
                         graphics.Clip = new Region(new Rectangle(PADDING, topOfSignature, signaturableWidth, signaturableHeight));
-                        // A NONE Status1 is left out, so the label then starts with Status alone.
-                        string status1 = signature.Status1 == STATUS1.NONE ? "" : $"{signature.Status1.AsString()}, ";
+                        // An UNSET Status1 is left out, so the label then starts with Status alone.
+                        string status1 = signature.Status1 == STATUS1.UNSET ? "" : $"{signature.Status1.AsString()}, ";
                         status1 += signature.Status.AsString();
                         string signatureData = $"{status1}  {string.Format("{0:g}", signature.Date)}";
 

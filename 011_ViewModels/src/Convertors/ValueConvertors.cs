@@ -152,8 +152,6 @@ namespace ViewModels.Convertors
             {
                 case STATUS.DISPATCHED: return Dispatched;
                 case STATUS.PICKED_UP: return PickedUp;
-                // A LOCKED status shares the picked-up row colour.
-                case STATUS.LOCKED: return PickedUp;
             }
             return Default;
         }

@@ -9,7 +9,6 @@ using ViewModels.Reporting.DataSets;
 using ViewModels.Reports.WebReports;
 
 using Microsoft.Reporting.WinForms;
-using Microsoft.Reporting.WinForms.Internal.Soap.ReportingServices2005.Execution;
 using System.ComponentModel;
 using ViewModels.Reports;
 using Protocol.Data;

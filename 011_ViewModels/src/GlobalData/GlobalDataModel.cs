@@ -11,13 +11,10 @@ using System.Windows;
 using Ids;
 using Utils;
 using AzureRemoteService;
-using Globals;
-using LanguageSupport;
 using Protocol.Data;
 using Protocol.Data._Customers.Lanvaria;
 using Utils.Windows;
 using XamlViewModel.Wpf;
-using ApplicationResources = LanguageSupport.ApplicationResources;
 
 namespace ViewModels.GlobalData
 {
@@ -49,7 +46,7 @@ namespace ViewModels.GlobalData
             this.CreateTimer.Elapsed += (object _, ElapsedEventArgs _ ) =>
             {
                 CreateTimer.Enabled = false;
-                Logging.WriteLogLine("Loading data from server for resellerId '" + Company.CarrierId + "'...");
+                Logging.WriteLogLine("Loading data from server for resellerId '" + Globals.Company.CarrierId + "'...");
                 // Load Pre-requisites first (Carrier Preferences)
                 Task.WaitAll(new[] { Task.Run(async () => { await GetPreferences(); }) });
                 // all other loads - async

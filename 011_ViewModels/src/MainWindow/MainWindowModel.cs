@@ -29,15 +29,10 @@ using ViewModels.Trips.ImportShipments;
 using ViewModels.Trips.SearchTrips;
 using ViewModels.Trips.TripEntry;
 using ViewModelsBase;
-using ViewModels.Zones.Import;
 using XamlViewModel.Wpf;
-using ViewModels.Charges.Import;
-using ViewModels.Rates.Import;
 using CommandViewModel;
-using EvveRen.PopUpBoxes;
 using static Ids.IdsClient;
 using SydeLor;
-using WebReports.Wpf.Viewer;
 
 namespace ViewModels.MainWindow
 {
@@ -378,7 +373,7 @@ namespace ViewModels.MainWindow
                     }
                     else if(title.StartsWith("search"))
                     {
-                        ((SearchTrips)pageTabItem.Content).Dispose();
+                        ((Trips.SearchTrips.SearchTrips)pageTabItem.Content).Dispose();
                     }
                     else if(title.StartsWith("shipment entry"))
                     {
@@ -1166,7 +1161,7 @@ namespace ViewModels.MainWindow
                     // Template granting everything, used in place of the stored JSON for
                     // administrator roles. Inventory and Lanvaria stay tied to the installed
                     // module and modification.
-                    var role = new Roles.Role
+                    var role = new Protocol.Data.Role
                     {
                         Inventory = hasInventory,
                         Routes = true,
@@ -1215,7 +1210,7 @@ namespace ViewModels.MainWindow
                             // empty Role, which adds nothing. Malformed JSON throws and is
                             // swallowed below, so that single role is skipped rather than failing
                             // the whole menu build.
-                            var serializeRole = ( currentRole.IsAdministrator ) ? role : JsonConvert.DeserializeObject<Roles.Role>( currentRole.JsonObject ) ?? new Roles.Role();
+                            var serializeRole = ( currentRole.IsAdministrator ) ? role : JsonConvert.DeserializeObject<Protocol.Data.Role>( currentRole.JsonObject ) ?? new Protocol.Data.Role();
                             InventoryVisible |= serializeRole.Inventory & hasInventory;
                             // Inside the else branch isIds is always false, so this reduces to the
                             // role's own Preferences flag.

@@ -46,5 +46,14 @@ namespace ViewModels.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shift rates saved..
+        /// </summary>
+        internal static string ShiftSaved {
+            get {
+                return ResourceManager.GetString("ShiftSaved", resourceCulture);
+            }
+        }
     }
 }

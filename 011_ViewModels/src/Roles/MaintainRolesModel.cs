@@ -8,8 +8,6 @@ using System.Windows.Input;
 using AzureRemoteService;
 using Utils;
 using XamlViewModel.Wpf;
-using XamlViewModel.Wpf.Attributes;
-using XamlViewModel.Wpf.Commands;
 using Utils.Windows;
 
 // ReSharper disable ExplicitCallerInfoArgument

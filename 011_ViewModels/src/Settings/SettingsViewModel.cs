@@ -5,13 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using AzureRemoteService;
-using ControlLibrary.Utils;
 using Ids;
 using EvveRen.Virtualisation;
 using Protocol.Data;
 using Utils.Windows;
-using Utils.Xml;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.Settings

@@ -67,7 +67,7 @@ namespace ViewModels.Customers.Accounts
         }
 
         /// <summary>
-        /// Only TextBox Text, ComboBox ItemsSource and DateTimePicker Value bindings are recorded,
+        /// Only TextBox Text, ComboBox SelectedItem and DateTimePicker Value bindings are recorded,
         /// so any other control, or one with no binding, never gets an entry.
         /// </summary>
         private void LoadMappingDictionary()
@@ -81,7 +81,7 @@ namespace ViewModels.Customers.Accounts
                 {
                     TextBox TextBox => BindingOperations.GetBinding(TextBox, TextBox.TextProperty),
 
-                    ComboBox ComboBox => BindingOperations.GetBinding(ComboBox, ItemsControl.ItemsSourceProperty),
+                    ComboBox ComboBox => BindingOperations.GetBinding(ComboBox, System.Windows.Controls.Primitives.Selector.SelectedItemProperty),
 
                     DateTimePicker DateTimePicker => BindingOperations.GetBinding(DateTimePicker, DateTimePicker.ValueProperty),
 

@@ -10,14 +10,11 @@ using Newtonsoft.Json;
 using Protocol.Data;
 using Utils;
 using Utils.Windows;
-using Customer = Protocol.Data.Customer;
-using CustomerAccount = Protocol.Data.CustomerAccount;
 using WindowsUtils;
 using XamlViewModel.Wpf;
 using System.Threading.Tasks;
 using Action = System.Action;
 using Encoding = System.Text.Encoding;
-using LanguageSupport;
 using System.ComponentModel;
 
 namespace ViewModels.Customers.Accounts
@@ -92,8 +89,8 @@ namespace ViewModels.Customers.Accounts
           foreach (OverridePackage package in packageOverrides)
           {
             PackageOverrides.Add(package);
-            PackageType overrideBaseType = PackageTypes.Where(p => p.InternalId == package.PackageFromId).FirstOrDefault();
-            PackageType overrideNewType = PackageTypes.Where(p => p.InternalId == package.PackageToId).FirstOrDefault();
+            PackageType overrideBaseType = PackageTypes.Where(p => p.PackageTypeId == package.FromPackageTypeId).FirstOrDefault();
+            PackageType overrideNewType = PackageTypes.Where(p => p.PackageTypeId == package.ToPackageTypeId).FirstOrDefault();
             // An override whose from or to id matches no known package type is kept in
             // PackageOverrides but not displayed, so the two lists can differ in length.
             if(overrideBaseType is not null && overrideNewType is not null) DisplayPackageOverrides.Add(FormatPackageOverride(overrideBaseType.Description, overrideNewType.Description));

@@ -16,11 +16,8 @@ using System.Threading.Tasks;
 
 using Utils;
 using Utils.Windows;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 
-using static ControlLibraryV2.XamlUtils;
-using static Ids.IdsMain;
 
 namespace ViewModels.Customers.Accounts
 {

@@ -1,5 +1,4 @@
 using AzureRemoteService;
-using Microsoft.Maps.MapControl.WPF;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Protocol.Data;

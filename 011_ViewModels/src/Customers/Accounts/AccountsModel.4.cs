@@ -1,4 +1,3 @@
-using Controller;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,15 +7,8 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using Utils;
 using ViewModels.GlobalData;
-using ViewModels.Misc;
 using ViewModels.Trips.TripEntry;
-using static Protocol.Data.Templates;
-using static ViewModels.Misc.AddValidationCharges;
-using static ViewModels.Misc.ShipmentsCalculations;
-using static Utils.Strings;
-using static Utils.Threads;
 using static Utils.Windows.Logging;
-using static ViewModels.ViewModelGlobals;
 
 namespace ViewModels.Customers.Accounts
 {
@@ -28,7 +20,7 @@ namespace ViewModels.Customers.Accounts
             // Full load runs only on a double-click, outside the designer, with a non-blank name,
             // and when no load is already in progress; anything else falls through to the
             // name-uniqueness check below.
-            if (!IsInDesignMode && LoadingFromDoubleClick && IsNotNullOrWhiteSpace(SelectedAccountName) && !InWhenSelectedAccountChanges)
+            if (!IsInDesignMode && LoadingFromDoubleClick && Strings.IsNotNullOrWhiteSpace(SelectedAccountName) && !InWhenSelectedAccountChanges)
             {
                 // Flags are set before the first await so property-change handlers fired by the
                 // assignments below return early instead of starting a second load.
@@ -96,7 +88,7 @@ namespace ViewModels.Customers.Accounts
                                             SelectedAccountCompany = PrimaryCompany.BillingCompany;
                                             // The company user name is used as the login code only
                                             // when the account has no login code of its own.
-                                            if (IsNullOrWhiteSpace(LoginCode) && IsNotNullOrWhiteSpace(Co.UserName))
+                                            if (Strings.IsNullOrWhiteSpace(LoginCode) && Strings.IsNotNullOrWhiteSpace(Co.UserName))
                                             {
                                                 LoginCode = Co.UserName;
                                             }
@@ -126,7 +118,7 @@ namespace ViewModels.Customers.Accounts
                                             // A blank country also clears the combo box selection,
                                             // so the item from the previously loaded account
                                             // doesn't stay visible.
-                                            if (IsNotNullOrWhiteSpace(Bc.Country))
+                                            if (Strings.IsNotNullOrWhiteSpace(Bc.Country))
                                                 SelectedAccountBillingCountry = Bc.Country;
                                             else
                                             {
@@ -134,7 +126,7 @@ namespace ViewModels.Customers.Accounts
                                                 if (View != null)
                                                     View.cbAccountBillingCountry.SelectedIndex = -1;
                                             }
-                                            if (IsNotNullOrWhiteSpace(Bc.Region))
+                                            if (Strings.IsNotNullOrWhiteSpace(Bc.Region))
                                                 SelectedAccountBillingProvState = Bc.Region;
                                             else
                                             {
@@ -149,7 +141,7 @@ namespace ViewModels.Customers.Accounts
                                             ShippingAccountCompanyName = Sc.CompanyName;
                                             ShippingAccountUserName = Sc.UserName;
                                             SelectedAccountShippingAdminPhone = Sc.Phone;
-                                            if (IsNotNullOrWhiteSpace(Sc.Country))
+                                            if (Strings.IsNotNullOrWhiteSpace(Sc.Country))
                                                 SelectedAccountShippingCountry = Sc.Country;
                                             else
                                             {
@@ -157,7 +149,7 @@ namespace ViewModels.Customers.Accounts
                                                 if (View != null)
                                                     View.cbAccountShippingCountry.SelectedIndex = -1;
                                             }
-                                            if (IsNotNullOrWhiteSpace(Sc.Region))
+                                            if (Strings.IsNotNullOrWhiteSpace(Sc.Region))
                                                 SelectedAccountShippingProvState = Sc.Region;
                                             else
                                             {
@@ -253,7 +245,7 @@ namespace ViewModels.Customers.Accounts
         /// </summary>
         public async void WhenSelectedAccountChanges_V1()
         {
-            if (!IsInDesignMode && IsNotNullOrWhiteSpace(SelectedAccountName) && !InWhenSelectedAccountChanges)
+            if (!IsInDesignMode && Strings.IsNotNullOrWhiteSpace(SelectedAccountName) && !InWhenSelectedAccountChanges)
             {
                 InWhenSelectedAccountChanges = true;
                 IsAccountIdLocked = true;
@@ -330,7 +322,7 @@ namespace ViewModels.Customers.Accounts
                                         SelectedAccountBillingStreet = $"{Bc.AddressLine1} {Bc.AddressLine2}";
                                         SelectedAccountBillingCity = Bc.City;
                                         SelectedAccountBillingPostalZip = Bc.PostalCode;
-                                        if (IsNotNullOrWhiteSpace(Bc.Country))
+                                        if (Strings.IsNotNullOrWhiteSpace(Bc.Country))
                                             SelectedAccountBillingCountry = Bc.Country;
                                         else
                                         {
@@ -338,7 +330,7 @@ namespace ViewModels.Customers.Accounts
                                             if (View != null)
                                                 View.cbAccountBillingCountry.SelectedIndex = -1;
                                         }
-                                        if (IsNotNullOrWhiteSpace(Bc.Region))
+                                        if (Strings.IsNotNullOrWhiteSpace(Bc.Region))
                                             SelectedAccountBillingProvState = Bc.Region;
                                         else
                                         {
@@ -353,7 +345,7 @@ namespace ViewModels.Customers.Accounts
                                         ShippingAccountCompanyName = Sc.CompanyName;
                                         ShippingAccountUserName = Sc.UserName;
                                         SelectedAccountShippingAdminPhone = Sc.Phone;
-                                        if (IsNotNullOrWhiteSpace(Sc.Country))
+                                        if (Strings.IsNotNullOrWhiteSpace(Sc.Country))
                                             SelectedAccountShippingCountry = Sc.Country;
                                         else
                                         {
@@ -361,7 +353,7 @@ namespace ViewModels.Customers.Accounts
                                             if (View != null)
                                                 View.cbAccountShippingCountry.SelectedIndex = -1;
                                         }
-                                        if (IsNotNullOrWhiteSpace(Sc.Region))
+                                        if (Strings.IsNotNullOrWhiteSpace(Sc.Region))
                                             SelectedAccountShippingProvState = Sc.Region;
                                         else
                                         {
@@ -406,7 +398,7 @@ namespace ViewModels.Customers.Accounts
         /// dictionary has no entry for the account, the DefaultCharges already held are searched
         /// instead.
         /// </summary>
-        private void GetDefaultChargesForAccount()
+        internal void GetDefaultChargesForAccount()
         {
             if (DictAccountIdDefaultCharges.ContainsKey(SelectedAccountId))
                 DefaultCharges = DictAccountIdDefaultCharges[SelectedAccountId];

@@ -1,9 +1,5 @@
-using Infralution.Localization.Wpf;
-using Structures;
 using Utils;
-using EvveRen.Forms;
 using SydeLor;
-using LanguageSupport;
 using System;
 using System.Drawing;
 using System.Threading.Tasks;
@@ -13,12 +9,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Utils.Windows;
-using Utils.Xml;
-using ViewModels.Customers.Profile;
-using ViewModels.Trades;
 using System.Xml.Serialization;
 using Protocol.Data;
-using Pelrimex;
 using AzureRemoteService;
 
 namespace ViewModels.Customers.Accounts

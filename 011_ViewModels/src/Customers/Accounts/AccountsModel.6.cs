@@ -1,6 +1,5 @@
 namespace ViewModels.Customers.Accounts
 {
-    using Pelrimex;
 	using Protocol.Data;
 	using AzureRemoteService;
 	using System;
@@ -13,7 +12,6 @@ namespace ViewModels.Customers.Accounts
 	using System.Windows.Threading;
     using Utils;
     using Utils.Windows;
-    using Utils.PelrimexClasses.Addresses;
     using XamlViewModel.Wpf;
     using Window = System.Windows.Window;
 

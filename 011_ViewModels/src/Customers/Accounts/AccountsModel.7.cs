@@ -9,7 +9,6 @@ using System.Windows.Media;
 
 using AzureRemoteService;
 using Protocol.Data;
-using ViewModels.GlobalAddresses;
 using WindowsUtils;
 using Utils;
 using Utils.Windows;
@@ -393,7 +392,7 @@ namespace ViewModels.Customers.Accounts
 							lstValidationMessages.Add( message );
 						break;
 
-					case nameof( SelectedAccountAdminUserId ):
+					case nameof( LoginCode ):
 						message = SetErrorState( controls[ controlName ], FindStringResource( "AccountsValidationAdminUserId" ) );
 						if( !string.IsNullOrEmpty( message ) )
 							lstValidationMessages.Add( message );

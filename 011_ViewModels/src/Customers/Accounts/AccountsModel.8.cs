@@ -7,31 +7,20 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Runtime.InteropServices;
 
-using CommandWpf;
-using Controls.ZoneViewer;
-using LanguageSupport;
 using Protocol.Data;
 using Ids;
 using AzureRemoteService;
 using Utils;
 using Utils.Windows;
-using GeneralUtils;
 using WindowsUtils;
 using EvveRen;
-using EvveRen.Popups;
 using ClosedXML.Excel;
 using Microsoft.Win32;
 using static AzureRemoteService.Azure;
-using static EvraVex.IdsToolbar.Wpf;
-using static ProtocolUtilities.CardFunctions;
 using static Protocol.Data.Role;
-using static WindowsUtils.PopupFunctions;
-using static WindowsUtils.WPFUtils;
 using static Protocol.Data.Charge;
-using static ProtocolUtilities.Translations;
 using XamlViewModel.Wpf;
 using static Utils.Strings;
-using static Utils.Conversions;
 
 namespace ViewModels.Customers.Accounts
 {
@@ -521,7 +510,7 @@ namespace ViewModels.Customers.Accounts
             {
                 try
                 {
-                    List<Charge> allCharges = AllChargesForTerrysBranch("");
+                    List<Charge> allCharges = GetAccountCharges("");
                     int count = allCharges.Count;
 
                     string name = SelectedAccountName.Trim();
@@ -531,7 +520,7 @@ namespace ViewModels.Customers.Accounts
                     {
                         customerCode = ccn.CustomerCode;
 
-                        List<Charge> accountCharges = AllChargesForTerrysBranch(customerCode);
+                        List<Charge> accountCharges = GetAccountCharges(customerCode);
 
                         foreach (Charge accountCharge in accountCharges)
                         {

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using LanguageSupport;
 using Utils;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using AzureRemoteService;
-using Controls;
 using EvraVex;
-using ViewModels.Admin.LoginsCustomers;
-using ViewModels.Login;
 using Protocol.Data;
 using ViewModels.Trips;
 using ViewModels.Trips.TripEntry;
@@ -22,6 +18,7 @@ using System.Linq.Expressions;
 using System.Threading;
 using Utils.Csv;
 using Timer = System.Timers.Timer;
+using Windows = Utils.Windows;
 using Ids;
 
 namespace ViewModels.Customers.Accounts

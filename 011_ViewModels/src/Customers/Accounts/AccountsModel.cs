@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Input;
 using Utils;
 using ViewModels.GlobalData;
-using static Globals;
+using static ViewModels.Globals;
 
 namespace ViewModels.Customers.Accounts
 {
@@ -117,7 +117,7 @@ namespace ViewModels.Customers.Accounts
 				};
 				PasswordTimer.Elapsed += async delegate
 				{
-					Password_DelayedChanged();
+					LoadingTimer(null, null);
 				};
 			}
 

@@ -1,4 +1,3 @@
-using Microsoft.Maps.MapControl.WPF;
 using Microsoft.Win32;
 using Protocol.Data;
 using System;
@@ -409,10 +408,21 @@ namespace ViewModels.Customers.AddressBook
                 Model.Execute_RemoveFromMemberOfGroups();
         }
 
+        private void BtnToolbarEdit_Click(object sender, RoutedEventArgs e)
+        {
+            if (lvAddresses.SelectedItem is ExtendedCompanyAddress Address)
+                (this.DataContext as AddressBookModel)?.Execute_LoadAddress(Address);
+        }
+
+        private void BtnHelp_Click(object sender, RoutedEventArgs e)
+        {
+            if (this.DataContext is AddressBookModel Model)
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(new Uri(Model.HelpUri).AbsoluteUri));
+        }
+
         private void BtnToolbarClear_Click(object sender, RoutedEventArgs e)
         {
-            // Resets only the highlight colours and a few fields. The model values bound to the
-            // other boxes are left as they are.
+            (this.DataContext as AddressBookModel)?.Execute_ClearAddress();
             tbDescription.Background = System.Windows.Media.Brushes.White;
             tbLocationBarcode.Background = System.Windows.Media.Brushes.White;
             tbStreet.Background = System.Windows.Media.Brushes.White;

@@ -13,9 +13,6 @@ using ViewModels.GlobalData;
 using Utils.Windows;
 using ViewModelsBase;
 using XamlViewModel.Wpf;
-using CommandViewModel.Wpf;
-using LanguageSupport;
-using ViewModels.Security;
 using AzureRemoteService;
 
 namespace ViewModels.Customers.AddressBook
@@ -118,7 +115,7 @@ namespace ViewModels.Customers.AddressBook
             set => Set( () => Addresses, value );
             }
 
-        public bool IsGlobalAddressBook { get => Get(() => IsGlobalAddressBook, false); set => Set(() => IsGlobalAddressBook, value); }
+        public bool IsGlobalAddressBookSelected { get => Get(() => IsGlobalAddressBookSelected, false); set => Set(() => IsGlobalAddressBookSelected, value); }
 
         public bool IsAccountAddressBook { get => Get(() => IsAccountAddressBook, true); set => Set(() => IsAccountAddressBook, value); }
 

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
+using AzureRemoteService;
 using Protocol.Data;
 
 using Utils;
@@ -221,6 +222,17 @@ namespace ViewModels.Customers.AddressBook
                                                       CompanyName));
 
                      RaisePropertyChanged("ImportingCompanyName");
+
+                     if ( isUpdate )
+                     {
+                        Logging.WriteLogLine("Updating address: " + CompanyName + " in " + SelectedAccountId);
+                        await Azure.Client.RequestUpdateCustomerCompany(new UpdateCustomerCompany(nameof(AddressBookModel)) { Company = Company, CustomerCode = SelectedAccountId });
+                     }
+                     else
+                     {
+                        Logging.WriteLogLine("Adding new address: " + CompanyName + " to " + SelectedAccountId);
+                        await Azure.Client.RequestAddCustomerCompany(new AddCustomerCompany(nameof(AddressBookModel)) { Company = Company, CustomerCode = SelectedAccountId });
+                     }
                   }
                }
 
@@ -367,7 +379,7 @@ namespace ViewModels.Customers.AddressBook
             int count = 0;
             foreach ( Company co in AccountShippingCompanies )
             {
-               string key = KeyGen(co);
+               string key = BuildAddressKey(co);
 
                // Check to see if it's already in the GlobalAddressesModel
                if ( GlobalAddressesModel.GlobalDetailedAddresses.ContainsKey(co.CompanyName) == false &&
@@ -428,7 +440,7 @@ namespace ViewModels.Customers.AddressBook
 
             if ( Strings.IsNotNullOrWhiteSpace(code) )
             {
-               PrimaryCompany pc = await ( (Pelrimex.PelrimexClient) AzureRemoteService.Azure.Client ).RequestGetPrimaryCompanyByCustomerCode(code);
+               PrimaryCompany pc = await AzureRemoteService.Azure.Client.RequestGetPrimaryCompanyByCustomerCode(code);
                if ( pc != null
                     && pc.ShippingCompany != null
                     && Strings.IsNotNullOrWhiteSpace(pc.ShippingCompany.CompanyName) )
@@ -477,7 +489,7 @@ namespace ViewModels.Customers.AddressBook
                                                 AccountNames.Count));
             }
 
-            PrimaryCompany pc = await ( (Pelrimex.PelrimexClient) AzureRemoteService.Azure.Client ).RequestGetPrimaryCompanyByCustomerCode(DisplayNameToCodeDictionary[name]);
+            PrimaryCompany pc = await AzureRemoteService.Azure.Client.RequestGetPrimaryCompanyByCustomerCode(DisplayNameToCodeDictionary[name]);
 
             // PrimaryCompany is considered failed if there is no Shipping Company
             if ( pc != null && pc.ShippingCompany != null && Strings.IsNotNullOrWhiteSpace(pc.ShippingCompany.CompanyName) )

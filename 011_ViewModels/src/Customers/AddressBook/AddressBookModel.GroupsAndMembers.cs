@@ -1,4 +1,3 @@
-using Pelrimex;
 using System.Collections;
 using System;
 using System.Collections.Generic;

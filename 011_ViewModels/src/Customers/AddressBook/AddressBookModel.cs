@@ -9,7 +9,6 @@ using ViewModels.GlobalData;
 using Utils;
 using Utils.Windows;
 using XamlViewModel.Wpf;
-using Pelrimex;
 
 namespace ViewModels.Customers.AddressBook
 {
@@ -88,24 +87,6 @@ namespace ViewModels.Customers.AddressBook
         public GlobalDataModel GlobalDataModel => Get(() => GlobalDataModel, GlobalDataModel.GetInstance());
 
 
-        public override void OnArgumentChange(object selectedAccountName)
-        {
-            {
-                // Only a string argument triggers a reload; any other argument type is ignored.
-                if (selectedAccountName is string accountName)
-                {
-                    Task.Run(async () =>
-                    {
-                        ResetViewCommand.Execute(null);
-                        // The LoadCommand is awaited so that MostRecentSelectedAccountDetail has
-                        // been updated before its AccountID is read on the next line.
-                        await ((AddressBookModel)this.GetView().BindingContext).GlobalAddressesModel.LoadCommand.Execute(null);
-                        SelectedAccountId = GlobalAddressesModel.MostRecentSelectedAccountDetail.AccountID;
-                    });
-                }
-            }
-        }
-        
         #region FILTERS
         public string FilterCompanyName
         {
@@ -388,7 +369,7 @@ namespace ViewModels.Customers.AddressBook
 
             try
             { 
-                CompanyAddressGroups Cags = await ((PelrimexClient)Azure.Client).RequestGetCompanyAddressGroups();
+                CompanyAddressGroups Cags = await Azure.Client.RequestGetCompanyAddressGroups();
                 
                 if(Cags != null)
                 { 
@@ -436,7 +417,7 @@ namespace ViewModels.Customers.AddressBook
                 CompanyAddressGroupList CompanyAddressGroupList = new CompanyAddressGroupList();
                 CompanyAddressGroupList.AddRange(cags.Select(C => C.GroupNumber));
                 CompaniesWithinAddressGroups Companies =
-                    await ((PelrimexClient)Azure.Client).RequestGetCompaniesWithinAddressGroups(CompanyAddressGroupList);
+                    await Azure.Client.RequestGetCompaniesWithinAddressGroups(CompanyAddressGroupList);
 
                 // The shared member map is cleared before refilling, so groups that no longer
                 // exist drop out. If the request above throws, the map keeps its previous

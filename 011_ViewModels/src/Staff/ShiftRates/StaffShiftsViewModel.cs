@@ -11,10 +11,9 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Linq;
 using AzureRemoteService;
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 using Protocol.Data;
 using ViewModelsBase;
-using ViewModelsBase.Commands;
 
 public class DisplayStaff {
    public Staff Staff;

@@ -60,7 +60,7 @@ namespace ViewModels.Trips.Boards
         /// that share driver, secondary statuses and device flags. Does nothing when SelectedTrips
         /// is null.
         /// </summary>
-        private async System.Threading.Tasks.Task UpdateStatusAndRemove(Protocol.Data.STATUS status)
+        public async System.Threading.Tasks.Task UpdateStatusAndRemove(Protocol.Data.STATUS status)
         {
             if (SelectedTrips != null)
             {

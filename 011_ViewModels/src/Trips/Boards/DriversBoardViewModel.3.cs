@@ -31,7 +31,7 @@ namespace ViewModels.Trips.Boards
         public void SetWindowSort_V1(string columnName = "Shipment Id")
         {
             string d = this.SORT_DIRECTION_UP;
-            string l = this.FindStringResource("DialoguesDriversCurrentSortAscending");
+            string l = FindStringResource("DialoguesDriversCurrentSortAscending");
             if (Strings.IsNotNullOrWhiteSpace(this.SortColumnDescription))
             {
                 string[] sortWindow = SortColumnDescription.Split(SEPARATOR);
@@ -44,7 +44,7 @@ namespace ViewModels.Trips.Boards
                         if (sortWindow[SORT_DIRECTION] == SORT_DIRECTION_UP)
                         {
                             d = SORT_DIRECTION_DOWN;
-                            l = this.FindStringResource("DialoguesDriversCurrentSortDescending");
+                            l = FindStringResource("DialoguesDriversCurrentSortDescending");
                         }
                     }
                     // The label is updated only when a stored two-part description existed. On the

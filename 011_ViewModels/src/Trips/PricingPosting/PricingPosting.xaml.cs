@@ -275,6 +275,18 @@ namespace ViewModels.Trips.PricingPosting
             }
         }
 
+        // Load the verified trips
+        private void BtnLoad_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Model?.Execute_Load();
+        }
+
+        // Reprice the loaded trips
+        private void BtnCalcUpdate_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Model?.Execute_CalcUpdate();
+        }
+
         // Delete the selected trips
         //
         private void BtnDelete_Click(object sender, System.Windows.RoutedEventArgs e)

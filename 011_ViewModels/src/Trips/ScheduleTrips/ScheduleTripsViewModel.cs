@@ -744,6 +744,11 @@ namespace ViewModels.Trips.ScheduleTrips
       set => Set(value);
     }
 
+    /// <summary>
+    /// Every trigger type in order, so a list's index is the TriggerType value.
+    /// </summary>
+    public List<TRIGGER_TYPE> TriggerTypes { get; } = Enum.GetValues(typeof(TRIGGER_TYPE)).Cast<TRIGGER_TYPE>().ToList();
+
     [Setting]
     public int TriggerType
     {

@@ -328,7 +328,7 @@ namespace ViewModels.Trips.TripEntry
             var eb = new Binding()
             {
                 Path = new PropertyPath("AreDIMFieldsEnabled"),
-                Source = model.AreDIMFieldsEnabled,
+                Source = model,
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
@@ -368,7 +368,7 @@ namespace ViewModels.Trips.TripEntry
             eb = new Binding()
             {
                 Path = new PropertyPath("AreDIMFieldsEnabled"),
-                Source = model.AreDIMFieldsEnabled,
+                Source = model,
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
@@ -406,7 +406,7 @@ namespace ViewModels.Trips.TripEntry
             eb = new Binding()
             {
                 Path = new PropertyPath("AreDIMFieldsEnabled"),
-                Source = model.AreDIMFieldsEnabled,
+                Source = model,
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
@@ -445,7 +445,7 @@ namespace ViewModels.Trips.TripEntry
             eb = new Binding()
             {
                 Path = new PropertyPath("IsDIM"),
-                Source = model.IsDIM,
+                Source = model,
             };
             tb.SetBinding(TextBox.IsEnabledProperty, eb);
 
@@ -476,7 +476,7 @@ namespace ViewModels.Trips.TripEntry
             {
                 bPackageType = new Binding()
                 {
-                    Path = new PropertyPath("QH"),
+                    Path = new PropertyPath("Qh"),
                     Mode = BindingMode.TwoWay,
                     Source = model.TripPackages[newRowNumber - 1]
                 };
@@ -486,7 +486,7 @@ namespace ViewModels.Trips.TripEntry
             eb = new Binding()
             {
                 Path = new PropertyPath("IsDIM"),
-                Source = model.IsDIM,
+                Source = model,
             };
             tb.SetBinding(TextBox.IsEnabledProperty, eb);
 
@@ -680,9 +680,8 @@ namespace ViewModels.Trips.TripEntry
 
             #endregion
 
-            // Totals are computed once here so the row is not left empty. Inventory pieces are not
-            // counted in this pass.
-            RecalculateTripItemTotals(includePiecesInInventory: false);
+            // Totals are computed once here so the row is not left empty.
+            RecalculateTripItemTotals(suppressRate: false);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using AzureRemoteService;
 using ClosedXML.Excel;
 using Ids;
-using Microsoft.ReportViewer.WinForms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
@@ -73,12 +72,16 @@ namespace ViewModels.Trips.TripEntry {
 
     public partial class TripEntryModel : ViewModelBase {
         /// <summary>
-        /// Runs the whole load on a thread-pool thread, so every property set here happens off the
-        /// UI thread; bindings that must refresh are raised again through the Dispatcher at the
-        /// end. Being async void, exceptions outside the try block below are not observed by any
-        /// caller.
+        /// Copies CurrentTrip into DtCopy, rebuilds the trip's address book when reload is set, and
+        /// then fills the form. The fill runs on a thread-pool thread, so every property set there
+        /// happens off the UI thread; bindings that must refresh are raised again through the
+        /// Dispatcher at the end.
         /// </summary>
-        public async void WhenCurrentTripChanges() {
+        public async Task WhenCurrentTripChanges(bool reload) {
+            this.DtCopy = this.CurrentTrip;
+            if (reload)
+                await this.RebuildAddressBookForTrip();
+
             await Task.Run(async () => {
                 // Blocks this worker until company addresses are loaded, because AddressNames is
                 // read below to match the pickup and delivery companies.

@@ -14,7 +14,7 @@ namespace ViewModels.Trips.TripEntry
 		/// <summary>
 		/// Rebuilds the address book for DtCopy.AccountId.
 		/// </summary>
-		public async Task WhenCurrentTripChanges()
+		private async Task RebuildAddressBookForTrip()
 		{
 			#region Get the addresses for the account
 			// Get the company summaries for the account

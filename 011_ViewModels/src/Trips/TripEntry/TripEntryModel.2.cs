@@ -301,7 +301,7 @@ namespace ViewModels.Trips.TripEntry {
             // Skipped in the designer, so design surfaces make no remote calls.
             if ( !IsInDesignMode ) {
                 try {
-                    Protocol.Data.ServiceLevelListDetailed? Sls = await ( (Ids.IdsClient)AzureRemoteService.Azure.Client ).RequestGetServiceLevelsDetailed();
+                    Protocol.Data.ServiceLevelListDetailed? Sls = await ( (global::Ids.IdsClient)AzureRemoteService.Azure.Client ).RequestGetServiceLevelsDetailed();
                     if ( Sls != null ) {
                         // Display order is SortOrder first, then OldName. The names are what
                         // ServiceLevels binds to and what WhenServiceLevelChanges matches against.

@@ -13,7 +13,6 @@ using ViewModels.Trips.TripEntry.GeoCode;
 using ViewModels.ViewModels.Trips.TripEntry.ImportedTrips;
 using ViewModels.VisualHelpers.AutoSuggest;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Core;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.Trips.TripEntry

@@ -15,7 +15,7 @@ using System.Threading;
 
 namespace ViewModels.Trips.TripEntry
 {
-    public partial class TripEntryModel : XamlViewModel.ViewModelBase
+    public partial class TripEntryModel : global::XamlViewModel.Wpf.ViewModelBase
     { 
         public static readonly string PROGRAM = $"Shipment Entry ({Globals.CurrentVersion.APP_VERSION})";
         private readonly CancellationTokenSource CancellationToken = new CancellationTokenSource();

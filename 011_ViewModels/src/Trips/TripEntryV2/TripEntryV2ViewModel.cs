@@ -79,7 +79,7 @@ internal class TripEntryV2ViewModel : ViewModelBase
     {
         // With no confirm callback the trip is always cleared. With one, a blank trip number means
         // nothing is cleared, and a set number is cleared only after the user confirms.
-        if (OnConfirmCancel == null || (IsNotNullOrWhiteSpace(EditTrip.TripId) && OnConfirmCancel()))
+        if (OnConfirmCancel == null || (EditTrip.TripId.IsNotNullOrWhiteSpace() && OnConfirmCancel()))
         {
             EditTrip = new DetailedTrip();
             Editing = false;

@@ -72,6 +72,13 @@ namespace ViewModels._Customers.Lanvaria
 
     private void DataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
     {
+      // An edit of a stored row marks it for saving.
+      if (e.Row.Item is InventoryViewModel.DisplayInventory Row && Row.State == InventoryViewModel.DisplayInventory.STATE.NONE)
+      {
+        Row.State = InventoryViewModel.DisplayInventory.STATE.MODIFIED;
+        Model!.EnableSave = true;
+      }
+
       if (e.Column is DataGridTextColumn && e.EditingElement is TextBox TB)
       {
         // Only the inventory and barcode columns are pushed to the view model, trimmed, when an
@@ -213,6 +220,28 @@ namespace ViewModels._Customers.Lanvaria
 
           DataGrid.BeginEdit();
         }
+      }
+    }
+
+    private void BtnAdd_Click(object sender, System.Windows.RoutedEventArgs e) => Model!.Execute_AddInventory();
+
+    private void BtnSave_Click(object sender, System.Windows.RoutedEventArgs e)
+    {
+      DataGrid.CommitEdit();
+      Model!.Execute_Save();
+    }
+
+    private void BtnDelete_Click(object sender, System.Windows.RoutedEventArgs e) => Model!.Execute_Delete();
+
+    /// <summary>
+    /// Clear undoes an Add, so it only acts while a new row is being entered.
+    /// </summary>
+    private void BtnClear_Click(object sender, System.Windows.RoutedEventArgs e)
+    {
+      if (!Model!.EnableNew)
+      {
+        DataGrid.CancelEdit();
+        Model.Execute_Clear();
       }
     }
 

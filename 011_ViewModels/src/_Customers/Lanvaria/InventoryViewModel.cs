@@ -16,7 +16,7 @@ using XamlViewModel.Wpf;
 
 using Ids;
 
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 
 using AzureRemoteService;
 
@@ -428,11 +428,17 @@ namespace ViewModels._Customers.Lanvaria
         switch (Inv.State)
         {
           case DisplayInventory.STATE.NEW:
+            Inventory.RemoveAt(SI);
+            SelectedIndex = -1;
+            EnableNew = true;
             break;
 
           default:
+            Inv.State = DisplayInventory.STATE.DELETED;
             break;
         }
+
+        DoEnableSave();
       }
     }
   }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Ids;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 using System.Windows;
 using AzureRemoteService;
@@ -185,7 +184,7 @@ namespace ViewModels._Diagnostics.ServerTime
                 string Decoded;
                 try
                 {
-                    Decoded = Decrypted[(Index + 1)..];
+                    Decoded = Decrypted.Substring(Index + 1);
                 } 
                 catch 
                 { 
@@ -193,7 +192,7 @@ namespace ViewModels._Diagnostics.ServerTime
                 }
 
                 // The content after '^' is shown both decrypted and raw.
-                AuthTokenAsText = TimeText + "     Expires: " + DateTimeText + "\r\n" + Utils.Encryption.Decrypt(Decrypted[(Index + 1)..]) + "\r\nContent: " + Decoded;
+                AuthTokenAsText = TimeText + "     Expires: " + DateTimeText + "\r\n" + Utils.Encryption.Decrypt(Decrypted.Substring(Index + 1)) + "\r\nContent: " + Decoded;
             }
             else
                 AuthTokenAsText = Decrypted;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using CommandViewModel;
 using Ids;
 using XamlViewModel.Wpf;
-using ViewModelsBase;
 using AzureRemoteService;
 
 namespace ViewModels._Diagnostics.StressTest
@@ -74,7 +73,7 @@ namespace ViewModels._Diagnostics.StressTest
         {
             // Null until the view binds a selection; both null and empty fall back to every driver
             // in Drivers.
-            get => Get<IList<string>>(() => SelectedDrivers, null);
+            get => Get<IList<string>>(() => SelectedDrivers, (IList<string>)null);
             set => Set(() => SelectedDrivers, value);
         }
 

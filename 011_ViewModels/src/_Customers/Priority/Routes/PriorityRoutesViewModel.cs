@@ -7,7 +7,6 @@ namespace ViewModels._Customers.Priority.Routes
   using System.Linq;
   using System.Threading.Tasks;
   using System.Windows;
-  using ViewModelsBase;
   using Protocol.Data;
   using Utils;
   using XamlViewModel.Wpf;

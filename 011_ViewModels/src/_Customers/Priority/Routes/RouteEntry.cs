@@ -2,10 +2,9 @@ using System.ComponentModel;
 
 using Protocol.Data;
 using Ids;
-using EvveRen.VML;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using SyviDex.Annotations;
+using JetBrains.Annotations;
 
 namespace ViewModels._Customers.Priority.Routes
 {

@@ -45,6 +45,16 @@ namespace ViewModels._Customers.Priority.Routes
       InitializeComponent();
     }
 
+    private void BtnAddRoute_Click(object sender, System.Windows.RoutedEventArgs e) => Model?.Execute_AddRoute();
+
+    private async void BtnDeleteRoutes_Click(object sender, System.Windows.RoutedEventArgs e)
+    {
+      if (Model is not null)
+        await Model.Execute_DeleteRoutes();
+    }
+
+    private void BtnImportFile_Click(object sender, System.Windows.RoutedEventArgs e) => Model?.Execute_ImportFile();
+
     private void ComboBox_KeyDown(object sender, KeyEventArgs e)
     {
       if (!CustomerComboBox.IsDropDownOpen)

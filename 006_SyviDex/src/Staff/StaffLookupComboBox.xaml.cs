@@ -89,6 +89,9 @@ namespace SyviDex.Staff
     {
 			InitializeComponent();
 
+      // The row brushes of the drop-down list are bound through its Tag.
+      StaffList.Tag = this;
+
       // Maps the combo's generic item back to a summary; items of another type set SelectedItem to
       // null.
       StaffCombo.ItemSelected += (EvveRen.Combos.LookupItemBase item) =>

@@ -1,0 +1,192 @@
+// Stand-in server, actions part: answers the actions the client calls from its start to the main
+// menu (Login, LoginAsDriver, ReLogin, Ping, MenuPreferences, Preferences, Roles, StaffMemberRoles,
+// IsNewCarrier, ClientCrashLog, SignOut) from the carriers, staff, roles and preferences it was
+// seeded with and what the client has sent it since. State is kept in memory only.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Protocol.Data;
+using Utils;
+
+namespace Server
+{
+	public class StandInServer
+	{
+		public const string TIME_ERROR = "TimeError";
+
+		public class Carrier
+		{
+			public string Id;
+			public readonly Dictionary<string, Role> Roles = new Dictionary<string, Role>(StringComparer.OrdinalIgnoreCase);
+			public readonly Dictionary<string, StaffMember> Staff = new Dictionary<string, StaffMember>(StringComparer.OrdinalIgnoreCase);
+			public readonly MenuPreference Menu = new MenuPreference();
+			public readonly Preferences Preferences = new Preferences();
+		}
+
+		public class StaffMember
+		{
+			public string UserName, Password;
+			public List<string> Roles;
+		}
+
+		public class Session
+		{
+			public Carrier Carrier;
+			public StaffMember Staff;
+			public string Program;
+		}
+
+		public readonly Dictionary<string, Carrier> Carriers = new Dictionary<string, Carrier>(StringComparer.OrdinalIgnoreCase);
+		public readonly List<CrashReport> CrashReports = new List<CrashReport>();
+		private readonly Dictionary<string, Session> Sessions = new Dictionary<string, Session>();  // Auth token -> session
+
+		/// <summary>
+		/// Seed lines (words split by spaces, # starts a comment):
+		///   carrier &lt;id&gt;                        the lines after it belong to this carrier
+		///   role &lt;name&gt; [flag ...]              Role flags it grants (IsAdministrator, IsDriver, Shipment, Search, ...)
+		///   staff &lt;user&gt; &lt;password&gt; [role ...]  a staff member who can log in, and the roles held
+		///   menu [flag ...]                      MenuPreference flags (AutoOpenMenuTab, IsLanvaria, IsPriority, HasInventory)
+		///   preference &lt;description&gt; &lt;value&gt;  true/false switches it, anything else is its text value
+		/// A carrier without preferences is a new carrier (IsNewCarrier).
+		/// </summary>
+		public static StandInServer FromSeed(IEnumerable<string> lines)
+		{
+			var Server = new StandInServer();
+			Carrier C = null;
+			foreach (string Line in lines)
+			{
+				string[] W = Line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (W.Length == 0)
+					continue;
+
+				switch (W[0].ToLower())
+				{
+				case "carrier":
+					Server.Carriers[W[1]] = C = new Carrier { Id = W[1] };
+					break;
+				case "role":
+					var R = new Role { Name = W[1] };
+					foreach (string Flag in W.Skip(2))
+						typeof(Role).GetProperty(Flag).SetValue(R, true);
+					R.JsonObject = R.ToJson;
+					C.Roles[W[1]] = R;
+					break;
+				case "staff":
+					C.Staff[W[1]] = new StaffMember { UserName = W[1], Password = W[2], Roles = W.Skip(3).ToList() };
+					break;
+				case "menu":
+					foreach (string Flag in W.Skip(1))
+						typeof(MenuPreference).GetProperty(Flag).SetValue(C.Menu, true);
+					break;
+				case "preference":
+					string Value = W[W.Length - 1];
+					bool IsBool = bool.TryParse(Value, out bool On);
+					C.Preferences.Add(new Preference
+					{
+						Id = C.Preferences.Count + 1,
+						DisplayOrder = C.Preferences.Count + 1,
+						Description = string.Join(" ", W.Skip(1).Take(W.Length - 2)),
+						DataType = IsBool ? Preference.BOOL : Preference.STRING,
+						Enabled = !IsBool || On,
+						StringValue = IsBool ? "" : Value
+					});
+					break;
+				default:
+					throw new FormatException("Unknown seed line: " + Line);
+				}
+			}
+			return Server;
+		}
+
+		private static T Read<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+		private static (int, string) Reply(object value) => (200, JsonConvert.SerializeObject(value));
+
+		/// <summary>
+		/// The answer to one request: HTTP status and JSON body. 401 when the action needs a
+		/// signed-in session and the auth token names none (or has expired), 404 for an action
+		/// this server does not keep.
+		/// </summary>
+		public (int Status, string Json) Answer(string action, string auth, string body)
+		{
+			lock (this)
+			{
+				(string Token, bool Ok) = auth.FromTimeLimitedToken();
+				Session S = Ok && Sessions.TryGetValue(Token, out Session Found) ? Found : null;
+				Console.WriteLine($"{DateTime.Now:T} {action} {S?.Staff.UserName}@{S?.Carrier.Id}");
+
+				switch (action)
+				{
+				case "Login":
+				case "LoginAsDriver":
+					return Reply(Login(Read<Dictionary<string, string>>(body), action == "LoginAsDriver"));
+				case "Ping":
+					return Reply(Ok ? "OK" : TIME_ERROR);
+				case "ClientCrashLog":
+					CrashReports.Add(Read<CrashReport>(body));
+					return (200, "");
+				}
+
+				if (S == null)
+					return (401, "");
+
+				switch (action)
+				{
+				case "ReLogin":
+					return Reply(NewSession(S).ToTimeLimitedToken());
+				case "MenuPreferences":
+					return Reply(S.Carrier.Menu);
+				case "Preferences":
+					return Reply(S.Carrier.Preferences);
+				case "Roles":
+					return Reply(RolesOf(S.Carrier, S.Carrier.Roles.Keys));
+				case "StaffMemberRoles":
+					return Reply(RolesOf(S.Carrier, S.Carrier.Staff.TryGetValue(Read<string>(body), out StaffMember Member) ? Member.Roles : new List<string>()));
+				case "IsNewCarrier":
+					return Reply(S.Carrier.Preferences.Count == 0);
+				case "SignOut":
+					foreach (string T in Sessions.Where(s => s.Value == S).Select(s => s.Key).ToList())
+						Sessions.Remove(T);
+					Console.WriteLine($"{S.Staff.UserName}@{S.Carrier.Id} signed out after {Read<SignOut>(body).Time}");
+					return (200, "");
+				}
+				return (404, "");
+			}
+		}
+
+		/// <summary>
+		/// Login fields arrive as time-limited tokens: one that no longer decodes gives TIME_ERROR,
+		/// an unknown carrier, user or wrong password gives "", success a time-limited auth token.
+		/// </summary>
+		private string Login(Dictionary<string, string> args, bool asDriver)
+		{
+			(string CarrierId, bool OkC) = args["c"].FromTimeLimitedToken();
+			(string UserName, bool OkU) = args["u"].FromTimeLimitedToken();
+			(string Password, bool OkP) = args["p"].FromTimeLimitedToken();
+			(string _, bool OkT) = args["ut"].FromTimeLimitedToken();
+			if (!(OkC && OkU && OkP && OkT))
+				return TIME_ERROR;
+
+			if (Carriers.TryGetValue(CarrierId.Trim(), out Carrier C) && C.Staff.TryGetValue(UserName.Trim(), out StaffMember Member) && Member.Password == Password
+			    && (!asDriver || RolesOf(C, Member.Roles).Any(r => r.IsDriver)))
+				return NewSession(new Session { Carrier = C, Staff = Member, Program = args["pgm"] }).ToTimeLimitedToken();
+
+			Console.WriteLine($"Login refused: {UserName}@{CarrierId}");
+			return "";
+		}
+
+		private string NewSession(Session session)
+		{
+			string Token = Guid.NewGuid().ToString("N");
+			Sessions[Token] = session;
+			return Token;
+		}
+
+		private static Roles RolesOf(Carrier carrier, IEnumerable<string> names)
+		{
+			var Result = new Roles();
+			Result.AddRange(names.Where(carrier.Roles.ContainsKey).Select(n => carrier.Roles[n]));
+			return Result;
+		}
+	}
+}
