@@ -68,7 +68,7 @@ namespace SyviDex
     {
       var Control = d as RoleListBox;
 
-      // Changes made before Loaded are dropped, because Model is not yet assigned.
+      // Before Loaded, Model is not yet assigned; UserControl_Loaded passes the StaffId on then.
       if (Control.IsNotNull() && Control.Model.IsNotNull() && e.NewValue is string StaffId)
         Control.Model.StaffId = StaffId;
     }
@@ -115,6 +115,7 @@ namespace SyviDex
       {
         Model.RoleListBox = this;
         this.Model = Model;
+        Model.StaffId = StaffId;
       }
     }
   }

@@ -6,7 +6,6 @@ using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit.Primitives")]
-[assembly: XmlnsPrefix("http://schemas.xceed.com/wpf/xaml/toolkit", "xctk")]
 
 namespace Xceed.Wpf.Toolkit
 {
@@ -15,12 +14,6 @@ namespace Xceed.Wpf.Toolkit
     /// </summary>
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageText) =>
-            System.Windows.MessageBox.Show(messageText);
-
-        public static MessageBoxResult Show(string messageText, string caption) =>
-            System.Windows.MessageBox.Show(messageText, caption);
-
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button) =>
             System.Windows.MessageBox.Show(messageText, caption, button);
 

@@ -42,6 +42,7 @@ namespace Core2.Tests
 			Assert.Equal("Every Day", DisplayShift.DAYS_OF_WEEK[Row.EndDay]);
 			Assert.False(Row.IsModified);
 
+			Row.PropertyChanged += delegate { }; // as the grid's bindings do
 			Row.Loaded = true;
 			Row.Formula = "10";
 			Assert.True(Row.IsModified);

@@ -159,7 +159,7 @@ namespace EvveRen.Combos
         /// Wraps one T for display. Selected raises PropertyChanged so the row background converter
         /// can recolour the row.
         /// </summary>
-        public new class LookupItem : LookupItemBase, INotifyPropertyChanged
+        public class LookupItem : LookupItemBase, INotifyPropertyChanged
         {
             public T Item { get; }
 

@@ -1,13 +1,15 @@
 using System;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Navigation;
 
 namespace EvveRen.TabControl
 {
     /// <summary>
     /// One tab of a PageTabControl, showing a Page. A Page may only be the child of a Window or a
-    /// Frame, so the tab hosts it in a Frame and Content is the page itself. Dispose takes the page
-    /// out of the frame; Content still returns it afterwards.
+    /// Frame, so the tab hosts it in a Frame and Content is the page itself; the tab's DataContext
+    /// follows the page's. Dispose takes the page out of the frame; Content still returns it
+    /// afterwards.
     /// </summary>
     public class PageTabItem : TabItem, IDisposable
     {
@@ -28,6 +30,7 @@ namespace EvveRen.TabControl
             {
                 _Content = value;
                 Frame.Content = value;
+                SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = value });
             }
         }
 

@@ -23,12 +23,15 @@ namespace EvveRen.Window {
 
       /// <summary>
       /// The element the window is placed against. Hides Window.Owner: the owner window is the
-      /// one holding this element, found when the window is shown.
+      /// one holding this element.
       /// </summary>
       public new FrameworkElement Owner {
          get => _Owner;
          set {
             _Owner = value;
+            // Joined to the element's window once the element is loaded, so this window closes
+            // with it even if it was never shown.
+            if (value != null) value.Loaded += (_, _) => JoinParentWindow();
             AdjustWindow();
          }
       }
@@ -56,25 +59,31 @@ namespace EvveRen.Window {
       }
 
       /// <summary>
-      /// Joins the window holding Owner (so this window stays in front of it and closes with it),
-      /// places the window and shows it.
+      /// Places the window at Owner and shows it.
       /// </summary>
       public new void Show() {
-         var parent = _Owner != null ? System.Windows.Window.GetWindow(_Owner) : null;
-         if (!ReferenceEquals(parent, ParentWindow)) {
-            if (ParentWindow != null) {
-               ParentWindow.LocationChanged -= ParentWindowOnChanged;
-               ParentWindow.LayoutUpdated -= ParentWindowOnChanged;
-            }
-            ParentWindow = parent;
-            if (parent != null) {
-               base.Owner = parent;
-               parent.LocationChanged += ParentWindowOnChanged;
-               parent.LayoutUpdated += ParentWindowOnChanged;
-            }
-         }
+         JoinParentWindow();
          AdjustWindow();
          base.Show();
+      }
+
+      /// <summary>
+      /// Makes the window holding Owner this window's owner, so this window stays in front of it
+      /// and closes with it, and follows that window's moves and layout passes.
+      /// </summary>
+      private void JoinParentWindow() {
+         var parent = _Owner != null ? System.Windows.Window.GetWindow(_Owner) : null;
+         if (ReferenceEquals(parent, ParentWindow)) return;
+         if (ParentWindow != null) {
+            ParentWindow.LocationChanged -= ParentWindowOnChanged;
+            ParentWindow.LayoutUpdated -= ParentWindowOnChanged;
+         }
+         ParentWindow = parent;
+         if (parent != null) {
+            base.Owner = parent;
+            parent.LocationChanged += ParentWindowOnChanged;
+            parent.LayoutUpdated += ParentWindowOnChanged;
+         }
       }
 
       private void ParentWindowOnChanged(object sender, EventArgs e) {

@@ -31,7 +31,8 @@ namespace SyviDex.Roles
   }
 
   /// <summary>
-  /// All roles, ticked where the staff member StaffId holds them.
+  /// All roles, ticked where the staff member StaffId holds them (none for an empty StaffId).
+  /// Each load rebuilds the RoleListBox's SelectedRoles, so it holds the ticks of the member shown.
   /// </summary>
   public class RoleListBoxModel : ViewModelBase
   {
@@ -71,8 +72,18 @@ namespace SyviDex.Roles
           var Held = Id.IsNotNullOrWhiteSpace() ? await Azure.Client.RequestStaffMemberRoles(Id) : null;
           var HeldNames = new HashSet<string>(Held?.Select(R => R.Name) ?? Enumerable.Empty<string>());
 
+          // A load for a StaffId that has since changed is dropped; the newer one follows.
+          if (Id != StaffId)
+            return;
+
           // Model is set last, so building the entries does not touch the RoleListBox.
           Items = All.Select(R => new RoleEntry { Name = R.Name, Checked = HeldNames.Contains(R.Name), Model = this }).ToList();
+
+          Dispatcher.Invoke(() =>
+          {
+            if (RoleListBox != null)
+              RoleListBox.ChangedRole = new Role();
+          });
         }
       });
     }

@@ -1,6 +1,4 @@
 using AzureRemoteService;
-using CommandViewModel.Wpf;
-using Pelrimex;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Protocol.Data;
@@ -679,7 +677,7 @@ namespace ViewModels.ChargesWizard
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
             charges.AddRange(SurchargeCharges);
-            await ((PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateCharges(charges);
+            await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
             // The shared charge cache is reloaded after the server update so other views see the
             // saved data.
             await this.GlobalDataModel.GetCharges();
@@ -823,7 +821,7 @@ namespace ViewModels.ChargesWizard
                     PackageTypeList pts = null;
                     if (!IsInDesignMode)
                     {
-                        pts = ((PelrimexClient)AzureRemoteService.Azure.Client).RequestGetPackageTypes().Result;
+                        pts = AzureRemoteService.Azure.Client.RequestGetPackageTypes().Result;
 
                         // Descriptions are de-duplicated and sorted. The blank first entry in the
                         // combo box means no package.
@@ -882,7 +880,7 @@ namespace ViewModels.ChargesWizard
                     ServiceLevelListDetailed? sls = null;
                     if (!IsInDesignMode)
                     {
-                        sls = ((PelrimexClient)AzureRemoteService.Azure.Client).RequestGetServiceLevelsDetailed().Result;
+                        sls = AzureRemoteService.Azure.Client.RequestGetServiceLevelsDetailed().Result;
 
                         SortedDictionary<string, string> slDict = new SortedDictionary<string, string>();
                         foreach (ServiceLevel sl in sls)
@@ -1232,7 +1230,7 @@ namespace ViewModels.ChargesWizard
             // This request carries Charges and DefaultCharges but not SurchargeCharges.
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
-            await ((PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateCharges(charges);
+            await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
             ArePendingOverrides = false;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Utils;
+using Windows = Utils.Windows;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.ChargesWizard

@@ -375,9 +375,8 @@ namespace ViewModels.RateWizard
         /// </summary>
         public List<EditZone> Zones
         {
-            // The default comes from GetZones, which returns a list that is filled in later in the
-            // background. Bindings may first see an empty list.
-            get { return Get(() => Zones, GetZones); }
+            // Starts empty; GetZones fills it when the model is initialised.
+            get { return Get(() => Zones, new List<EditZone>()); }
             set { Set(() => Zones, value); }
         }
 
@@ -485,77 +484,6 @@ namespace ViewModels.RateWizard
 
 
         /// <summary>
-        /// Gets the zones from the server.  The list is filled in the background.
-        /// </summary>
-        /// <returns>List of Zone objects.</returns>
-        public List<EditZone> GetZones()
-        {
-            Logging.WriteLogLine("Loading Zones");
-
-            List<EditZone> EditZones = new List<EditZone>();
-
-            // The server is not contacted in design mode, so the designer gets an empty list.
-            if (!IsInDesignMode)
-            {
-                // Fire-and-forget: the list is returned at once and filled later on a worker
-                // thread. Nothing raises a change notification when it fills up, and exceptions in
-                // this task are not observed.
-                Task.Run(async () =>
-                {
-
-                    ZoneList zones = await AzureRemoteService.Azure.Client.RequestZoneList();
-                    foreach (Zone zone in zones.Values)
-                    {
-                        // Zones from the server start with no pending action. SortIndex is
-                        // narrowed to int.
-                        EditZone ez = new EditZone() { EditAction=EditZone.EDIT_ACTION.NONE,Name=zone.Name, Abbreviation=zone.Abbreviation, SortIndex=(int)zone.SortIndex};
-                        ez.ZoneId=zone.Id;   // Note: I dislike the overuse of different field names for the same thing, but I set the Id field to be ZoneId
-                                             // and didn't want to change it at this late date.  However, for Zones we reference this as ZoneId.
-                        EditZones.Add(ez);
-                    }
-                }
-                );
-            }
-
-            return EditZones;
-        }
-
-        /// <summary>
-        /// Gets the zones from the server, after checking that the server responds.  The list is filled in the background.
-        /// </summary>
-        /// <returns>List of Zone objects.</returns>
-        public List<EditZone> GetZones_V1()
-        {
-            Logging.WriteLogLine("Loading Zones");
-
-            List<EditZone> EditZones = new List<EditZone>();
-            if (!IsInDesignMode)
-            {
-                Task.Run(async () =>
-                {
-                    // The zone list is requested only when the server reports that it is OK.
-                    // Otherwise the list stays empty.
-                    Ids.IsOKResponse ok = await AzureRemoteService.Azure.Client.RequestIsOk();
-                    if (ok.IsOk)
-                    {
-                        ZoneList zones = await AzureRemoteService.Azure.Client.RequestZoneList();
-                        foreach (Zone zone in zones.Values)
-                        {
-                            EditZone ez = new EditZone() { EditAction = EditZone.EDIT_ACTION.NONE, Name = zone.Name, Abbreviation = zone.Abbreviation, SortIndex = (int)zone.SortIndex };
-                            ez.ZoneId = zone.Id;   // Note: I dislike the overuse of different field names for the same thing, but I set the Id field to be ZoneId
-                                                   // and didn't want to change it at this late date.  However, for Zones we reference this as ZoneId.
-                            EditZones.Add(ez);
-                        }
-                    }
-                }
-                );
-            }
-
-            return EditZones;
-        }
-
-
-        /// <summary>
         /// Converts the specified string value to a SHA-512 hash.
         /// </summary>
         /// <param name="src">A string containing text to be hashed.</param>
@@ -601,8 +529,8 @@ namespace ViewModels.RateWizard
                 OriginalZones.Clear();
 
                 // Deletions are sent by zone name, so names must identify zones uniquely.
-                ZoneNameList ToDelete = new ZoneNameList() { ProgramName = RATE_WIZARD };
-                Zones ToUpdate = new Zones() { ProgramName = RATE_WIZARD };
+                ZoneNameList ToDelete = new ZoneNameList() { ProgramName = Globals.RATE_WIZARD };
+                Zones ToUpdate = new Zones() { ProgramName = Globals.RATE_WIZARD };
                 // Tracks names already queued. Only the first zone with a given name is sent.
                 // Blank names are skipped, and skipped zones are not kept in OriginalZones.
                 HashSet<string> HashSet = new HashSet<string>();

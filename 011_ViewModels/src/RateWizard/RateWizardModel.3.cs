@@ -1,6 +1,5 @@
 using AzureRemoteService;
 using Ids;
-using MapsModel;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
@@ -20,15 +19,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Utils;
 using Utils.Windows;
-using Ids.Portable.ServiceRequest.Mapping;
 using ViewModels.Trips.TripEntry;
 using ViewModels.GlobalData;
 using Xceed.Wpf.Toolkit;
-using Location = Protocol.Data.Location;
 using TextBox = System.Windows.Controls.TextBox;
 using WindowsUtils;
-using Microsoft.Maps.MapControl.WPF;
-using static ViewModels.Mapping.MappingViewModel;
 
 namespace ViewModels.RateWizard
 {
@@ -716,7 +711,7 @@ namespace ViewModels.RateWizard
                             {
                                 // Refs from all rows go into one flat list. Each PackageRef is not
                                 // tied back to its row here.
-                                var localPackageRefs = GetPackageRefsFromString(v.Trim());
+                                var localPackageRefs = ParsePackageRef(v.Trim());
 
                                 if (localPackageRefs.Count > 0)
                                 {

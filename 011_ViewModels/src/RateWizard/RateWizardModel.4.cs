@@ -108,9 +108,9 @@ namespace ViewModels.RateWizard
                         }
 
                         item = words[7];
-                        sl.StartTime = ConvertDBirtTimeToTimeSpan(item);
+                        sl.StartTime = parseWGPRTimeSpan(item);
                         item = words[8];
-                        sl.EndTime = ConvertDBirtTimeToTimeSpan(item);
+                        sl.EndTime = parseWGPRTimeSpan(item);
                         item = words[9];
                         // An empty cell or the literal "null" leaves PackageTypes unset. Otherwise
                         // "A||B" gives ["A","B"], and empty parts are dropped.

@@ -1,5 +1,5 @@
 using ClosedXML.Excel;
-using Globals;
+using static ViewModels.Globals;
 using Protocol.Data;
 using System;
 using System.Collections.Concurrent;
@@ -13,11 +13,8 @@ using System.Security.Policy;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using Utils.Windows;
-using ViewModels.HelpWindow;
 using ViewModels.Trips.TripEntry;
 using XamlViewModel.Wpf;
-using static Globals.DataContext.MainDataContext;
-using static EvveRen.StandardControls.CustomDataGrid;
 
 namespace ViewModels.RateWizard
 {

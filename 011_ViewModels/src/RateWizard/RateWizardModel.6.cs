@@ -1,8 +1,5 @@
-using Pelrimex;
 using Protocol;
 using Protocol.Data;
-using Protocol.Data.Rate;
-using Protocol.Data.RateWeb;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,7 +8,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Utils;
 using Utils.Windows;
-using wpfAlerts;
 using XamlViewModel.Wpf;
 using System.Threading.Tasks;
 using XamlViewModel;
@@ -19,7 +15,6 @@ using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Windows.Controls;
 using System.Text;
-using Utils.Extensions;
 
 namespace ViewModels.RateWizard
 {
@@ -127,7 +122,7 @@ namespace ViewModels.RateWizard
             {
                 Logging.WriteLogLine("Zones from server is empty - restoring " + OriginalZones.Count + " zones from before save");
                 // Save the before save zones (not List<EditZone> just incase the EditZones only has reference objects)
-                Zones zones = new Zones { ProgramName = RATE_WIZARD };
+                Zones zones = new Zones { ProgramName = Globals.RATE_WIZARD };
                 foreach (EditZone EditZone in OriginalZones)
                 {
                     // Sends plain Zone copies, not the EditZone objects.
@@ -141,7 +136,7 @@ namespace ViewModels.RateWizard
                 }
                 // The server call is awaited before the zones are added locally. If it throws,
                 // Zones stays empty and no grid is rebuilt.
-                await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateZones(zones);
+                await AzureRemoteService.Azure.Client.RequestAddUpdateZones(zones);
                 // Now track them locally, since we know we have them remote                
                 Zones.AddRange(OriginalZones);
             }
@@ -185,7 +180,7 @@ namespace ViewModels.RateWizard
                     Logging.WriteLogLine("DEBUG Zones.Count " + Zones.Count + " > zones.Count " + EditZones.Count);
                     // Only runs when duplicates were dropped. It sends the deduplicated set to the
                     // server. For example, five zones with one repeated name sends four.
-                    await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateZones(zones);
+                    await AzureRemoteService.Azure.Client.RequestAddUpdateZones(zones);
                 }
                 // From here on, Zones holds exactly the deduplicated EditZone objects in SortIndex
                 // order.
@@ -222,12 +217,12 @@ namespace ViewModels.RateWizard
             List<EditZone> EditZones = new List<EditZone>();
             DeletedZones.Clear();
             // Each server zone becomes a new EditZone.
-            Zones = (await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestZones()).Select(Z => new EditZone(Z)).ToList();
+            Zones = (await AzureRemoteService.Azure.Client.RequestZones()).Select(Z => new EditZone(Z)).ToList();
             Logging.WriteLogLine("Found " + Zones.Count + " Zones");
             if ((Zones.Count == 0) && (OriginalZones.Count > 0))
             {
                 Logging.WriteLogLine("Zones from server is empty - restoring " + OriginalZones.Count + " zones from before save");
-                Zones zones = new Zones { ProgramName = RATE_WIZARD };
+                Zones zones = new Zones { ProgramName = Globals.RATE_WIZARD };
                 foreach (EditZone EditZone in OriginalZones)
                 {
                     zones.Add(new Zone
@@ -239,7 +234,7 @@ namespace ViewModels.RateWizard
                     });
                 }
                 // If this call throws, Zones stays empty and nothing below runs.
-                await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateZones(zones);
+                await AzureRemoteService.Azure.Client.RequestAddUpdateZones(zones);
                 Zones.AddRange(OriginalZones);
             }
             if ((Zones != null) && (Zones.Count > 0))
@@ -275,7 +270,7 @@ namespace ViewModels.RateWizard
                     // This shouldn't happen, but we can fix it anyway
                     Logging.WriteLogLine("DEBUG Zones.Count " + Zones.Count + " > zones.Count " + EditZones.Count);
                     // Sends the deduplicated list back only when names were dropped.
-                    await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateZones(zones);
+                    await AzureRemoteService.Azure.Client.RequestAddUpdateZones(zones);
                 }
                 Zones = EditZones;
                 sortedZones = null;
@@ -306,7 +301,7 @@ namespace ViewModels.RateWizard
         {
             // A null Rmis logs an empty count instead of throwing.
             Logging.WriteLogLine("Saving " + Rmis?.Count + " RateMatrix Items");
-            await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateRateMatrixItems(Rmis);
+            await AzureRemoteService.Azure.Client.RequestAddUpdateRateMatrixItems(Rmis);
             // The pending flags are only cleared after the save and the reload both succeed. If
             // either throws, the changes stay marked as pending.
             await GlobalDataModel.GetRateMatrixItems();

@@ -9,16 +9,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Utils.WebRequest;
 using ViewModelsBase;
 using WindowsUtils;
 using static ViewModels.GlobalData.GlobalDataModel;
 using Xceed.Wpf.Toolkit;
 using AzureRemoteService;
-using Utils.Conversions;
 using Utils.Windows;
 using XamlViewModel.Wpf;
-using ModelsBase;
 
 namespace ViewModels.RateWizard
 {
@@ -128,7 +125,7 @@ namespace ViewModels.RateWizard
 			ObservableCollection<string> ServiceLevels = new ObservableCollection<string>();
 			// The display strings are built on the calling thread and only the collection fill
 			// runs on the dispatcher, so the bound list is filled on the UI thread.
-			ViewModelBase.Dispatcher.Invoke(new Action(() =>
+			XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 			{
 				foreach (string name in SlNames)
 				{
@@ -203,7 +200,7 @@ namespace ViewModels.RateWizard
 				}
 
 				ObservableCollection<string> ServiceLevels = new ObservableCollection<string>();
-				ViewModelBase.Dispatcher.Invoke(new Action(() =>
+				XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 				{
 					foreach (string n in SlNames)
 					{
@@ -360,7 +357,7 @@ namespace ViewModels.RateWizard
 			}
 
 			ObservableCollection<string> ServiceLevels = new ObservableCollection<string>();
-			ViewModelBase.Dispatcher.Invoke(new Action(() =>
+			XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 			{
 				foreach (string n in SlNames)
 				{
@@ -400,7 +397,7 @@ namespace ViewModels.RateWizard
 		{
 			get
 			{
-				return this.Get(() => this.PackageTypes, GetPackageTypes());
+				return this.Get(() => this.PackageTypes, GetPackageTypes);
 			}
 			set
 			{
@@ -437,7 +434,7 @@ namespace ViewModels.RateWizard
 					{
 						Pts = GlobalDataModel.PackageTypeObjects;
 
-						ViewModelBase.Dispatcher.Invoke(new Action(() =>
+						XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 						{
 							// View-dependent setup is skipped when no view is attached, but the
 							// list is still built below.
@@ -543,7 +540,7 @@ namespace ViewModels.RateWizard
 							}
 						}
 
-						ViewModelBase.Dispatcher.Invoke(new Action(() =>
+						XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 						{
 							// PackageTypes and ServiceLevelPackageTypes are filled in the same
 							// order as the keys in Sd, so they match index for index.
@@ -586,7 +583,7 @@ namespace ViewModels.RateWizard
 					{
 						Pts = Azure.Client.RequestGetPackageTypes().Result;
 
-						ViewModelBase.Dispatcher.Invoke(new Action(() =>
+						XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 						{
 							if (this.View != null)
 							{
@@ -677,7 +674,7 @@ namespace ViewModels.RateWizard
 							}
 						}
 
-						ViewModelBase.Dispatcher.Invoke(new Action(() =>
+						XamlViewModel.Wpf.ViewModelBase.Dispatcher.Invoke(new Action(() =>
 						{
 							ServiceLevelPackageTypes.Clear();
 

@@ -1,5 +1,4 @@
 using AzureRemoteService;
-using Pelrimex;
 using XamlViewModel.Wpf;
 using Protocol.Data;
 using System;
@@ -15,7 +14,7 @@ using Utils;
 using Protocol.Data._Customers.Lanvaria;
 using Utils.Csv;
 using Utils.Windows;
-using Globals.DataContext;
+using static ViewModels.Globals.DataContext;
 using System.Collections.ObjectModel;
 
 
@@ -91,7 +90,7 @@ namespace ViewModels.ZoneWizard
 
         #region Get routes
 
-        public ObservableCollection<DisplayRoute> DisplayRoutes { get; set; } = new ObservableCollection<DisplayRoute>();
+        public ObservableCollection<DisplayRoute> DisplayRoutes { get => Get(() => DisplayRoutes, new ObservableCollection<DisplayRoute>()); set => Set(() => DisplayRoutes, value); }
         public class DisplayRoute
         {
             public string Name { get; set; } = string.Empty;
@@ -113,9 +112,9 @@ namespace ViewModels.ZoneWizard
 
         #region Import Data panel
 
-        public string SelectedImportFile { get; set; } = "";
+        public string SelectedImportFile { get => Get(() => SelectedImportFile, ""); set => Set(() => SelectedImportFile, value); }
 
-        public bool IsImportButtonEnabled { get; set; } = false;
+        public bool IsImportButtonEnabled { get => Get(() => IsImportButtonEnabled, false); set => Set(() => IsImportButtonEnabled, value); }
 
         public void Execute_ShowHelp()
         {
@@ -131,7 +130,7 @@ namespace ViewModels.ZoneWizard
 
         public LanvariaRoutes RawRoutesLanvaria { get; set; } = new LanvariaRoutes();
         public PostcodesToZonesList RawRoutesGeneric { get; set; } = new PostcodesToZonesList();
-        public DisplayRoute SelectedRoute { get; set; } = new DisplayRoute();
+        public DisplayRoute SelectedRoute { get => Get(() => SelectedRoute, new DisplayRoute()); set => Set(() => SelectedRoute, value); }
 
         [DependsUpon(nameof(SelectedRoute))]
         public void WhenSelectedRouteChanges()
@@ -150,9 +149,9 @@ namespace ViewModels.ZoneWizard
                 }
             }
         }
-        public bool AreTextboxesReadOnly { get; set; } = true;
-        public bool IsEdit { get; set; } = false;
-        public bool IsNew { get; set; } = false;
+        public bool AreTextboxesReadOnly { get => Get(() => AreTextboxesReadOnly, true); set => Set(() => AreTextboxesReadOnly, value); }
+        public bool IsEdit { get => Get(() => IsEdit, false); set => Set(() => IsEdit, value); }
+        public bool IsNew { get => Get(() => IsNew, false); set => Set(() => IsNew, value); }
         [DependsUpon(nameof(IsNew))]
         [DependsUpon(nameof(IsEdit))]
         public void WhenEditing()
@@ -165,10 +164,10 @@ namespace ViewModels.ZoneWizard
         }
 
         
-        public string RouteName { get; set; } = "";
-        public string ZoneName { get; set; } = "";
-        public string Region { get; set; } = "";
-        public string PostalCode { get; set; } = "";
+        public string RouteName { get => Get(() => RouteName, ""); set => Set(() => RouteName, value); }
+        public string ZoneName { get => Get(() => ZoneName, ""); set => Set(() => ZoneName, value); }
+        public string Region { get => Get(() => Region, ""); set => Set(() => Region, value); }
+        public string PostalCode { get => Get(() => PostalCode, ""); set => Set(() => PostalCode, value); }
 
 
         /// <summary>
@@ -185,8 +184,8 @@ namespace ViewModels.ZoneWizard
 
                 foreach (var Route in RawRoutesLanvaria)
                 {
-                    if (Route.PelrimexRoute == MainDataContext.NONE_DISPATCHING_ROUTE)
-                        Route.PelrimexRoute = string.Empty;
+                    if (Route.IdsRoute == MainDataContext.NONE_DISPATCHING_ROUTE)
+                        Route.IdsRoute = string.Empty;
                     NewRoutesList.Add(Route);
                 }
 
@@ -282,7 +281,7 @@ namespace ViewModels.ZoneWizard
 
 
         // Filter
-        public string AdhocFilter { get; set; } = "";
+        public string AdhocFilter { get => Get(() => AdhocFilter, ""); set => Set(() => AdhocFilter, value); }
         [DependsUpon(nameof(AdhocFilter))]
         public void WhenAdhocFilterChanges()
         {
@@ -343,7 +342,7 @@ namespace ViewModels.ZoneWizard
                 );
             }
         }
-        public string AdhocMatches { get; set; } = string.Empty;
+        public string AdhocMatches { get => Get(() => AdhocMatches, string.Empty); set => Set(() => AdhocMatches, value); }
 
         bool DoesRouteMatchFilterLanvaria(LanvariaRoute pr, string filter)
         {
@@ -352,7 +351,7 @@ namespace ViewModels.ZoneWizard
 
             // TrimToLower is applied to each field; the result depends on how it treats null
             // fields, since Lanvaria rows may lack Region or Operation.
-            if (Strings.TrimToLower(pr.PelrimexRoute).Contains(filter) == true || Strings.TrimToLower(pr.Operation).Contains(filter) == true ||
+            if (Strings.TrimToLower(pr.IdsRoute).Contains(filter) == true || Strings.TrimToLower(pr.Operation).Contains(filter) == true ||
                 Strings.TrimToLower(pr.Region).Contains(filter) == true || Strings.TrimToLower(pr.PostalCode).Contains(filter) == true)
                 Result = true;
 
@@ -372,9 +371,9 @@ namespace ViewModels.ZoneWizard
         }
 
 
-        public bool IsLanvaria { get; set; } = true;
-        public Visibility LanvariaRegionVisibility { get; set; } = Visibility.Visible;
-        public bool IsGeneric { get; set; } = false;
+        public bool IsLanvaria { get => Get(() => IsLanvaria, true); set => Set(() => IsLanvaria, value); }
+        public Visibility LanvariaRegionVisibility { get => Get(() => LanvariaRegionVisibility, Visibility.Visible); set => Set(() => LanvariaRegionVisibility, value); }
+        public bool IsGeneric { get => Get(() => IsGeneric, false); set => Set(() => IsGeneric, value); }
 
         [DependsUpon(nameof(IsLanvaria))]
         public void WhenIsLanvariaChanges()
@@ -449,7 +448,7 @@ namespace ViewModels.ZoneWizard
         {
             var Result = new DisplayRoute
             {
-                Name = route.PelrimexRoute,
+                Name = route.IdsRoute,
                 Zone = route.Operation,
                 Zone2 = route.Region,
                 PostalCode = route.PostalCode
@@ -549,7 +548,7 @@ namespace ViewModels.ZoneWizard
             
                 try
                 {
-                    return (await ((PelrimexClient)Azure.Client).RequestClientPreferences()).Lanvaria;
+                    return (await Azure.Client.RequestClientPreferences()).Lanvaria;
                 }
                 finally
                 {
@@ -564,7 +563,7 @@ namespace ViewModels.ZoneWizard
 
         }
 
-        public ObservableCollection<string> Drivers { get; set; } = new ObservableCollection<string>();
+        public ObservableCollection<string> Drivers { get => Get(() => Drivers, new ObservableCollection<string>()); set => Set(() => Drivers, value); }
         private void GetDrivers()
         {
             SortedDictionary<string, string> DriversDictionary = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -590,7 +589,7 @@ namespace ViewModels.ZoneWizard
                             // Staff who have any role flagged as a driver are added once. The
                             // none-dispatching staff member is never listed as a driver here,
                             // because route names cover it.
-                            StaffAndRolesList Sars = await ((PelrimexClient)Azure.Client).RequestGetStaffAndRoles();
+                            StaffAndRolesList Sars = await Azure.Client.RequestGetStaffAndRoles();
                             if (Sars != null)
                             {
                                 foreach (var Sar in Sars)
@@ -653,7 +652,7 @@ namespace ViewModels.ZoneWizard
 
         private static void AddNoneDispatchingRoute()
         {
-            var StaffAndRole = new Staff()
+            var StaffAndRole = new Protocol.Data.Staff()
             {
                 StaffId = MainDataContext.NONE_DISPATCHING_ROUTE,
                 LastName = MainDataContext.NONE_DISPATCHING_ROUTE,
@@ -666,7 +665,7 @@ namespace ViewModels.ZoneWizard
                     Task.Run(
                         async () =>
                         {
-                            await ((PelrimexClient)Azure.Client).RequestUpdateStaffMember(UpdateData);
+                            await Azure.Client.RequestUpdateStaffMember(UpdateData);
                         }
                     )
                 );
@@ -722,7 +721,7 @@ namespace ViewModels.ZoneWizard
                                     if (IsLanvaria == true)
                                     {
                                         var CsvLanvaria = File.ReadAllText(SelectedImportFile);
-                                        await ((PelrimexClient)Azure.Client).RequestLANVARIA_PostCodeToRouteImport(CsvLanvaria);
+                                        await Azure.Client.RequestLANVARIA_PostCodeToRouteImport(CsvLanvaria);
                                     }
                                     else
                                     {
@@ -760,7 +759,7 @@ namespace ViewModels.ZoneWizard
                                                             Zone1 = Name,
                                                             PostalCode = Pcode
                                                         };
-                                                        await ((PelrimexClient)Azure.Client).RequestAddUpdatePostalZones(P);
+                                                        await Azure.Client.RequestAddUpdatePostalZones(P);
                                                     }
                                                 }
                                                 else
@@ -829,7 +828,7 @@ namespace ViewModels.ZoneWizard
                     //Data
                     foreach (var Route in RawRoutesLanvaria)
                     {
-                        Data = SanitizeForCsv(Route.PostalCode) + "," + SanitizeForCsv(Route.Operation) + "," + SanitizeForCsv(Route.Region) + "," + SanitizeForCsv(Route.PelrimexRoute);
+                        Data = SanitizeForCsv(Route.PostalCode) + "," + SanitizeForCsv(Route.Operation) + "," + SanitizeForCsv(Route.Region) + "," + SanitizeForCsv(Route.IdsRoute);
 
                         Sb.AppendLine(Data);
                     }
@@ -949,7 +948,7 @@ namespace ViewModels.ZoneWizard
 
                     RawRoute = new LanvariaRoute
                     {
-                        PelrimexRoute = RouteName,
+                        IdsRoute = RouteName,
                         Operation = ZoneName.Trim(),
                         Region = Region.Trim(),
                         PostalCode = PostalCode.Trim()
@@ -964,7 +963,7 @@ namespace ViewModels.ZoneWizard
                 if (SelectedRoute.Name != RouteName)
                 {
                     // if it is edit then the two route names must match on a save
-                    var RouteExists = RawRoutesLanvaria.Where(R => R.PelrimexRoute == RouteName).FirstOrDefault();
+                    var RouteExists = RawRoutesLanvaria.Where(R => R.IdsRoute == RouteName).FirstOrDefault();
 
                     if (RouteExists != null)
                     {
@@ -997,7 +996,7 @@ namespace ViewModels.ZoneWizard
 
                     RawRoute = new LanvariaRoute
                     {
-                        PelrimexRoute = RouteName,
+                        IdsRoute = RouteName,
                         Operation = ZoneName.Trim(),
                         Region = Region.Trim(),
                         PostalCode = newPcode == "" ? PostalCode.Trim() : newPcode.Trim()
@@ -1025,7 +1024,7 @@ namespace ViewModels.ZoneWizard
                         Task.Run(
                             async () =>
                             {
-                                await ((PelrimexClient)Azure.Client).RequestLANVARIA_DeletePostcodes(toDelete);
+                                await Azure.Client.RequestLANVARIA_DeletePostcodes(toDelete);
                             }
                         )
                     );
@@ -1037,7 +1036,7 @@ namespace ViewModels.ZoneWizard
                             Task.Run(
                                 async () =>
                                 {
-                                    await ((PelrimexClient)Azure.Client).RequestLANVARIA_AddUpdateRoutes(Prs);
+                                    await Azure.Client.RequestLANVARIA_AddUpdateRoutes(Prs);
                                 }
                             )
                         );
@@ -1134,7 +1133,7 @@ namespace ViewModels.ZoneWizard
                         Task.Run(
                             async () =>
                             {
-                                await ((PelrimexClient)Azure.Client).RequestAddUpdatePostalZones(PostcodesToZones);
+                                await Azure.Client.RequestAddUpdatePostalZones(PostcodesToZones);
                             }
                         )
                     );
@@ -1193,7 +1192,7 @@ namespace ViewModels.ZoneWizard
                     Task.Run(
                         async () =>
                         {
-                            await ((PelrimexClient)Azure.Client).RequestLANVARIA_DeletePostcodes(toDelete);
+                            await Azure.Client.RequestLANVARIA_DeletePostcodes(toDelete);
                         }
                     )
                 );
@@ -1206,7 +1205,7 @@ namespace ViewModels.ZoneWizard
                         {
                             // The generic delete is keyed by route name plus postal code, while
                             // the Lanvaria delete is keyed by postal code alone.
-                            await ((PelrimexClient)Azure.Client).RequestDeletePostalZones(SelectedRoute.Name, SelectedRoute.PostalCode);
+                            await Azure.Client.RequestDeletePostalZones(SelectedRoute.Name, SelectedRoute.PostalCode);
                         }
                     )
                 );
@@ -1250,8 +1249,8 @@ namespace ViewModels.ZoneWizard
         // Used for Bulk editing
         public ObservableCollection<string> AllPcodes { get; set; } = new();
 
-        public string PcodeToModify { get; set; } = string.Empty;
-        public string PcodeNewValue { get; set; } = string.Empty;
+        public string PcodeToModify { get => Get(() => PcodeToModify, string.Empty); set => Set(() => PcodeToModify, value); }
+        public string PcodeNewValue { get => Get(() => PcodeNewValue, string.Empty); set => Set(() => PcodeNewValue, value); }
 
 
 

@@ -1,6 +1,6 @@
 // Stand-in for the Xceed WPF toolkit (Xceed.Wpf.Toolkit), written from its callers in this project: the
-// common part of its up-down inputs (a nullable Value kept within Minimum and Maximum, stepped by buttons and
-// the arrow keys, shown as text and raising ValueChanged).
+// common part of its up-down inputs (a nullable Value kept at or above Minimum, stepped by buttons and the
+// arrow keys, shown as text and raising ValueChanged).
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
@@ -10,7 +10,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
 {
     /// <summary>
     /// Value follows the typed text while it parses (an empty box is null); leaving the box shows the kept
-    /// value again, so out-of-range or unreadable text is replaced by the clamped value.
+    /// value again, so text below Minimum or unreadable text is replaced by the kept value.
     /// </summary>
     public abstract class UpDownBase<T> : InputBase where T : struct, IComparable<T>
     {
@@ -21,10 +21,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
             nameof(Minimum), typeof(T?), typeof(UpDownBase<T>),
-            new PropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
-
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            nameof(Maximum), typeof(T?), typeof(UpDownBase<T>),
             new PropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
 
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
@@ -58,12 +54,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
             set => SetValue(MinimumProperty, value);
         }
 
-        public T? Maximum
-        {
-            get => (T?)GetValue(MaximumProperty);
-            set => SetValue(MaximumProperty, value);
-        }
-
         public event RoutedPropertyChangedEventHandler<object> ValueChanged
         {
             add => AddHandler(ValueChangedEvent, value);
@@ -89,8 +79,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
                 return baseValue;
             if (box.Minimum is T min && value.CompareTo(min) < 0)
                 return min;
-            if (box.Maximum is T max && value.CompareTo(max) > 0)
-                return max;
             return value;
         }
 

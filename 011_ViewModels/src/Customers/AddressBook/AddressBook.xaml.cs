@@ -129,7 +129,7 @@ namespace ViewModels.Customers.AddressBook
                         Utils.Windows.Logging.WriteLogLine("Reloading addresses in extant Uplift Shipments tab");
                         ((TripEntryModel)te.DataContext).WhenAccountChanges();
                         break;
-                    case SearchTrips st:
+                    case ViewModels.Trips.SearchTrips.SearchTrips st:
                         Utils.Windows.Logging.WriteLogLine("Reloading addresses in extant Search Shipments tab");
                         // The handler is called directly with null sender and null args, so it
                         // must not use either one.

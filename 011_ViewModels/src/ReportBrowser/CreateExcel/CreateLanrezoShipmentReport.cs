@@ -580,7 +580,7 @@ namespace ViewModels.ReportBrowser.CreateExcel
                 case "NEW": result = STATUS.NEW; break;
                 case "ACTIVE": result = STATUS.ACTIVE; break;
                 case "DISPATCHED": result = STATUS.DISPATCHED; break;
-                case "PICKED_UP": result = STATUS.PICKED_UP; break;
+                case "PICKED UP": result = STATUS.PICKED_UP; break;
                 case "DELIVERED": result = STATUS.DELIVERED; break;
                 case "VERIFIED": result = STATUS.VERIFIED; break;
                 case "POSTED": result = STATUS.POSTED; break;
@@ -607,7 +607,7 @@ namespace ViewModels.ReportBrowser.CreateExcel
         /// first two parts are used, so "A-B-C" gives ("A", "B"). With neither separator, both
         /// parts are empty strings. A null zone throws.
         /// </summary>
-        private (string, string) ExtractOperationRegion(string zone)
+        internal static (string, string) ExtractOperationRegion(string zone)
         {
             string Op = string.Empty;
             string Re = string.Empty;

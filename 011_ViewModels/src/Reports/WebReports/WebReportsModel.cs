@@ -10,13 +10,12 @@ namespace ViewModels.Reports.WebReports
     using System.Windows.Input;
     using AzureRemoteService;
     using CommandViewModel;
-    using Globals.DataContext;
+    using static ViewModels.Globals.DataContext;
     using Ids;
     using Protocol.Data;
     using Utils.Windows;
     using Utils;
     using ViewModels.ReportBrowser;
-    using ViewModelsBase;
     using XamlViewModel.Wpf;
     public class WebReportsModel : ViewModelBase
     {
@@ -86,28 +85,27 @@ namespace ViewModels.Reports.WebReports
         #endregion
         #region Status
         public IList StartStatus { get => Get(() => StartStatus, GetPublicStatusStrings()); set => Set(() => StartStatus, value); }
-        public STATUS SelectedStartStatus { get => Get(() => SelectedStartStatus, STATUS.NONE); set => Set(() => SelectedStartStatus, value); }
+        public STATUS SelectedStartStatus { get => Get(() => SelectedStartStatus, STATUS.UNSET); set => Set(() => SelectedStartStatus, value); }
         public IList EndStatus { get => Get(() => EndStatus, GetPublicStatusStrings()); set => Set(() => EndStatus, value); }
-        public STATUS SelectedEndStatus { get => Get(() => SelectedEndStatus, STATUS.NONE); set => Set(() => SelectedEndStatus, value); }
+        public STATUS SelectedEndStatus { get => Get(() => SelectedEndStatus, STATUS.UNSET); set => Set(() => SelectedEndStatus, value); }
         /// <summary>
-        /// This builds the status names shown in both status pickers, from NONE through CANCELLED.
+        /// This builds the status names shown in both status pickers, from UNSET through DELETED.
         /// </summary>
         static IList GetPublicStatusStrings()
         {
             var List = new List<string>()
             {
-                STATUS.NONE.AsString(),
-                STATUS.OPEN.AsString(),
-                STATUS.SUBMITTED.AsString(),
-                STATUS.CONFIRMED.AsString(),
-                STATUS.ASSIGNING.AsString(),
-                STATUS.ALLOCATED.AsString(),
-                STATUS.ACCEPTED.AsString(),
-                STATUS.ENROUTE.AsString(),
-                STATUS.ARRIVED.AsString(),
-                STATUS.ONBOARD.AsString(),
-                STATUS.COMPLETED.AsString(),
-                STATUS.CANCELLED.AsString()
+                STATUS.UNSET.AsString(),
+                STATUS.NEW.AsString(),
+                STATUS.ACTIVE.AsString(),
+                STATUS.DISPATCHED.AsString(),
+                STATUS.PICKED_UP.AsString(),
+                STATUS.DELIVERED.AsString(),
+                STATUS.VERIFIED.AsString(),
+                STATUS.POSTED.AsString(),
+                STATUS.INVOICED.AsString(),
+                STATUS.PAID.AsString(),
+                STATUS.DELETED.AsString()
             };
             return List;
         }

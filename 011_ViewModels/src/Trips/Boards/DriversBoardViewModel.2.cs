@@ -6,50 +6,23 @@ using System.Threading.Tasks;
 using System.Timers;
 
 using ViewModels.Trips.Boards.Common;
+using ServiceLevel = ViewModels.Trips.Boards.Common.ServiceLevel;
 using ViewModels.BaseViewModels;
 using XamlViewModel.Wpf;
 
-using Pelrimex;
 
 using Protocol.Data;
 
-using ViewModels.Trips.Maintenance;
 using AzureRemoteService;
 using Utils;
 using System.Windows;
-using Globals.DataContext;
-using Trips.Tracking;
-using Protocol.Data.Settings;
-using Protocol.Data.TripUpdateStatuses;
-using Protocol.Data.TripTrackings;
 using ViewModels.Trips;
 using Utils.Windows;
-using static Protocol.Data.Settings.ClientSettings;
 using static Protocol.Data.Trip;
-using static Protocol.Data.Values.Dispatch;
-using static Protocol.Data.Positions;
-using static Protocol.Data.Values.TripManagement;
-using static Protocol.Data.Values.Device;
-using static Protocol.Data.Values;
 using static Protocol.Data.TripUpdate;
 using static Protocol.Data.Staff;
 using System.Windows.Input;
-using Telematics.Common;
-using Telematics;
-using Pelrimex.KeyboardMappings;
 using System.Windows.Forms;
-using Utils.Application.Processes;
-using Telematics.Navman;
-using Telematics.Navman.Helpers;
-using Telematics.Navman.Protocol;
-using Telematics.Navman.Protocol.MessageProcessing;
-using static Protocol.Data.Settings.ClientSettings.Boards.Displays.Lists;
-using static Protocol.Data.Settings.ClientSettings.Boards.Displays.Lists.Colours;
-using static Protocol.Data.Settings.ClientSettings.Boards.Displays.Lists.Contents;
-using static Protocol.Data.Settings.ClientSettings.Boards.Displays.Fonts;
-using static Protocol.Data.Settings.ClientSettings.Boards.Displays.Sounds;
-using static Protocol.Data.Settings.ClientSettings.Boards.Settings.Filters;
-using EvveRen.BackScreens;
 
 namespace ViewModels.Trips.Boards
 {
@@ -255,7 +228,7 @@ namespace ViewModels.Trips.Boards
                         foreach (var SAR in StaffAndRoles)
                         {
                             // The non-dispatching route entry is never offered as a driver.
-                            if (SAR.StaffId != MainDataContext.NONE_DISPATCHING_ROUTE)
+                            if (SAR.StaffId != Globals.DataContext.MainDataContext.NONE_DISPATCHING_ROUTE)
                             {
                                 foreach (var R in SAR.Roles)
                                 {
@@ -824,7 +797,7 @@ namespace ViewModels.Trips.Boards
         /// Changes the trip passed in and returns the same instance. Statuses other than those
         /// listed leave the broadcast flags untouched.
         /// </summary>
-        private static Trip UpdateBroadcast(Trip t)
+        internal static Trip UpdateBroadcast(Trip t)
         {
             switch (t.Status1)
             {

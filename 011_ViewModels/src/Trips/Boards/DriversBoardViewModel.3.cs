@@ -2,10 +2,8 @@ using System;
 
 using static System.Net.Mime.MediaTypeNames;
 
-using ViewModel;
 using ViewModels.BaseViewModels;
 using Utils;
-using LanguageSupport;
 
 namespace ViewModels.Trips.Boards
 {

@@ -1,6 +1,4 @@
 using AzureRemoteService;
-using Pelrimex;
-using LanguageSupport;
 using Protocol;
 using Protocol.Data;
 using System;
@@ -11,11 +9,9 @@ using System.Windows;
 using System.Windows.Threading;
 using Utils.Windows;
 using ViewModels.BaseViewModels;
-using ViewModels.Dialogues.Support;
 using ViewModels.GlobalData;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Trips.Editing;
-using ViewModelsBase;
+using ServiceLevel = ViewModels.Trips.Boards.Common.ServiceLevel;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.Trips.Boards {

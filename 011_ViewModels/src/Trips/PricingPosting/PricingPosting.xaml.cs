@@ -12,13 +12,8 @@ using ViewModels.Trips.Boards.Common;
 using EvveRen.Utils;
 using System.Linq;
 using System.Windows.Input;
-using static Azure.DataManager;
-using static Utils.Language.LanguageResources;
-using Utils.Language;
 using ViewModels.Trips.TripEntry;
-using WpfViewModel;
 using EvveRen.TabControl;
-using EvveRen.Rates;
 using Utils.Windows;
 
 namespace ViewModels.Trips.PricingPosting

@@ -9,12 +9,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using ViewModels.Trips.Boards.Common;
 using XamlViewModel;
-using static Globals.DataContext.MainDataContext;
 using ViewModels.Trips.TripEntry;
 using Utils;
 using Utils.Windows;
 using AzureRemoteService;
-using Pelrimex;
 
 namespace ViewModels.Trips.PricingPosting
 {
@@ -506,7 +504,7 @@ namespace ViewModels.Trips.PricingPosting
 
                 var trips = await Azure.Client.RequestSearchTrips(new SearchTrips()
                     { 
-                        UniqueUserId = UserName,
+                        UniqueUserId = Globals.DataContext.MainDataContext.UserName,
                         StartStatus = STATUS.VERIFIED,
                         EndStatus = STATUS.VERIFIED,
                         FromDate = DateTime.Now.AddMonths(-24)
@@ -1062,9 +1060,9 @@ namespace ViewModels.Trips.PricingPosting
         public void SaveRemoteSettings(Settings ss)
         {
             Logging.WriteLogLine("Saving remote settings");
-            string staffId = UserName;
+            string staffId = Globals.DataContext.MainDataContext.UserName;
             string PROGRAM_NAME = "PricingPosting";
-            string Name = GLOBAL_USER_SETTINGS_PRICING;
+            string Name = Globals.DataContext.MainDataContext.GLOBAL_USER_SETTINGS_PRICING;
             // The whole Settings object, columns and orders, is stored as JSON in one staff note
             // named by GLOBAL_USER_SETTINGS_PRICING.
             string Body = Newtonsoft.Json.JsonConvert.SerializeObject(ss);
@@ -1090,7 +1088,7 @@ namespace ViewModels.Trips.PricingPosting
         public bool GetRemoteSettings()
         {
             bool found = false;
-            string staffId = UserName;
+            string staffId = Globals.DataContext.MainDataContext.UserName;
             Logging.WriteLogLine("Loading remote settings for " + staffId);
 
             // This blocks the caller until the staff notes have been fetched and parsed.
@@ -1100,7 +1098,7 @@ namespace ViewModels.Trips.PricingPosting
                 if (staffNotes?.Count > 0)
                 {
                     var note = (from n in staffNotes
-                                where (n.NoteId == GLOBAL_USER_SETTINGS_PRICING)
+                                where (n.NoteId == Globals.DataContext.MainDataContext.GLOBAL_USER_SETTINGS_PRICING)
                                 select n).FirstOrDefault();
                     if (note != null)
                     {

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using CommandViewModel;
 using Protocol.Data;
 using Utils;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 using static Protocol.Data.Schedule;
 using static Protocol.Data.STATUS;

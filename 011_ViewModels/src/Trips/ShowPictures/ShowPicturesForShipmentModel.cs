@@ -1,4 +1,3 @@
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.Trips.ShowPictures

@@ -1,7 +1,5 @@
 using CommandViewModel;
-using Pelrimex.Globals;
 using Protocol.Data;
-using Protocol.Providers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

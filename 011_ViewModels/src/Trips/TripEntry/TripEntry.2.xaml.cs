@@ -11,17 +11,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Utils;
-using Protocol.Connectors;
 using Protocol.Data;
-using ModelsTablet.LanguageSupport;
 using EvveRen;
-using EvveRen.Dialogs;
-using Logger = Protocol.Data.Logger;
 using ViewModels.Trips.Boards.Common;
 using System.Windows.Threading;
-using ViewModels.Productivity;
-using ViewModels.Trips.Scanning;
-using ViewModels.Home;
 using Xceed.Wpf.Toolkit;
 using Image = System.Windows.Controls.Image;
 

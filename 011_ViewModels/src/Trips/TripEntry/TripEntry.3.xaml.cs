@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using XamlViewModel.Wpf;
-using ViewModels.Trips.LoadCalculator;
 using Protocol.Data;
 using Utils.Windows;
 using Utils;

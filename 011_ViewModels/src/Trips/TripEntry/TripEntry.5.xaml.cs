@@ -1,14 +1,11 @@
 using EvveRen;
 using SyviDex;
-using LanguageSupport;
 using Protocol.Data;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using Utils;
-using ViewModels.Search.AddressSearch;
-using ViewModels.Search.AddressSearch.Filters;
 
 namespace ViewModels.Trips.TripEntry
 {

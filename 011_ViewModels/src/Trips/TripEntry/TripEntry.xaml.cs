@@ -20,56 +20,23 @@ using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
 using Pen = System.Windows.Media.Pen;
 
-using Models.Trips;
-using Models.Trips.QuickTrip.V2;
-using Models.Trips.Process;
-using Models.Trips.TripSupportModels;
 
 using Protocol.Data;
 using Utils;
 using Logging = Utils.Windows.Logging;
-using Customer = Protocol.Data.Customer;
 
 using Protocols = Protocol;
-using Models.Trips.TripLocation;
-using Models.Trips.Datasets;
-using Evsania.Data.DataSets;
-using Trip.Format;
 using System.Windows.Input;
-using Models.Packages;
-using ViewModels.Rating;
-using Direct = Protocol.Data.Direct;
-using Models.Reports;
 using Microsoft.Maps.MapControl.WPF;
-using Models.Datasets;
-using ViewModels.Packages;
 using static ViewModels.Trips.TripEntry.TripEntryModel;
-using ViewModels.Trips.TripEntry.ConsolidatedBilling;
-using Models.Billing;
 using ViewModels.Reports;
-using ViewModels.Controls.Map;
-using CountlyCrashReporter;
-using LanguageSupport;
 using System.ComponentModel;
 using System.Security.Cryptography;
-using ViewModels.Companies;
-using Models.TransIT.Service;
-using ViewModels.Communications;
-using Models.Trips.Batch;
 using System.Data;
 using System.Windows.Threading;
-using ViewModels.Completions;
-using ViewModels.Packages.Models;
-using Models.CompaniesCustomers;
-using Models.BarCode;
 using Mutex = System.Threading.Mutex;
 using Keys = System.Windows.Forms.Keys;
 using DataColumn = System.Data.DataColumn;
-using Models.Sales;
-using Models.Triggers;
-using Models.FuelSurcharge;
-using Models.Documents;
-using Models.General;
 
 public partial class TripEntry : Page, IDisposable, IComponentConnector
 {

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Protocol;
 using Protocol.Data;
 using Protocol.Data._Customers.Lanvaria;
-using SignatureCaptureWindows;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,54 +19,22 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ViewModels.Controls;
-using ViewModels.References;
 using ViewModels.Trips.Boards;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Trips.Invoicing;
-using ViewModels.Trips.TripList.Common;
-using ViewModels.Trips.TripSearch;
-using ViewModels.Trips.TripSearch.Adjunct;
-using ViewModels.Trips.TripSearch.Common;
-using ViewModels.Trips.TripSearch.Views;
-using Security;
 using XamlViewModel.Wpf;
+using Utils;
 
 using Image = System.Windows.Controls.Image;
 using ComboBox = System.Windows.Controls.ComboBox;
 using MessageBox = System.Windows.MessageBox;
-using ai = Utils.Aggregate;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using px = System.Drawing.Rectangle;
 using DataFormats = System.Windows.DataFormats;
 using static Protocol.Data.Constants;
 
 namespace ViewModels.Trips.TripEntry {
-    using Booking;
-    using Common;
-    using Controls;
     using SyviDex;
     using ProtocolData = Protocol.Data;
-    using References;
-    using References.Driver.Common;
-    using Security.GroupsAndPermissions.Common;
-    using Signatures.Common;
-    using Signatures.Printing;
-    using Signatures.Reports.Common;
-    using Signatures.Reports.Views;
-    using Signatures.Reports.Views.Popups;
-    using Signatures.Views;
-    using StatusBar.Common;
-    using TripSearch.Common;
-    using TripSearch.DataColumnOptions.Common;
-    using TripSearch.DataColumnOptions.Commands;
-    using TripSearch.Popups;
-    using static Date;
-    using static ids;
-    using static idsCHelpers;
-    using DispatchOption = ProtocolData._Region.DispatchOption;
-    using TS = TripSearch;
-    using ViewModels.Trips.Dispatch.Booking;
 
 
     public partial class TripEntryModel : ViewModelBase {

@@ -18,13 +18,10 @@ using Protocol.Data._Customers.Lanvaria;
 
 using Utils.Windows;
 
-using ViewModels.Listings.RateChargesSelection;
 
-using ViewModelsBase;
 
 using XamlViewModel.Wpf;
 
-using PostCode = Protocol.Data.PostalCode;
 
 namespace ViewModels.Trips.TripEntry
 {

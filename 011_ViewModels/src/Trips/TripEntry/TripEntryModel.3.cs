@@ -2,7 +2,6 @@
 
 using AzureRemoteService;
 using Ids;
-using MainDataContext = Globals.DataContext.MainDataContext;
 using Protocol.Data;
 using System;
 using System.Collections;
@@ -16,7 +15,6 @@ using ViewModels.GlobalData;
 using ViewModels.Trips.Boards.Common;
 using Xceed.Wpf.Toolkit;
 using XamlViewModel.Wpf;
-using ViewModelsBase;
 
 using static Utils.Windows.Logging;
 using System.Runtime.InteropServices.ComTypes;
@@ -151,7 +149,7 @@ namespace ViewModels.Trips.TripEntry
 						// Driver ids are ordered case-insensitively, and the non-dispatching route
 						// is removed so it cannot be chosen as a driver.
 						Drivers = Drvs.OrderBy(D => D.StaffId.ToLower()).Select(D => D.StaffId).ToList<string>();
-						if (Drivers.Contains(MainDataContext.NONE_DISPATCHING_ROUTE)) Drivers.Remove(MainDataContext.NONE_DISPATCHING_ROUTE);
+						if (Drivers.Contains(Globals.DataContext.MainDataContext.NONE_DISPATCHING_ROUTE)) Drivers.Remove(Globals.DataContext.MainDataContext.NONE_DISPATCHING_ROUTE);
 					}
 				}
 				catch (Exception E)

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using AzureRemoteService;
 using Ids;
-using LanguageSupport;
 using Newtonsoft.Json;
 using Protocol.Data;
 using Utils;
 using Utils.Windows;
 using ViewModels.Customers;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Trips.TripEntry.GeoCode;
-using ViewModels.ViewModels.Trips.TripEntry.ImportedTrips;
-using ViewModels.VisualHelpers.AutoSuggest;
 using Xceed.Wpf.Toolkit;
 using XamlViewModel.Wpf;
 

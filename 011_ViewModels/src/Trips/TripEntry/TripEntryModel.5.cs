@@ -1,12 +1,8 @@
 using JetBrains.Annotations;
-using Ids.Data.App;
 using Protocol.Data;
-using Ids.Data;
-using ProtocolData;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Entity;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters;
@@ -14,38 +10,14 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using System.Windows;
 using XamlViewModel.Wpf;
-using CommandViewModel.Wpf;
 using Xceed.Wpf.Toolkit;
 using AzureRemoteService;
 using Utils.Windows;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Trips.Boards.RequestTrips;
-using ViewModels.Trips.Boards.TripBoard;
-using ViewModels.MyRoutes.Planner;
-using ViewModels.Trips.Boards.RouteBoard;
-using ViewModels.Reporting;
-using ViewModels.Trips.AvailableBoard;
-using ViewModels.Customers.Common;
-using ViewModels.ZoneEditors;
 using Utils;
 using System.Windows.Controls;
-using Utils.Wpf;
-using ViewModels.CustomHyperlink;
-using WebSocketAzureClient;
-using ViewModels.LoggedOnDetails;
-using ViewModels.Customers.CallerMaintenance;
 using Microsoft.Maps.MapControl.WPF;
-using CompanySummary = ViewModels.Customers.Common.CompanySummary;
-using Ids.Data.Address;
 using ViewModels.Customers;
-using Ids.Data.Notifiers;
-using AzureStorage = Ids.Data.App.AzureStorage;
-using Utils.Converters;
-using LanguageSupport;
-using Ids.Data.Report;
-using Ids.Data.Database;
-using Protocol.Data.Routing;
-using CompressAndDecompress;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 using ServiceLevel = ViewModels.Trips.Boards.Common.ServiceLevel;
 
@@ -398,7 +370,7 @@ namespace ViewModels.Trips.TripEntry
 				}
 
 				// The trip is sent last, after all address book changes.
-				await AzureRemoteService.Azure.Client.RequestAddUpdateTrip(UpdateBroadcast(Trip));
+				await AzureRemoteService.Azure.Client.RequestAddUpdateTrip(Boards.DriversBoardViewModel.UpdateBroadcast(Trip));
 
 				// The saved trip is kept as PreviousTrip. It gets a service level built only from
 				// the trip's service level name.
@@ -638,7 +610,7 @@ namespace ViewModels.Trips.TripEntry
 				if (Pickup != null) await AzureRemoteService.Azure.Client.RequestAddCustomerCompany(Pickup);
 				if (Delivery != null) await AzureRemoteService.Azure.Client.RequestAddCustomerCompany(Delivery);
 
-				await AzureRemoteService.Azure.Client.RequestAddUpdateTrip(UpdateBroadcast(Trip));
+				await AzureRemoteService.Azure.Client.RequestAddUpdateTrip(Boards.DriversBoardViewModel.UpdateBroadcast(Trip));
 
 				// The saved message is always shown in this version.
 				Dispatcher.Invoke(new Action(() =>

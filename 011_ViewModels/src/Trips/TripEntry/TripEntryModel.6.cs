@@ -17,7 +17,6 @@ namespace ViewModels.Trips.TripEntry
     using Utils.Windows;
     using XamlViewModel.Wpf;
     using ViewModels.Trips.Boards.Common;
-    using Utils.Objects;
 
     using AzureRemoteService;
     

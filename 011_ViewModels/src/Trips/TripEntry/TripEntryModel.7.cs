@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using ViewModels.GlobalData;
 using ViewModels.RateWizard;
 using ViewModels.Trips.Boards.Common;
-using Utils.Extensions;
 using Utils.Windows;
 
 namespace ViewModels.Trips.TripEntry

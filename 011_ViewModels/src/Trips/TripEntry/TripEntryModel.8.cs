@@ -14,7 +14,6 @@ using ViewModels.GlobalData;
 using ViewModels.Trips.Boards.Common;
 using XamlViewModel.Wpf;
 
-using ViewModelsBase;
 using Protocol.Data._Customers.Lanvaria;
 using static Protocol.Data.TripUpdate;
 using AzureRemoteService;

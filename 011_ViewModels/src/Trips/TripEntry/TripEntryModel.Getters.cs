@@ -1,10 +1,8 @@
 #region Using Directives
 
 using AzureRemoteService;
-using Pelrimex;
 using Newtonsoft.Json;
 using Protocol.Data;
-using ProtocolTools.TripEntryProtocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,8 +12,6 @@ using Utils;
 using Utils.Windows;
 using ViewModels.Trips.Boards.Common;
 using XamlViewModel.Wpf;
-using static Pelrimex.PelrimexClient;
-using Constants = Utils.Constants;
 
 #endregion Using Directives
 

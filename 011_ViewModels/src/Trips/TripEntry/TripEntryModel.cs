@@ -11,17 +11,13 @@ using System.Windows.Controls;
 using ViewModels.Customers;
 using System.Windows.Threading;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Support;
 using ViewModels.GlobalData;
 using Utils;
 using Utils.Windows;
 using Protocol;
 using Protocol.Data;
 using AzureRemoteService;
-using Pelrimex;
 using EvveRen.TabControl;
-using ViewModelsBase;
-using ViewModels.Administration;
 using XamlViewModel.Wpf;
 
 namespace ViewModels.Trips.TripEntry

@@ -6,7 +6,6 @@ using Protocol.Data;
 using Utils;
 using ViewModels.Trips.Boards;
 using ViewModels.Trips.Boards.Common;
-using ViewModelsBase;
 using XamlViewModel.Wpf;
 using static Utils.Strings;
 
