@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 
 namespace Protocol.Data
@@ -22,5 +23,14 @@ namespace Protocol.Data
 
     public class GpsDriverDateRange
     {
+        [JsonIgnore]
+        public string Driver { get => D; set => D = value; }
+        public string D { get; set; } = "";
+        [JsonIgnore]
+        public DateTimeOffset FromDate { get => F; set => F = value; }
+        public DateTimeOffset F { get; set; } = DateTimeOffset.MinValue;
+        [JsonIgnore]
+        public DateTimeOffset ToDate { get => T; set => T = value; }
+        public DateTimeOffset T { get; set; } = DateTimeOffset.MinValue;
     }
 }

@@ -22,6 +22,12 @@ namespace Protocol.Data
         [JsonIgnore]
         public string EmailAddress { get => E; set => E = value; }
         public string E { get; set; } = "";
+        [JsonIgnore]
+        public string AccountId { get => A; set => A = value; }
+        public string A { get; set; } = "";
+        [JsonIgnore]
+        public List<string> TripIds { get => Ti; set => Ti = value; }
+        public List<string> Ti { get; set; } = new List<string>();
     }
 
     public class Invoices : List<Invoice>
@@ -30,6 +36,18 @@ namespace Protocol.Data
 
     public class GetInvoices
     {
+        [JsonIgnore]
+        public long InvoiceNumber { get => I; set => I = value; }
+        public long I { get; set; }
+        [JsonIgnore]
+        public string AccountId { get => A; set => A = value; }
+        public string A { get; set; } = "";
+        [JsonIgnore]
+        public DateTimeOffset FromDate { get => F; set => F = value; }
+        public DateTimeOffset F { get; set; } = DateTimeOffset.MinValue;
+        [JsonIgnore]
+        public DateTimeOffset ToDate { get => T; set => T = value; }
+        public DateTimeOffset T { get; set; } = DateTimeOffset.MaxValue;
     }
 
     public class InvoiceAndTripsList

@@ -32,8 +32,8 @@ namespace Protocol.Data
         public TRIGGER_TYPE TriggerType { get => Tt; set => Tt = value; }
         public TRIGGER_TYPE Tt { get; set; } = TRIGGER_TYPE.NotSelected;
         [JsonIgnore]
-        public DateTime Date { get => D; set => D = value; }
-        public DateTime D { get; set; }
+        public DateTimeOffset Date { get => D; set => D = value; }
+        public DateTimeOffset D { get; set; }
         [JsonIgnore]
         public byte Hour { get => H; set => H = value; }
         public byte H { get; set; }

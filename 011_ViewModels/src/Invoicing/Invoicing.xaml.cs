@@ -16,18 +16,11 @@ using System.Windows.Input;
 using Utils;
 using Utils.Windows;
 
-using ViewModels.BreadCrumbs;
 using ViewModels.Reports;
 using ViewModels.Reports.WebReports;
 using ViewModels.Reports.WebReports.Component;
-using ViewModels.TripEntry;
 using ViewModels.Trips.Boards;
 using ViewModels.Trips.Boards.Common;
-using ViewModels.Trips.Entry.Carriers;
-using ViewModels.Trips.QuoteRequests;
-using ViewModels.Trips.Quotes;
-using ViewModels.Trips.Entry.Orders;
-using ViewModels.Search;
 
 namespace ViewModels.Invoicing
 {

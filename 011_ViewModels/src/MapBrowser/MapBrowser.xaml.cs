@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using AzureRemoteService;
 using Microsoft.Win32;
-using ViewModels.FormWrappers;
 using MapHelper = Utils.MapHelper;
 using ViewModels.Trips.Boards.Common;
 using Utils;
@@ -20,7 +19,6 @@ using static Utils.Strings;
 using static Utils.Widgets;
 using static Utils.Windows.Logging;
 using MenuItem = System.Windows.Controls.MenuItem;
-using ProtocolData.Constants;
 using Protocol.Data;
 using System.Timers;
 using System.Diagnostics;
@@ -358,7 +356,7 @@ namespace ViewModels.MapBrowser
 			MapBrowserModel? M = Model;
 			if(M != null)
 			{
-				if (IsNotNullOrWhiteSpace(displayName))
+				if (displayName.IsNotNullOrWhiteSpace())
 				{
                     foreach (StackPanel s in this.FindVisualChildren<StackPanel>(lbDrivers))
                     {
@@ -443,7 +441,7 @@ namespace ViewModels.MapBrowser
                 // "North" and "north" clash. A null or blank new name finds no match and goes on
                 // to save.
                 string? driversGroupName = M.DriversGroupsNames.Where(N => string.Equals(N, newDriversGroupName, StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-                if(IsNullOrWhiteSpace(driversGroupName))
+                if(driversGroupName.IsNullOrWhiteSpace())
                 {
                     // Not an already existing Driver Group name - so save the selected drivers using the new name
                     WriteLogLine("DEBUG Save selected drivers to group " + newDriversGroupName);
@@ -472,7 +470,7 @@ namespace ViewModels.MapBrowser
             {
                 // Updating needs a group picked in the combo box. Unlike saving, it does not use
                 // the new-name text box.
-                if (IsNotNullOrWhiteSpace(M.SelectedDriverGroup))
+                if (M.SelectedDriverGroup.IsNotNullOrWhiteSpace())
                 {
                     WriteLogLine("DEBUG Updating group " + M.SelectedDriverGroup);
                     M.Execute_UpdateSelectedGroup();

@@ -143,7 +143,7 @@ namespace ViewModels.RateWizard
 		{
 			Model.CurrentlyEditedServiceLevel = sl;
 			LbServiceLevelPackageTypes.SelectedItems.Clear();
-			foreach (string Pt in Model.ServiceLevelPackageTypes.Where(P => sl.PackageTypes.Contains(P)))
+			foreach (string Pt in Model.ServiceLevelPackageTypes.Where(P => sl.PackageTypes?.Contains(P) == true))
 				LbServiceLevelPackageTypes.SelectedItems.Add(Pt);
 			PanelServiceLevel.IsEnabled = true;
 		}
@@ -300,7 +300,8 @@ namespace ViewModels.RateWizard
 		}
 
 		/// <summary>
-		/// Draws a from-zone (rows) by to-zone (columns) matrix of the current rates. A rate matrix
+		/// Draws a from-zone (rows) by to-zone (columns) matrix of the current rates (none until a
+		/// package type and a service level are selected). A rate matrix
 		/// edits the values of cells without a formula; a lane matrix edits the lane number of cells
 		/// with a formula; a matrix that is not editable shows the price for the test pieces and
 		/// weight.
@@ -310,6 +311,8 @@ namespace ViewModels.RateWizard
 			grid.Children.Clear();
 			grid.RowDefinitions.Clear();
 			grid.ColumnDefinitions.Clear();
+			if (Model.SelectedPackageTypeForMatrix.IsNullOrWhiteSpace() || Model.SelectedServiceLevelForMatrix.IsNullOrWhiteSpace())
+				return;
 
 			List<string> Names = Model.Zones.Select(Z => Z.Name).ToList();
 			for (int I = 0; I <= Names.Count; I++)

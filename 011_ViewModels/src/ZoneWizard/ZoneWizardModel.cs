@@ -1144,9 +1144,8 @@ namespace ViewModels.ZoneWizard
                         () =>
                         {
                             // Replacing the collection object rather than clearing it means
-                            // GetRoutes and the filter then work on the new instance. Any binding
-                            // that holds the old instance keeps showing stale rows unless the
-                            // property raises a change.
+                            // GetRoutes and the filter then work on the new instance; the
+                            // property's change notice moves the bound list to it.
                             DisplayRoutes = new ObservableCollection<DisplayRoute>();
                         }
                     );

@@ -165,12 +165,12 @@ namespace ViewModels.Customers.AddressBook
 
                      // Column 8 holds the account code only when the file names accounts.
                      // Otherwise every row goes to the selected account, or to the global book
-                     // when the selected name has no code.
+                     // when the selected name has no code; a global import keeps the global book.
                      if ( IsAccountSpecifiedInFile == true )
                      {
                         SelectedAccountId = Line[8].AsString.Trim();
                      }
-                     else
+                     else if ( IsGlobalSelected == false )
                      {
                         SelectedAccountId = ( DisplayNameToCodeDictionary.ContainsKey(SelectedAccountName) ) ?
                            DisplayNameToCodeDictionary[SelectedAccountName]

@@ -194,6 +194,15 @@ namespace ViewModels.ReportBrowser.CreateExcel
         }
 
         /// <summary>
+        /// The shipments the report covers, found as Run finds them (the on-screen report uses it).
+        /// </summary>
+        internal TripList FindTrips(ReportSettings rs)
+        {
+            ReportSettings = rs;
+            return SearchTrips();
+        }
+
+        /// <summary>
         /// Fetches the trips and keeps those that have a pickup zone, belong to a selected address
         /// group and have a selected operation. The SearchTrips object built here is not passed on,
         /// because GetTripsInDateChunks builds its own from the same settings.

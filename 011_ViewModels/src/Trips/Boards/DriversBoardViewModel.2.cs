@@ -59,13 +59,13 @@ namespace ViewModels.Trips.Boards
                     T.Program = PROGRAM;
                 }
 
-                // COLLECTED and UNRECEIVED get their own broadcast scope; every other status is
-                // sent with NOT_SET.
+                // PICKED_UP and DISPATCHED get their own broadcast scope; every other status is
+                // sent with NONE.
                 var Broadcast = status switch
                 {
-                    Protocol.Data.STATUS.COLLECTED => Protocol.Data.TripUpdateStatus.BROADCAST.SHOW_ON_DRIVER_BOARD_ONLY,
-                    Protocol.Data.STATUS.UNRECEIVED => Protocol.Data.TripUpdateStatus.BROADCAST.DO_NOT_SHOW_ON_DISPATCH_BOARD,
-                    _ => Protocol.Data.TripUpdateStatus.BROADCAST.NOT_SET
+                    Protocol.Data.STATUS.PICKED_UP => Protocol.Data.TripUpdateStatus.BROADCAST.DRIVERS_BOARD,
+                    Protocol.Data.STATUS.DISPATCHED => Protocol.Data.TripUpdateStatus.BROADCAST.ALL & ~Protocol.Data.TripUpdateStatus.BROADCAST.DISPATCH_BOARD,
+                    _ => Protocol.Data.TripUpdateStatus.BROADCAST.NONE
                 };
 
                 // Groups trip pelrimex by an anonymous key. Trips end up in the same update only
@@ -77,12 +77,12 @@ namespace ViewModels.Trips.Boards
                 foreach (var Update in Updates)
                 {
                     var K = Update.Key;
-                    // The device flags start from NOT_SPECIFIED and are OR-ed together, so a trip
-                    // that was both received and read sends ACKNOWLEDGED | READ.
-                    var Device = Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.NOT_SPECIFIED;
+                    // The device flags start from UNSET and are OR-ed together, so a trip that was
+                    // both received and read sends RECEIVED_BY_DEVICE | READ_BY_DRIVER.
+                    var Device = Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.UNSET;
 
-                    if (K.ReceivedByDevice) Device |= Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.ACKNOWLEDGED;
-                    if (K.ReadByDriver) Device |= Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.READ;
+                    if (K.ReceivedByDevice) Device |= Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.RECEIVED_BY_DEVICE;
+                    if (K.ReadByDriver) Device |= Protocol.Data.TripUpdateStatusBase.DEVICE_STATUS.READ_BY_DRIVER;
 
                     // Each update is awaited before the next one starts, so the updates go out one
                     // at a time in dictionary order.
@@ -801,10 +801,10 @@ namespace ViewModels.Trips.Boards
         {
             switch (t.Status1)
             {
-                case Protocol.Data.STATUS.UNRECEIVED: t.BroadcastToDispatchBoard = true; break;
+                case Protocol.Data.STATUS.DISPATCHED: t.BroadcastToDispatchBoard = true; break;
 
-                case Protocol.Data.STATUS.RECEIVED:
-                case Protocol.Data.STATUS.COMPLETED:
+                case Protocol.Data.STATUS.NEW:
+                case Protocol.Data.STATUS.DELIVERED:
                     t.BroadcastToDispatchBoard = true;
                     t.BroadcastToDriverBoard = true;
                     t.BroadcastToDriver = true;

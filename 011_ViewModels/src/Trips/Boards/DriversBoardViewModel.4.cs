@@ -436,13 +436,13 @@ namespace ViewModels.Trips.Boards
         {
             Dispatcher.Invoke(delegate
             {
-                // A status update for a trip that is picked up, delivered or canceled takes it off
+                // A status update for a trip that is picked up, delivered or deleted takes it off
                 // the board; other statuses leave the board unchanged.
                 switch (status)
                 {
                     case STATUS.PICKED_UP:
                     case STATUS.DELIVERED:
-                    case STATUS.CANCELED:
+                    case STATUS.DELETED:
                         lock (UpdateLock)
                         {
                             RemoveTrip(tripId);
@@ -452,7 +452,7 @@ namespace ViewModels.Trips.Boards
             });
         }
 
-        public ObservableCollection<DriversBoardViewModel.DriversBoardFilter> SaveDriversFilters(List<DriversBoardViewModel.DriversBoardFilter> filters)
+        public ObservableCollection<DisplayTrip> SaveDriversFilters(List<DriversBoardViewModel.DriversBoardFilter> filters)
         {
             var tripsOnBoard = new ObservableCollection<DisplayTrip>();
             // A null or empty filter list saves nothing and returns an empty collection, leaving

@@ -140,6 +140,17 @@ namespace ViewModels.Trips.Boards
         public Visibility WeightVisibility { get => Get(() => WeightVisibility, Visibility.Visible); set => Set(() => WeightVisibility, value); }
         #endregion
 
+        /// <summary>
+        /// The state ReassignTripDriver works on: the status update to send, the trip and its new
+        /// driver.
+        /// </summary>
+        private sealed partial class tj
+        {
+            internal Func<string, STATUS, Task> fva;
+            internal DisplayTrip trip;
+            internal string newDriver;
+        }
+
         #region Settings
         /// <summary>
         /// One saved filter: trips whose field (by column) meets the condition for the value.

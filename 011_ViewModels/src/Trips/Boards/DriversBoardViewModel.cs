@@ -183,9 +183,9 @@ namespace ViewModels.Trips.Boards {
         if(!IsInDesignMode) {
           //	Getting service levels.
           ServiceLevelListDetailed ServiceLevelList = await Azure.Client.RequestGetServiceLevelsDetailed();
-          // Only accepted, in-progress and pending trips are loaded; other statuses never reach
+          // Only dispatched, picked-up and delivered trips are loaded; other statuses never reach
           // the board.
-          TripList Temp = await Azure.Client.RequestGetTripsByStatus(new StatusRequest { STATUS.ACCEPTED, STATUS.INPROGRESS, STATUS.PENDING });
+          TripList Temp = await Azure.Client.RequestGetTripsByStatus(new StatusRequest { STATUS.DISPATCHED, STATUS.PICKED_UP, STATUS.DELIVERED });
           GetPreferences(); Drivers = GetDrivers();
 
           // Service levels are keyed by NewName; a repeated name makes Add throw, which lands in

@@ -502,7 +502,7 @@ namespace ViewModels.Trips.PricingPosting
             {
                 ObservableCollection<DisplayTrip> result = new ObservableCollection<DisplayTrip>();
 
-                var trips = await Azure.Client.RequestSearchTrips(new SearchTrips()
+                var trips = await Azure.Client.RequestSearchTrips(new Protocol.Data.SearchTrips()
                     { 
                         UniqueUserId = Globals.DataContext.MainDataContext.UserName,
                         StartStatus = STATUS.VERIFIED,

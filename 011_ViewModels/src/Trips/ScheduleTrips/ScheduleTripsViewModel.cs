@@ -31,7 +31,7 @@ namespace ViewModels.Trips.ScheduleTrips
         // after both remote calls finish.
         await System.Threading.Tasks.Task.Run(async () =>
         {
-          var Drvs = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetDrivers();
+          var Drvs = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetDrivers();
           // Each entry reads "StaffId - First Last". Trim removes the trailing space when the last
           // name is empty.
           Drivers = new ObservableCollection<string>(from d in Drvs select (d.StaffId + " - " + d.FirstName + " " + d.LastName).Trim());
@@ -56,7 +56,7 @@ namespace ViewModels.Trips.ScheduleTrips
     async System.Threading.Tasks.Task GetSchedules()
     {
       Schedules = new ObservableCollection<DisplaySchedule>(
-        from s in await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetSchedules() select new DisplaySchedule(s,
+        from s in await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetSchedules() select new DisplaySchedule(s,
           () =>
           {
             // Each row calls back on any property change, so the Delete button follows whether at
@@ -182,7 +182,7 @@ namespace ViewModels.Trips.ScheduleTrips
             // Deletes are sent one at a time. The local list is pruned only after all of them have
             // completed.
             foreach (long Id in Selected)
-              await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestDeleteSchedule(Id);
+              await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestDeleteSchedule(Id);
             // The collection is cleared and refilled in place rather than replaced, so bindings to
             // Schedules stay attached to the same instance.
             List<DisplaySchedule> ToAdd = Schs.Where(S => !S.Selected).ToList();
@@ -287,7 +287,7 @@ namespace ViewModels.Trips.ScheduleTrips
         Schedule.Sunday4 = Sunday4;
         Schedule.Sunday5 = Sunday5;
 
-        await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestAddUpdateSchedule(Schedule);
+        await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestAddUpdateSchedule(Schedule);
         // The list is reloaded after saving, so the shown rows come from the service and not from
         // local edits.
         await GetSchedules();
@@ -1084,7 +1084,7 @@ namespace ViewModels.Trips.ScheduleTrips
       string Id = TripId;
       if (Id.IsNotNullOrWhiteSpace())
       {
-        Trip T = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetTrip(new GetTrip() { TripId = Id, Signatures = false });
+        Trip T = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetTrip(new GetTrip() { TripId = Id, Signatures = false });
         // A trip that comes back with a blank TripId counts as not found, the same as a null
         // result.
         Trip = T != null && !(T.TripId.IsNullOrWhiteSpace()) ? T : null;
@@ -1093,12 +1093,12 @@ namespace ViewModels.Trips.ScheduleTrips
 
 
       STATUS Status;
-      // Only trips whose Status1 is NEW, RECEIVED or UPDATED can be scheduled. Anything else gets
+      // Only trips whose Status1 is NEW or ACTIVE can be scheduled. Anything else gets
       // MustBeNewOrActive. An empty message means the trip is valid, and TripInError follows from
       // it.
       string ErrorMessage = 
         Trip == null ? ShipmentNotFound :
-        (Status = Trip.Status1) != NEW && Status != RECEIVED && Status != UPDATED ? MustBeNewOrActive : "";
+        (Status = Trip.Status1) != NEW && Status != ACTIVE ? MustBeNewOrActive : "";
       TripErrorMessage = ErrorMessage;
       TripInError = ErrorMessage.IsNotNullOrWhiteSpace();
     }

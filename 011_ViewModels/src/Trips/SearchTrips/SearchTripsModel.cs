@@ -169,7 +169,7 @@ namespace ViewModels.Trips.SearchTrips
             foreach (var T in trips)
             {
                 T.Program = PROGRAM;
-                T.BroadcastToDispatchBoard = T.BroadcastToDriversBoard = T.BroadcastToDriver = true;
+                T.BroadcastToDispatchBoard = T.BroadcastToDriverBoard = T.BroadcastToDriver = true;
                 await Azure.Client.RequestAddUpdateTrip(new TripUpdate(T));
                 ReplaceTrip(T);
             }

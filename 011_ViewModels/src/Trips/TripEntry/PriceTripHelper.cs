@@ -872,7 +872,7 @@ namespace ViewModels.Trips.TripEntry
                     // again.
                     if(Company == null || Company.Company.CompanyNumber != model.Account )
                     {
-                        Company = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetPrimaryCompanyByCustomerCode(model.Account);
+                        Company = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetPrimaryCompanyByCustomerCode(model.Account);
                         PackageOverrides = null;
                         PackageRedirects = null;
                     }
@@ -898,7 +898,7 @@ namespace ViewModels.Trips.TripEntry
                 {
                     if(Company == null || Company.Company.CompanyNumber != accountId )
                     {
-                        Company = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetPrimaryCompanyByCustomerCode(accountId);
+                        Company = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetPrimaryCompanyByCustomerCode(accountId);
                         PackageOverrides = null;
                         PackageRedirects = null;
                     }
@@ -922,12 +922,12 @@ namespace ViewModels.Trips.TripEntry
             {
                 Task.Run(async () =>
                 {
-                    RedirectPackageList rpl = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetPackageRedirectsByCompanyId(companyId);
+                    RedirectPackageList rpl = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetPackageRedirectsByCompanyId(companyId);
                     // The static cache fields are overwritten on every call, even when the company
                     // has not changed. The returned lists are fresh copies of their contents.
                     PackageRedirects = rpl;
 
-                    OverridePackageList opl = await ((Pelrimex.PelrimexClient)AzureRemoteService.Azure.Client).RequestGetPackageOverridesByCompanyId(companyId);
+                    OverridePackageList opl = await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestGetPackageOverridesByCompanyId(companyId);
                     PackageOverrides = opl;
 
                     Logging.WriteLogLine("Found " + PackageOverrides?.Count + " overrides and " + PackageRedirects?.Count + " redirects");

@@ -485,21 +485,10 @@ namespace ViewModels.Trips.TripEntry
                 new Dialogues.WeighbillDialog("", Model.CurrentTrip, false, "", false, Model.Customer, Model.CustomerPhone) { Owner = Window.GetWindow(this) }.ShowDialog();
         }
 
-        private async void BtnProduceAudit_Click(object sender, RoutedEventArgs e)
+        private void BtnProduceAudit_Click(object sender, RoutedEventArgs e)
         {
-            var TripId = Model.TripId;
-            if (TripId.IsNullOrWhiteSpace())
-                return;
-            try
-            {
-                var Log = await Azure.Client.RequestGetLog(new LogLookup { Log = LOG.TRIP, Key = TripId, FromDate = DateTimeOffset.Now.AddYears(-2), ToDate = DateTimeOffset.Now });
-                var Lines = (Log ?? new Log()).Select(L => new Reporting.DataSets.AuditLine(L)).ToList();
-                new Dialogues.PrintAuditDialog(Model.CurrentTrip, Lines) { Owner = Window.GetWindow(this) }.ShowDialog();
-            }
-            catch (Exception E)
-            {
-                Logging.WriteLogLine("ERROR producing the audit: " + E);
-            }
+            if (Model.TripId.IsNotNullOrWhiteSpace())
+                Globals.RunProgram(Globals.TRIP_AUDIT_TRAIL, Model.TripId);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using Protocol.Data._Customers.Lanvaria;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
@@ -185,9 +186,9 @@ namespace ViewModels.Trips.TripEntry {
 
                 this.SelectedDriver = this.DtCopy.Driver;
                 this.TripPackages = new ObservableCollection<DisplayPackage>();
-                // Replaces the collection that was just created with the trip's own package
-                // collection, so later Clear and Add calls change DtCopy.Packages itself.
-                this.TripPackages = this.DtCopy.Packages;
+                // Replaces the collection that was just created with the trip's own packages, each
+                // wrapped for display; the rows are copied back into the trip when it is saved.
+                this.TripPackages = new ObservableCollection<DisplayPackage>(this.DtCopy.Packages.Select(P => new DisplayPackage(P)));
                 // A trip with no package rows gets one synthetic package built from the trip-level
                 // pieces, weight and package type, so the grid is never empty.
                 if (this.TripPackages.Count == 0) {

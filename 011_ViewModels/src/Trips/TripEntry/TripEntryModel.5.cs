@@ -76,7 +76,7 @@ namespace ViewModels.Trips.TripEntry
 				Trip.CallTakerId = CallTakerId;
 
 				// Predate dispatch runs before the server copy is fetched, so a trip already past
-				// OFFERED on the server keeps the server's driver and status rather than the
+				// ACTIVE on the server keeps the server's driver and status rather than the
 				// predate driver.
 				Trip = CheckForPredateDispatch(Trip);
 
@@ -92,11 +92,11 @@ namespace ViewModels.Trips.TripEntry
 				// values are saved as they are.
 				if (!CheckDeleted(LatestVersion)) LatestVersion = null;
 
-				// Once a trip is past OFFERED, its progress comes from the server: status, driver,
+				// Once a trip is past ACTIVE, its progress comes from the server: status, driver,
 				// pickup and delivery times, POP, POD and signatures. Only the reference is taken
 				// from the entry. SelectedDriver is changed too, so the screen shows the server's
 				// driver.
-				if (LatestVersion != null && LatestVersion.Status1 > STATUS.OFFERED)
+				if (LatestVersion != null && LatestVersion.Status1 > STATUS.ACTIVE)
 				{
 					Trip.Status1 = LatestVersion.Status1;
 					SelectedDriver = Trip.Driver = LatestVersion.Driver;

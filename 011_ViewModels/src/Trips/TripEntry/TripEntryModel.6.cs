@@ -137,10 +137,10 @@ namespace ViewModels.Trips.TripEntry
             }
             else
             {
-                // With no driver, a new trip or one below READY becomes READY. A loaded trip at
-                // READY or beyond keeps its status.
-                if (CurrentTrip == null || CurrentTrip.Status1 < STATUS.READY)
-                    T.Status1 = STATUS.READY;
+                // With no driver, a new trip or one below ACTIVE becomes ACTIVE. A loaded trip at
+                // ACTIVE or beyond keeps its status.
+                if (CurrentTrip == null || CurrentTrip.Status1 < STATUS.ACTIVE)
+                    T.Status1 = STATUS.ACTIVE;
             }
 
             // Build Packages
@@ -744,9 +744,10 @@ namespace ViewModels.Trips.TripEntry
                     // Charges are replaced with an empty list, so the clone starts with no
                     // charges.
                     TripCharges = new List<TripCharge>();
-                    // The collection is shared by the form and the new trip, so rows added later
-                    // appear on both.
-                    TripPackages = NewTrip.Packages = new System.Collections.ObjectModel.ObservableCollection<DisplayPackage>();
+                    // The form gets a new collection and the new trip an empty package list; the
+                    // rows are copied into the trip when it is saved.
+                    TripPackages = new System.Collections.ObjectModel.ObservableCollection<DisplayPackage>();
+                    NewTrip.Packages = new List<TripPackage>();
                     // One default package with 1 piece and weight 1 is added. It passes the row
                     // checks in BuildTrip, so the clone always has at least one package.
                     TripPackages.Add(new DisplayPackage(new TripPackage() { Pieces = 1, Weight = 1 }));

@@ -66,12 +66,13 @@ namespace ViewModels.Trips.TripEntry
 
 			CurrentTrip.Signatures.Clear();
 			
-			// The screen collection and the trip share one new collection, so later edits to
-			// package rows reach both.
-			TripPackages = CurrentTrip.Packages = new ObservableCollection<DisplayPackage>
+			// The screen gets one new package; the trip's packages are emptied and are built from
+			// the rows when the trip is saved.
+			TripPackages = new ObservableCollection<DisplayPackage>
 			{
 				new DisplayPackage(new TripPackage { Pieces = 1, Weight = 1 })
 			};
+			CurrentTrip.Packages = new List<TripPackage>();
 
 			// Don't just target the combo boxes - doesn't work - that will be set by the defaults code below are on -> OR <- you type them in...
 

@@ -158,7 +158,7 @@ namespace ViewModels.Trips.TripEntry {
               }
 
               if (!Found) {
-                Staff PredatesStaff = new Staff() {
+                Protocol.Data.Staff PredatesStaff = new Protocol.Data.Staff() {
                   StaffId = PredatesDriver,
                   FirstName = "DO NOT DELETE",
                   LastName = "DO NOT DELETE",
@@ -171,7 +171,7 @@ namespace ViewModels.Trips.TripEntry {
                 // update finishes. The work runs inside Task.Run, so its awaits do not need this
                 // thread.
                 Task.WaitAll(Task.Run(async () => {
-                  Roles RolesResponse = await Azure.Client.RequestRoles();
+                  Protocol.Data.Roles RolesResponse = await Azure.Client.RequestRoles();
                   if (RolesResponse != null) {
                     foreach (Role Role in RolesResponse) {
                       // The placeholder gets every role flagged as a driver role. If the role

@@ -495,7 +495,7 @@ namespace ViewModels.Trips.TripEntry
                     // string holding Defaults serialised to JSON.
                     ShipmentEntryDefaultsPreference.Description = DEFAULTS_PREFERENCE_NAME;
                     ShipmentEntryDefaultsPreference.Enabled = true;
-                    ShipmentEntryDefaultsPreference.DataType = (int)Preference.DataTypes.STRING;
+                    ShipmentEntryDefaultsPreference.DataType = Preference.STRING;
                     ShipmentEntryDefaultsPreference.StringValue = JsonConvert.SerializeObject(Defaults);
                 }
                 // With doCheck false the request is sent even when ShipmentEntryDefaultsPreference

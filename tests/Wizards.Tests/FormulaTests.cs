@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using ViewModels.ChargesWizard;
+using ViewModels.RateWizard;
+using Xunit;
+
+namespace Wizards.Tests
+{
+	public class FormulaTests
+	{
+		/// <summary>
+		/// A rate with lanes is priced as a shipment is: the lane numbered by the cell is taken out of
+		/// the pair's formula and its weight bands are evaluated.
+		/// </summary>
+		[Fact]
+		public void RateFormulaPricesTheLaneOfTheCell()
+		{
+			string Formula = EvaluateRateFormulaHelper.BuildFormulaFromLanes(new List<string>
+			{
+				"Total = 0\nIf Weight < 100 Then\nTotal = 10\nEndif\n// Else\nIf Weight < 200 Then\nTotal = 15\nEndif\nResult = Total",
+				"Total = 0\nIf Weight < 100 Then\nTotal = 12\nEndif\n// Else\nIf Weight < 200 Then\nTotal = 18\nEndif\nResult = Total"
+			});
+
+			string Lane = EvaluateRateFormulaHelper.GetFormulaForLane(Formula, 2);
+
+			Assert.Equal(18m, EvaluateRateFormulaHelper.EvaluateFullFormula(Lane, 1, 150, 0, !EvaluateRateFormulaHelper.IsFormula(Lane)));
+		}
+
+		/// <summary>
+		/// A charge formula that cannot be read costs nothing instead of failing the pricing.
+		/// </summary>
+		[Fact]
+		public void UnreadableChargeFormulaGivesZero()
+		{
+			Assert.Equal(0m, EvaluateChargeFormulaHelper.EvaluateFullFormula("Result = Weight *", 1, 10, 0));
+		}
+	}
+}
