@@ -69,7 +69,7 @@ namespace ViewModels.Trips.Boards
                     Column = new DataGridTextColumn { Binding = new Binding(Path) { StringFormat = Path == "CallTime" ? "g" : null } };
 
                 Column.Header = Header;
-                Column.SortMemberPath = Path;
+                Column.SortMemberPath = Path.Replace("AsString", "");
                 Column.Visibility = Model.MapColumnToColumnVisibility(Key);
                 Columns.Add(Key, Column);
                 DgTrips.Columns.Add(Column);

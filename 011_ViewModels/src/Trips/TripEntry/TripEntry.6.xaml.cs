@@ -33,7 +33,7 @@ namespace ViewModels.Trips.TripEntry
             InitializeComponent();
             Model = (TripEntryModel)DataContext;
             Model.View = this;
-            BuildPackageRows(Model);
+            Model.Execute_ClearTripEntry();
         }
 
         public void Close() => Globals.DataContext.MainDataContext.CloseProgram(this);
@@ -482,7 +482,7 @@ namespace ViewModels.Trips.TripEntry
         private void BtnProduceWaybill_Click(object sender, RoutedEventArgs e)
         {
             if (Model.TripId.IsNotNullOrWhiteSpace())
-                new Dialogues.WeighbillDialog("", Model.CurrentTrip, false, "", false, Model.Customer, Model.CustomerPhone) { Owner = Window.GetWindow(this) }.ShowDialog();
+                Globals.RunProgram(Globals.WEB_REPORTS, Model.TripId);
         }
 
         private void BtnProduceAudit_Click(object sender, RoutedEventArgs e)

@@ -98,34 +98,38 @@ namespace ViewModels.Trips.TripEntry
         }
 
         /// <summary>
-        /// The account's address summaries, from this page's cache or else from the server.
+        /// The account's address summaries from the server, kept in the page's cache; the cached
+        /// copy is used when the server gives none.
         /// </summary>
         public async Task<CompanySummaryList> GetCompanySummaryForAccountId(string accountId)
         {
+            var Key = accountId ?? "";
+            var List = Key.IsNotNullOrWhiteSpace() ? await Azure.Client.RequestGetCustomerCompaniesSummary(Key) : null;
             lock (DictCompanySummaryListsByAccountId)
             {
-                if (DictCompanySummaryListsByAccountId.TryGetValue(accountId ?? "", out var Cached))
-                    return Cached;
+                if (List != null)
+                    DictCompanySummaryListsByAccountId[Key] = List;
+                else if (!DictCompanySummaryListsByAccountId.TryGetValue(Key, out List))
+                    List = new CompanySummaryList();
             }
-            var List = (accountId.IsNotNullOrWhiteSpace() ? await Azure.Client.RequestGetCustomerCompaniesSummary(accountId) : null) ?? new CompanySummaryList();
-            lock (DictCompanySummaryListsByAccountId)
-                DictCompanySummaryListsByAccountId[accountId ?? ""] = List;
             return List;
         }
 
         /// <summary>
-        /// The account's detailed addresses, from this page's cache or else from the server.
+        /// The account's detailed addresses from the server, kept in the page's cache; the cached
+        /// copy is used when the server gives none.
         /// </summary>
         public async Task<CompanyDetailList> GetCompanyDetailListForAccountId(string accountId)
         {
+            var Key = accountId ?? "";
+            var List = Key.IsNotNullOrWhiteSpace() ? await Azure.Client.RequestGetCustomerCompaniesDetailed(Key) : null;
             lock (DictCompanyDetailListsByAccountId)
             {
-                if (DictCompanyDetailListsByAccountId.TryGetValue(accountId ?? "", out var Cached))
-                    return Cached;
+                if (List != null)
+                    DictCompanyDetailListsByAccountId[Key] = List;
+                else if (!DictCompanyDetailListsByAccountId.TryGetValue(Key, out List))
+                    List = new CompanyDetailList();
             }
-            var List = (accountId.IsNotNullOrWhiteSpace() ? await Azure.Client.RequestGetCustomerCompaniesDetailed(accountId) : null) ?? new CompanyDetailList();
-            lock (DictCompanyDetailListsByAccountId)
-                DictCompanyDetailListsByAccountId[accountId ?? ""] = List;
             return List;
         }
 

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
@@ -61,12 +62,16 @@ namespace ViewModels.Trips.Boards.Common
             DisplayWeight = t.DisplayWeight;
         }
 
+        [JsonIgnore]
         public ServiceLevel ServiceLevelColours { get; set; }
 
+        [JsonIgnore]
         public SolidColorBrush ServiceLevelForeground => ServiceLevelColours.Foreground;
+        [JsonIgnore]
         public SolidColorBrush ServiceLevelBackground => ServiceLevelColours.Background;
 
         private STATUS _Status;
+        [JsonIgnore]
         public STATUS Status
         {
             get => _Status;
@@ -74,6 +79,7 @@ namespace ViewModels.Trips.Boards.Common
         }
 
         private bool _IsVisible = true;
+        [JsonIgnore]
         public bool IsVisible
         {
             get => _IsVisible;
@@ -81,6 +87,7 @@ namespace ViewModels.Trips.Boards.Common
         }
 
         private bool _DetailsVisible;
+        [JsonIgnore]
         public bool DetailsVisible
         {
             get => _DetailsVisible;
@@ -88,18 +95,25 @@ namespace ViewModels.Trips.Boards.Common
         }
 
         private string _DisplayWeight = "";
+        [JsonIgnore]
         public string DisplayWeight
         {
             get => _DisplayWeight;
             set { _DisplayWeight = value; OnPropertyChanged(); }
         }
 
+        [JsonIgnore]
         public ReadyTimeCondition ReadyTimeCondition { get; set; }
+        [JsonIgnore]
         public DueTimeCondition DueTimeCondition { get; set; }
 
+        [JsonIgnore]
         public bool PickedUp => Status == STATUS.PICKED_UP;
+        [JsonIgnore]
         public bool Delivered => Status == STATUS.DELIVERED || Status == STATUS.VERIFIED;
+        [JsonIgnore]
         public bool NotReceivedByDevice => !ReceivedByDevice && !ReadByDriver && Status < STATUS.PICKED_UP;
+        [JsonIgnore]
         public bool DoNotSendToDriver => (Status3 & STATUS2.DONT_SEND_TO_DRIVER) != 0;
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -53,8 +53,6 @@ namespace ViewModels._Customers.Priority.Routes
         await Model.Execute_DeleteRoutes();
     }
 
-    private void BtnImportFile_Click(object sender, System.Windows.RoutedEventArgs e) => Model?.Execute_ImportFile();
-
     private void ComboBox_KeyDown(object sender, KeyEventArgs e)
     {
       if (!CustomerComboBox.IsDropDownOpen)
