@@ -416,10 +416,8 @@ namespace ViewModels.GlobalData
                     if (rmis?.Count > 0)
                     {
                         Logging.WriteLogLine($"Found {rmis.Count} RateMatrixItems");
-                        // Items are appended, not replaced. Running this load twice on one
-                        // instance doubles the list. An empty or null result leaves the list
-                        // unchanged.
-                        RateMatrixItems.AddRange((from R in rmis select R).ToList());
+                        // A reload replaces the list. An empty or null result leaves it unchanged.
+                        RateMatrixItems = (from R in rmis select R).ToList();
                     }
                 }
                 catch (Exception e)

@@ -33,6 +33,10 @@ namespace ViewModels.Trips.TripEntry
             InitializeComponent();
             Model = (TripEntryModel)DataContext;
             Model.View = this;
+            Model.OnInvalidTripId = Id => Dispatcher.Invoke(() =>
+                MessageBox.Show(FindStringResource("TripEntryInvalidTripId").Replace("@1", Id), FindStringResource("TripEntryValidationErrorsTitle"), MessageBoxButton.OK, MessageBoxImage.Warning));
+            Model.OnCannotEditDeleted = () => Dispatcher.Invoke(() =>
+                MessageBox.Show(FindStringResource("TripEntryCannotEditDeleted"), FindStringResource("TripEntryValidationErrorsTitle"), MessageBoxButton.OK, MessageBoxImage.Warning));
             Model.Execute_ClearTripEntry();
         }
 
