@@ -109,6 +109,7 @@ namespace ViewModels.Dialogues {
 			printSettings = WebView2.CoreWebView2.Environment.CreatePrintSettings();
 
 			// Set the print settings for the WebView2 control
+			printSettings.PrinterName = printerName;
 			printSettings.ShouldPrintBackgrounds = true;
 			printSettings.ShouldPrintHeaderAndFooter = true;
 
@@ -121,14 +122,12 @@ namespace ViewModels.Dialogues {
 
 			// The page title is read before printing so the messages can name the document.
 			string title = WebView2.CoreWebView2.DocumentTitle;
-			// Print to pdf:
 			try {
-				// PrintToPdfAsync returns false rather than throwing when the PDF cannot be
-				// written.
-				var printStatus = await WebView2.CoreWebView2.PrintToPdfAsync(@"C:/Users/SampleUser/Desktop/Output", printSettings);
-				if(printStatus) {
+				var printStatus = await WebView2.CoreWebView2.PrintAsync(printSettings);
+				if(printStatus == CoreWebView2PrintStatus.Succeeded) {
+					Printed = true;
 					MessageBox.Show(this, "Printing " + title + " document to printer is succeeded", "Print to printer");
-				} else if(!printStatus) {
+				} else if(printStatus == CoreWebView2PrintStatus.PrinterUnavailable) {
 					MessageBox.Show(this, "Selected printer is not found, not available, offline or error state", "Print to printer");
 				}
 				else {

@@ -486,7 +486,7 @@ namespace ViewModels.MainWindow
                         foreach(var relatedProgram in program.RelatedPrograms)
                         {
                             var relatedName = relatedProgram.Item1;
-                            if(relatedName != null && !IsProgramRunning(relatedName).Item2)
+                            if(relatedName != null && (relatedProgram.enabled == null || relatedProgram.enabled()) && !IsProgramRunning(relatedName).Item2)
                             {
                                 RunProgram(relatedName, false);
                             }

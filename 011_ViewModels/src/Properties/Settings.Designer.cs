@@ -12,5 +12,20 @@ namespace ViewModels.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        /// Whether the report dialogs show their Print and Close buttons.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Visible")]
+        public global::System.Windows.Visibility ShowPrintAndCloseButtons {
+            get {
+                return ((global::System.Windows.Visibility)(this["ShowPrintAndCloseButtons"]));
+            }
+            set {
+                this["ShowPrintAndCloseButtons"] = value;
+            }
+        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in server, actions part: answers the actions the client calls from its start to the main
-// menu (Login, LoginAsDriver, ReLogin, Ping, MenuPreferences, Preferences, Roles, StaffMemberRoles,
+// menu (Login, LoginAsDriver, ReLogin, Ping, MenuPreferences, Preferences, UpdatePreference, Roles, StaffMemberRoles, IsIds,
 // IsNewCarrier, ClientCrashLog, SignOut) from the carriers, staff, roles and preferences it was
 // seeded with and what the client has sent it since. State is kept in memory only.
 using System;
@@ -18,6 +18,7 @@ namespace Server
 		public class Carrier
 		{
 			public string Id;
+			public bool IsIds;
 			public readonly Dictionary<string, Role> Roles = new Dictionary<string, Role>(StringComparer.OrdinalIgnoreCase);
 			public readonly Dictionary<string, StaffMember> Staff = new Dictionary<string, StaffMember>(StringComparer.OrdinalIgnoreCase);
 			public readonly MenuPreference Menu = new MenuPreference();
@@ -43,7 +44,7 @@ namespace Server
 
 		/// <summary>
 		/// Seed lines (words split by spaces, # starts a comment):
-		///   carrier &lt;id&gt;                        the lines after it belong to this carrier
+		///   carrier &lt;id&gt; [ids]                  the lines after it belong to this carrier; ids: the carrier that runs the service (IsIds)
 		///   role &lt;name&gt; [flag ...]              Role flags it grants (IsAdministrator, IsDriver, Shipment, Search, ...)
 		///   staff &lt;user&gt; &lt;password&gt; [role ...]  a staff member who can log in, and the roles held
 		///   menu [flag ...]                      MenuPreference flags (AutoOpenMenuTab, IsLanvaria, IsPriority, HasInventory)
@@ -63,7 +64,7 @@ namespace Server
 				switch (W[0].ToLower())
 				{
 				case "carrier":
-					Server.Carriers[W[1]] = C = new Carrier { Id = W[1] };
+					Server.Carriers[W[1]] = C = new Carrier { Id = W[1], IsIds = W.Skip(2).Contains("ids") };
 					break;
 				case "role":
 					var R = new Role { Name = W[1] };
@@ -142,6 +143,15 @@ namespace Server
 					return Reply(RolesOf(S.Carrier, S.Carrier.Roles.Keys));
 				case "StaffMemberRoles":
 					return Reply(RolesOf(S.Carrier, S.Carrier.Staff.TryGetValue(Read<string>(body), out StaffMember Member) ? Member.Roles : new List<string>()));
+				case "IsIds":
+					return Reply(S.Carrier.IsIds);
+				case "UpdatePreference":
+					var Changed = Read<Preference>(body);
+					int Index = S.Carrier.Preferences.FindIndex(p => p.Id == Changed.Id);
+					if (Index < 0)
+						return (404, "");
+					S.Carrier.Preferences[Index] = Changed;
+					return (200, "");
 				case "IsNewCarrier":
 					return Reply(S.Carrier.Preferences.Count == 0);
 				case "SignOut":
