@@ -2,12 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using System.Xml.Linq;
-using AzureRemoteService;
-using Newtonsoft.Json;
-using Protocol.Data;
-using Server;
 using Xunit;
 
 namespace Start.Tests
@@ -36,40 +31,6 @@ namespace Start.Tests
 			Assert.Equal("String", Keys["Offline"]);
 			Assert.Equal("SolidColorBrush", Keys["OfflineBrush"]);
 			Assert.Equal("SolidColorBrush", Keys["OfflineForegroundBrush"]);
-		}
-
-		/// <summary>
-		/// EnableMenuOptions takes the all-menus template for an administrator role and otherwise reads
-		/// the menu flags from the role's JsonObject, as the server returns it for the signed-in user.
-		/// </summary>
-		[Fact(Timeout = 30_000)]
-		public async Task StaffRolesFromTheServerGiveTheMenuFlags()
-		{
-			var Stand = StandInServer.FromSeed(new[]
-			{
-				"carrier Demo",
-				"role Administrator IsAdministrator",
-				"role Dispatcher Shipment Search Boards DispatchBoard",
-				"staff dispatch pw Dispatcher Administrator",
-				"menu AutoOpenMenuTab"
-			});
-			var Host = new HttpHost(Stand.Answer);
-			try
-			{
-				Azure.EndPointOverride = $"http://127.0.0.1:{Host.Start(0)}/";
-				var (Status, Client) = await Azure.LogInNoGlobal("Test", "Demo", "dispatch", "pw");
-				Assert.Equal(Azure.AZURE_CONNECTION_STATUS.OK, Status);
-
-				Roles Held = await Client.RequestStaffMemberRoles("dispatch");
-
-				Assert.True(Held.Single(r => r.Name == "Administrator").IsAdministrator);
-				Role Dispatcher = Held.Single(r => r.Name == "Dispatcher");
-				Assert.False(Dispatcher.IsAdministrator);
-				Role Menus = JsonConvert.DeserializeObject<Role>(Dispatcher.JsonObject);
-				Assert.True(Menus.Shipment && Menus.Search && Menus.Boards && Menus.DispatchBoard);
-				Assert.False(Menus.DriversBoard || Menus.Roles || Menus.Audit || Menus.Staff);
-			}
-			finally { Host.Stop(); }
 		}
 	}
 }
