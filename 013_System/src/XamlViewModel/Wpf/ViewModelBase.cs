@@ -12,10 +12,6 @@ using Utils;
 
 namespace XamlViewModel.Wpf {
   public class ViewModelBase : XamlViewModelBase {
-    // Delayed change methods and their notices run on the UI thread, where they may touch WPF objects.
-    public ViewModelBase() {
-      if (Application.Current != null) ((ViewModelsBase.AViewModelBase)this).Dispatcher = a => Application.Current.Dispatcher.Invoke(a);
-    }
 
     public static bool IsInDesignMode {
       get {
