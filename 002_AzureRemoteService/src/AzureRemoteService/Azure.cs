@@ -398,12 +398,13 @@ namespace AzureRemoteService
 			/// This runs a loop - under no circumstances do call this method directly - ip
 			/// [The type of connection will determine whether Hour, Sun, etc events are returned - in practice only complete updates are asked for]
 			/// </summary>
-			public void ListenTripUpdate(string connectionType, string userName, string timeToLiveHours, Action<System.Collections.Generic.List<TripUpdateMessage>> response)
+			public System.Threading.CancellationTokenSource ListenTripUpdate(string connectionType, string userName, string timeToLiveHours, Action<System.Collections.Generic.List<TripUpdateMessage>> response)
 			{
 				// When listeners are disabled no token source is stored, so CancelListenTripUpdate
 				// does nothing.
 				if (!AzureRemoteService.Azure.NoListeners)													// Supports testing and possibly other situation
-					CancellationTokenSource = ListenTripUpdate(EndPoint, AuthToken, connectionType, userName, timeToLiveHours, response);
+					return CancellationTokenSource = ListenTripUpdate(EndPoint, AuthToken, connectionType, userName, timeToLiveHours, response);
+				return null;
 			}
 		}
 	}

@@ -144,7 +144,7 @@ namespace DordeVia
                 // Window_Closed waits on this flag while the sign-out request is in flight.
                 IsClosing = true;
 
-                await Azure.Client.RequestSignOut(new Protocol.Data.SignOut { Time = Globals.Login.AmountOfTimeLoggedIn });
+                await Azure.Client.RequestSignOut(new Protocol.Data.SignOut { Time = Globals.Login.AmountOfTimeLoggedIn }).ConfigureAwait(false);
 
                 IsClosing = false;
             }

@@ -18,6 +18,11 @@ namespace SyviDex.Logs
         }
 
         /// <summary>
+        /// The log the search button looks in; the page that holds the viewer names it.
+        /// </summary>
+        public LOG Log { get => Model.Log; set => Model.Log = value; }
+
+        /// <summary>
         /// Searches the given log; a key, when given, replaces the one in the key box.
         /// </summary>
         public void GetLog(string key = null, LOG log = LOG.TRIP)

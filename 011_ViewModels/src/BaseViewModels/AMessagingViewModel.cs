@@ -134,7 +134,7 @@ namespace ViewModels.BaseViewModels
 
       if (!IsInDesignMode)
       {
-        Azure.Client.ListenTripUpdate(board, UserName, TimeToLiveInHours,
+        Token = Azure.Client.ListenTripUpdate(board, UserName, TimeToLiveInHours,
                                       async tripUpdateMessages =>
                                       {
                                         if (tripUpdateMessages != null)

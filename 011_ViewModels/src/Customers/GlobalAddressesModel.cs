@@ -602,8 +602,9 @@ namespace ViewModels.Customers
     {
       Logging.WriteLogLine("Starting UpdateGlobalAddressesTimer...");
       // Each call makes a new timer without stopping the old one, so call it only when
-      // IsUpdateGlobalAddressesTimerRunning is false.
-      UpdateGlobalAddressesTimer = new DispatcherTimer();
+      // IsUpdateGlobalAddressesTimerRunning is false. It runs on the UI thread's dispatcher, as
+      // this is called from a pool thread that has none running.
+      UpdateGlobalAddressesTimer = new DispatcherTimer(DispatcherPriority.Normal, Application.Current.Dispatcher);
       UpdateGlobalAddressesTimer.Tick += UpdateGlobalAddresses_Tick;
       // TimerInterval is in minutes; for example 120 gives a 2-hour reload.
       UpdateGlobalAddressesTimer.Interval = new TimeSpan(0, TimerInterval, 0);

@@ -66,9 +66,8 @@ namespace ViewModels.GlobalData
                 // has finished.
                 CreateTimer = null;
                 Logging.WriteLogLine("Loaded");
-                // Loaded is never reset, and Close does not reset it either. A later GetInstance
-                // after Close builds a new instance and returns straight away, before that
-                // instance has loaded anything.
+                // Close resets Loaded, so a GetInstance after Close waits for the new instance's
+                // load in the same way.
                 Loaded = true;
             };
             this.CreateTimer.Enabled = true;
@@ -99,6 +98,7 @@ namespace ViewModels.GlobalData
                 // Only the static reference is dropped. A load that is still running keeps going
                 // against the old instance.
                 instance = null;
+                Loaded = false;
             }
         }
 

@@ -281,7 +281,7 @@ namespace ViewModels.MapBrowser
 								if (M.ActiveMapView == ActiveMapViews.Live)
 								{
 									// Remove trips before driver - so we have the info needed to erase them
-									List<Trip>? L = M.TripsByDriverLive[Found.StaffId];
+									M.TripsByDriverLive.TryGetValue(Found.StaffId, out List<Trip>? L);
 									if (L != null)
 									{
                                         List<string> tripIds = L.Select(T => T.TripId).ToList();

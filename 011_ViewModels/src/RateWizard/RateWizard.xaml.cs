@@ -592,11 +592,12 @@ namespace ViewModels.RateWizard
 
 		private void RbServiceLevels_Checked(object sender, RoutedEventArgs e)
 		{
-			if (Model != null)
-			{
-				Model.IsRbServiceLevelsAllChecked = RbServiceLevelsAll.IsChecked == true;
-				Model.IsRbServiceLevelsSelectedChecked = RbServiceLevelsSelected.IsChecked == true;
-			}
+			// The "All" button is checked while the page is still being built, before the later
+			// controls and the model exist.
+			if (Model == null)
+				return;
+			Model.IsRbServiceLevelsAllChecked = RbServiceLevelsAll.IsChecked == true;
+			Model.IsRbServiceLevelsSelectedChecked = RbServiceLevelsSelected.IsChecked == true;
 			GridSurchargeServiceLevels.IsEnabled = RbServiceLevelsSelected.IsChecked == true;
 		}
 

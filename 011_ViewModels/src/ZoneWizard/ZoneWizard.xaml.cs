@@ -49,6 +49,9 @@ namespace ViewModels.ZoneWizard
 
 		private void BtnNew_Click(object sender, RoutedEventArgs e)
 		{
+			// A save deletes the postal code of the selected route first, so a new route starts
+			// with none selected.
+			LvRoutes.SelectedItem = null;
 			SetEditing(true, false);
 			Model.RouteName = "";
 			Model.ZoneName = "";

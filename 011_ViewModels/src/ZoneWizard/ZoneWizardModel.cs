@@ -1013,8 +1013,7 @@ namespace ViewModels.ZoneWizard
                                     
                     // For an edit, the old postal code is deleted before the new row is added,
                     // because the Lanvaria store is keyed by postal code. If the add then fails,
-                    // the mapping is gone. For a new row, SelectedRoute is usually still set from
-                    // the list, so the currently selected postal code is deleted too.
+                    // the mapping is gone. A new row has no route selected.
                     if(SelectedRoute != null)
                     { 
                         Logging.WriteLogLine("Deleting LanvariaRoute with pcode " + SelectedRoute.PostalCode);

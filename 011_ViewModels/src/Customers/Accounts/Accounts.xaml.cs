@@ -192,6 +192,8 @@ namespace ViewModels.Customers.Accounts
             string SelectedEntry = new FindCustomer(Application.Current.MainWindow).DisplayDialog().Item1;
             if (Strings.IsNotNullOrWhiteSpace(SelectedEntry))
             {
+                // The account is loaded only on this flag, as on a double click in the list.
+                Model.LoadingFromDoubleClick = true;
                 Model.SelectedAccountName = SelectedEntry;
                 Model.WhenSelectedAccountChanges();
             }

@@ -48,9 +48,13 @@ namespace ViewModels.Customers.AddressBook
         /// </summary>
         private static string ToDisplayName(string code, string name) => name == code ? code : $"{name} ({code})";
 
+        /// <summary>
+        /// Posted, not waited for: the shipping-address load reports from a worker while the UI
+        /// thread waits for that load.
+        /// </summary>
         public void ShowImportProgress(string message)
         {
-            Dispatcher.Invoke(() =>
+            Dispatcher.InvokeAsync(() =>
             {
                 ImportingCompanyName.Add(message);
                 WhenImportingCompanyNameChanges();

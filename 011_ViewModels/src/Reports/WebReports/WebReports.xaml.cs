@@ -15,6 +15,9 @@ namespace ViewModels.Reports.WebReports
             // The XAML creates the WebReportsModel as the grid's DataContext, so it exists once
             // InitializeComponent returns.
             Model = (WebReportsModel)Root.DataContext;
+            // The page carries the model too, so an argument passed when the program is opened
+            // (a shipment id) reaches OnArgumentChange.
+            DataContext = Model;
             WebView2.EnsureCoreWebView2Async(null);
 
             Model.OnPageAvailable = (htmlFileName) =>

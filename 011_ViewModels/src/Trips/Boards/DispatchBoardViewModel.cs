@@ -123,7 +123,7 @@ namespace ViewModels.Trips.Boards
             }
         }
 
-        protected override void OnRemoveTrip(string tripId) => RemoveTrip(tripId);
+        protected override void OnRemoveTrip(string tripId) => Dispatcher.Invoke(() => RemoveTrip(tripId));
 
         protected override void OnUpdateStatus(string tripId, STATUS status, STATUS1 status1, STATUS2 status2, bool receivedByDevice, bool readByDriver)
         {

@@ -189,14 +189,14 @@ namespace ViewModels.Trips.SearchTrips
 
         protected override void OnUpdateTrip(Trip trip) => ReplaceTrip(trip);
 
-        protected override void OnRemoveTrip(string tripId)
+        protected override void OnRemoveTrip(string tripId) => Dispatcher.Invoke(() =>
         {
             for (var I = Trips.Count; --I >= 0;)
             {
                 if (Trips[I].TripId == tripId)
                     Trips.RemoveAt(I);
             }
-        }
+        });
 
         protected override void OnUpdateStatus(string tripId, STATUS status, STATUS1 status1, STATUS2 status2, bool receivedByDevice, bool readByDriver)
         {

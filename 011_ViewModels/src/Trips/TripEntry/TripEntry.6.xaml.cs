@@ -382,19 +382,21 @@ namespace ViewModels.Trips.TripEntry
         /// </summary>
         public void CbPickupAddresses_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cbPickupAddresses.SelectedItem is string Name && !Model.IsPickupAddressesDropDownOpen)
+            if (cbPickupAddresses.SelectedItem is string Name)
             {
                 Model.SelectedPickupAddress = Name;
-                LoadSelectedPickupAddress();
+                if (!Model.IsPickupAddressesDropDownOpen)
+                    LoadSelectedPickupAddress();
             }
         }
 
         public void CbDeliveryAddresses_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cbDeliveryAddresses.SelectedItem is string Name && !Model.IsDeliveryAddressesDropDownOpen)
+            if (cbDeliveryAddresses.SelectedItem is string Name)
             {
                 Model.SelectedDeliveryAddress = Name;
-                LoadSelectedDeliveryAddress();
+                if (!Model.IsDeliveryAddressesDropDownOpen)
+                    LoadSelectedDeliveryAddress();
             }
         }
 
@@ -466,7 +468,7 @@ namespace ViewModels.Trips.TripEntry
             BtnCalculate_Click(null, null);
             var Controls = new Dictionary<string, Control>
             {
-                ["CompanyNames"] = cbCustomer,
+                ["CompanyNames"] = cbAccount,
                 ["PickupAddress"] = cbPickupAddresses,
                 ["PickupStreet"] = tbPickupStreet,
                 ["PickupCity"] = tbPickupCity,

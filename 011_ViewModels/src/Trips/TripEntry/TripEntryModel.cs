@@ -325,11 +325,11 @@ namespace ViewModels.Trips.TripEntry
 		{
 			SortedDictionary<int, List<ExtendedInventory>> tempDic = new SortedDictionary<int, List<ExtendedInventory>>();
 
-			// Rebuilds the map so keys stay contiguous from 1. Rows below the removed one keep
+			// Rebuilds the map for the renumbered rows. Rows below the removed one keep
 			// their key and rows above shift down by one, so removing row 2 from {1,2,3} gives
-			// {1,2}, where key 2 now holds the old row 3. The loop reads TripItemsInventory[i] for
-			// every i from 1 to Count, so it expects keys 1..Count with no gaps.
-			for (int i = 1; i <= TripItemsInventory.Count; i++)
+			// {1,2}, where key 2 now holds the old row 3. Only the rows that hold items have keys,
+			// so the loop walks the keys there are.
+			foreach (int i in TripItemsInventory.Keys)
 			{
 				List<ExtendedInventory> eis = TripItemsInventory[i];
 				if (i < rowToRemove)

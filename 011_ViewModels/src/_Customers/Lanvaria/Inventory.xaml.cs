@@ -36,13 +36,14 @@ namespace ViewModels._Customers.Lanvaria
         if (this.DataContext is InventoryViewModel V)
         {
           Model = V;
-          // Selects the given row and starts editing it once the layout has caught up.
-          V.OnEditTrip = (int row) =>
+          // Selects the given row and starts editing it once the layout has caught up. The model
+          // calls this from its delayed selection handler, on a timer thread.
+          V.OnEditTrip = (int row) => Dispatcher.Invoke(() =>
           {
             DataGrid!.CurrentItem = Model!.Inventory[row];
             DataGrid.UpdateLayout();
             DataGrid.BeginEdit();
-          };
+          });
           V.OnDuplicateInventory = (d) =>
           {
             Globals.Dialogues.Error.Show(InventoryAlreadyInFile);
