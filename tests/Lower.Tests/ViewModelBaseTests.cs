@@ -36,6 +36,9 @@ namespace Lower.Tests
 			}
 
 			[DependsUpon(nameof(Count))]
+			public string CountText => Count.ToString();
+
+			[DependsUpon(nameof(Count))]
 			public void WhenCountChanges() => Doubled = (Count * 2).ToString();
 
 			public readonly List<string> Ran = new List<string>();
@@ -54,6 +57,7 @@ namespace Lower.Tests
 			Assert.Equal("42", M.Doubled);
 			Assert.Contains("Count", Changed);
 			Assert.Contains("Doubled", Changed);
+			Assert.Contains("CountText", Changed);
 			Changed.Clear();
 			M.Count = 21;
 			Assert.Empty(Changed);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -27,7 +28,24 @@ namespace CommandViewModel
 
 		protected ACommandViewModelBase(Func<string> onLoadData, Action<string> onSaveData, Action onStateChanged) : base(onStateChanged, onLoadData, onSaveData) { }
 
-		protected override void OnPropertyChanged(string name = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+		private Dictionary<string, List<string>> DependentProperties;
+
+		/// <summary>
+		/// Raises the notice for the property and for each property marked [DependsUpon] on it.
+		/// </summary>
+		protected override void OnPropertyChanged(string name = null)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+			DependentProperties ??= GetType().GetProperties()
+			                                 .SelectMany(p => p.GetCustomAttributes<DependsUponAttribute>(true).Select(a => (a.DependencyName, p.Name)))
+			                                 .GroupBy(d => d.DependencyName)
+			                                 .ToDictionary(g => g.Key, g => g.Select(d => d.Name).ToList());
+			if (name != null && DependentProperties.TryGetValue(name, out List<string> Dependents))
+			{
+				foreach (string Dependent in Dependents)
+					OnPropertyChanged(Dependent);
+			}
+		}
 
 		public virtual string HelpUri { get; set; } = "";
 
