@@ -1,7 +1,8 @@
 // Stand-in server, actions part: answers the actions the client calls from its start to the main
 // menu (Login, LoginAsDriver, ReLogin, Ping, MenuPreferences, Preferences, UpdatePreference, Roles, StaffMemberRoles, IsIds,
 // IsNewCarrier, ClientCrashLog, SignOut) from the carriers, staff, roles and preferences it was
-// seeded with and what the client has sent it since. State is kept in memory only.
+// seeded with and what the client has sent it since; every other action is handed on to the
+// areas' partial files (StandInServer.<Area>.cs), each with its own switch. State is kept in memory only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,11 +12,14 @@ using Utils;
 
 namespace Server
 {
-	public class StandInServer
+	public partial class StandInServer
 	{
 		public const string TIME_ERROR = "TimeError";
 
-		public class Carrier
+		/// <summary>
+		/// One carrier's kept data; each area adds its own in its partial file.
+		/// </summary>
+		public partial class Carrier
 		{
 			public string Id;
 			public bool IsIds;
@@ -23,6 +27,9 @@ namespace Server
 			public readonly Dictionary<string, StaffMember> Staff = new Dictionary<string, StaffMember>(StringComparer.OrdinalIgnoreCase);
 			public readonly MenuPreference Menu = new MenuPreference();
 			public readonly Preferences Preferences = new Preferences();
+			public readonly Dictionary<string, Trip> Trips = new Dictionary<string, Trip>(StringComparer.OrdinalIgnoreCase);                 // Trip id -> trip
+			public readonly Dictionary<string, CustomerCompany> Accounts = new Dictionary<string, CustomerCompany>(StringComparer.OrdinalIgnoreCase);  // Customer code -> account
+			public readonly List<LogEntry> Log = new List<LogEntry>();
 		}
 
 		public class StaffMember
@@ -94,7 +101,9 @@ namespace Server
 					});
 					break;
 				default:
-					throw new FormatException("Unknown seed line: " + Line);
+					if (!(SeedTrips(C, W) || SeedCustomers(C, W) || SeedPricing(C, W) || SeedStaff(C, W) || SeedMaps(C, W)))
+						throw new FormatException("Unknown seed line: " + Line);
+					break;
 				}
 			}
 			return Server;
@@ -160,7 +169,7 @@ namespace Server
 					Console.WriteLine($"{S.Staff.UserName}@{S.Carrier.Id} signed out after {Read<SignOut>(body).Time}");
 					return (200, "");
 				}
-				return (404, "");
+				return AnswerTrips(S, action, body) ?? AnswerCustomers(S, action, body) ?? AnswerPricing(S, action, body) ?? AnswerStaff(S, action, body) ?? AnswerMaps(S, action, body) ?? (404, "");
 			}
 		}
 
@@ -190,6 +199,23 @@ namespace Server
 			string Token = Guid.NewGuid().ToString("N");
 			Sessions[Token] = session;
 			return Token;
+		}
+
+		/// <summary>
+		/// Keeps a log entry of the given kind for key (a user name, staff id or trip id), as GetLog answers them.
+		/// </summary>
+		private static void AddLog(Session s, LOG kind, string key, string operation, object data)
+		{
+			s.Carrier.Log.Add(new LogEntry
+			{
+				PartitionKey = $"{kind}:{key}",
+				RowKey = DateTime.UtcNow.Ticks.ToString("D19"),
+				Timestamp = DateTimeOffset.Now,
+				Operation = operation,
+				Description = s.Staff.UserName,
+				Program = s.Program,
+				Data = data as string ?? JsonConvert.SerializeObject(data)
+			});
 		}
 
 		private static Roles RolesOf(Carrier carrier, IEnumerable<string> names)

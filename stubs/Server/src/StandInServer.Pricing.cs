@@ -1,0 +1,25 @@
+// Stand-in server, pricing area: the actions of the pricing screens, answered from what the carrier keeps.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Protocol.Data;
+
+namespace Server
+{
+	public partial class StandInServer
+	{
+		private static bool SeedPricing(Carrier c, string[] w)
+		{
+			return false;
+		}
+
+		private (int, string)? AnswerPricing(Session s, string action, string body)
+		{
+			switch (action)
+			{
+			}
+			return null;
+		}
+	}
+}
