@@ -653,11 +653,17 @@ namespace ViewModels.ChargesWizard
                 }
             }
         }
+        /// <summary>
+        /// Charges deleted since the last save; they are sent first, with DeleteCharge set, so the server removes them.
+        /// </summary>
+        private readonly List<Charge> DeletedCharges = new List<Charge>();
+
         public void DeleteCharge()
         {
             if(SelectedCharge != null)
             {
                 Logging.WriteLogLine("Deleting charge: " + SelectedCharge.ChargeId);
+                DeletedCharges.Add(new Charge { ChargeId = SelectedCharge.ChargeId, DeleteCharge = true });
                 Charges.Remove(SelectedCharge);
                 WhenChargesChanges();
                 // Only the list and pending flag change here. The server is updated when changes
@@ -670,13 +676,15 @@ namespace ViewModels.ChargesWizard
         public async void SaveCharges()
         {
             Logging.WriteLogLine($"Saving {Charges.Count} Charges, {DefaultCharges.Count} Default Charges, and {SurchargeCharges.Count} SurchargeCharges");
-            // The service receives one combined list: editable charges, then account defaults,
-            // then surcharges. If any group is left out of the request, it is not sent back with
-            // the rest.
+            // The service receives one combined list: deleted charges, then editable charges,
+            // account defaults and surcharges; it keeps each under its ChargeId and removes the
+            // ones marked DeleteCharge.
             Charges charges = new Charges();
+            charges.AddRange(DeletedCharges);
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
             charges.AddRange(SurchargeCharges);
+            DeletedCharges.Clear();
             await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
             // The shared charge cache is reloaded after the server update so other views see the
             // saved data.
@@ -1104,6 +1112,7 @@ namespace ViewModels.ChargesWizard
                 Charge toRemove = (from C in Charges where C.ChargeId == SelectedOverrideChargeObject.ChargeId select C).FirstOrDefault();
                 if(toRemove != null)
                 {
+                    DeletedCharges.Add(new Charge { ChargeId = toRemove.ChargeId, DeleteCharge = true });
                     Charges.Remove(toRemove);
                     WhenOverridesChanges();
                     // Deleting an override also re-enables the overrides buttons.
@@ -1228,9 +1237,12 @@ namespace ViewModels.ChargesWizard
             Logging.WriteLogLine("Saving Overrides");
             Charges charges = new Charges();
             // This request carries Charges and DefaultCharges but not SurchargeCharges.
+            charges.AddRange(DeletedCharges);
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
+            DeletedCharges.Clear();
             await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
+            await this.GlobalDataModel.GetCharges();
             ArePendingOverrides = false;
         }
 

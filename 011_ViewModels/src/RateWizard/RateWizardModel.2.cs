@@ -246,6 +246,8 @@ namespace ViewModels.RateWizard
 
                     // Now reload the global list of package types just in case the user hits cancel now.  Any new ones will not be lost.
                     await GlobalDataModel.GetPackageTypes();
+                    // Emptied so GetPackageTypes takes the reloaded types, with the ids the server gave new ones
+                    PackageTypeObjects = new List<PackageType>();
 
                     // Now update the display.
                     ObservableCollection<string> Pts = GetPackageTypes();

@@ -390,6 +390,8 @@ namespace ViewModels.ZoneWizard
 
 
             IsLanvaria = await GetLanvariaPreference();
+            // The routes are read from the global data, so it is reloaded first and a save, delete or import shows at once
+            await GlobalDataModel.GetRoutes();
             if (IsLanvaria == false)
             {
                 var Generic = GetRoutesGeneric();
