@@ -1134,6 +1134,7 @@ namespace ViewModels.ChargesWizard
             {
                 Logging.WriteLogLine("Changing Charge to override: was " + GetBaseChargeFromOverrideChargeId(toModify.ChargeId) +
                         ", now " + SelectedOverrideChargeId);
+                DeletedCharges.Add(new Charge { ChargeId = toModify.ChargeId, DeleteCharge = true });
                 toModify.ChargeId = MakeOverrideChargeId(this.SelectedOverrideChargeId);
                 toModify.Label = MakeOverrideChargeLabel(sourceCharge);
             }
