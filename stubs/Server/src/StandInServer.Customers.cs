@@ -89,7 +89,8 @@ namespace Server
 			// Address books (a customer code's companies, by name)
 			case "AddCustomerCompany":
 				var Added = Read<AddCustomerCompany>(body);
-				List<Company> Book = BookOf(C, Added.CustomerCode);
+				if (!C.AddressBooks.TryGetValue(Added.CustomerCode, out List<Company> Book))
+					C.AddressBooks[Added.CustomerCode] = Book = new List<Company>();
 				Book.RemoveAll(co => SameName(co, Added.Company));
 				if (Added.Company.CompanyId == 0)
 					Added.Company.CompanyId = ++C.LastCompanyId;
@@ -250,12 +251,7 @@ namespace Server
 			       && P.Count(char.IsDigit) >= Minimum("numeric") && P.Count(ch => !char.IsLetterOrDigit(ch)) >= Minimum("symbol");
 		}
 
-		private static List<Company> BookOf(Carrier c, string code)
-		{
-			if (!c.AddressBooks.TryGetValue(code ?? "", out List<Company> Book))
-				c.AddressBooks[code ?? ""] = Book = new List<Company>();
-			return Book;
-		}
+		private static List<Company> BookOf(Carrier c, string code) => c.AddressBooks.TryGetValue(code ?? "", out List<Company> Book) ? Book : new List<Company>();
 
 		private static bool SameName(Company a, Company b) => string.Equals(a.CompanyName.Trim(), b.CompanyName.Trim(), StringComparison.OrdinalIgnoreCase);
 
