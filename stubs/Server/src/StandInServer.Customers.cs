@@ -229,8 +229,9 @@ namespace Server
 
 		private static PrimaryCompany PrimaryOf(Carrier c, string code)
 		{
-			if (code == null || !c.Primaries.TryGetValue(code, out PrimaryCompany Kept) || !c.Accounts.TryGetValue(code, out CustomerCompany Account))
+			if (code == null || !c.Accounts.TryGetValue(code, out CustomerCompany Account))
 				return null;
+			PrimaryCompany Kept = c.Primaries.TryGetValue(code, out PrimaryCompany Login) ? Login : new PrimaryCompany { CustomerCode = Account.CustomerCode };
 			return new PrimaryCompany
 			{
 				Found = true, CustomerCode = Kept.CustomerCode, LoginCode = Kept.LoginCode, UserName = Kept.UserName, Password = Kept.Password.ToTimeLimitedToken(),
