@@ -653,17 +653,11 @@ namespace ViewModels.ChargesWizard
                 }
             }
         }
-        /// <summary>
-        /// Charges deleted since the last save; they are sent first, with DeleteCharge set, so the server removes them.
-        /// </summary>
-        private readonly List<Charge> DeletedCharges = new List<Charge>();
-
         public void DeleteCharge()
         {
             if(SelectedCharge != null)
             {
                 Logging.WriteLogLine("Deleting charge: " + SelectedCharge.ChargeId);
-                DeletedCharges.Add(new Charge { ChargeId = SelectedCharge.ChargeId, DeleteCharge = true });
                 Charges.Remove(SelectedCharge);
                 WhenChargesChanges();
                 // Only the list and pending flag change here. The server is updated when changes
@@ -676,15 +670,13 @@ namespace ViewModels.ChargesWizard
         public async void SaveCharges()
         {
             Logging.WriteLogLine($"Saving {Charges.Count} Charges, {DefaultCharges.Count} Default Charges, and {SurchargeCharges.Count} SurchargeCharges");
-            // The service receives one combined list: deleted charges, then editable charges,
-            // account defaults and surcharges; it keeps each under its ChargeId and removes the
-            // ones marked DeleteCharge.
+            // The service receives one combined list: editable charges, then account defaults,
+            // then surcharges. If any group is left out of the request, it is not sent back with
+            // the rest.
             Charges charges = new Charges();
-            charges.AddRange(DeletedCharges);
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
             charges.AddRange(SurchargeCharges);
-            DeletedCharges.Clear();
             await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
             // The shared charge cache is reloaded after the server update so other views see the
             // saved data.
@@ -1112,7 +1104,6 @@ namespace ViewModels.ChargesWizard
                 Charge toRemove = (from C in Charges where C.ChargeId == SelectedOverrideChargeObject.ChargeId select C).FirstOrDefault();
                 if(toRemove != null)
                 {
-                    DeletedCharges.Add(new Charge { ChargeId = toRemove.ChargeId, DeleteCharge = true });
                     Charges.Remove(toRemove);
                     WhenOverridesChanges();
                     // Deleting an override also re-enables the overrides buttons.
@@ -1134,7 +1125,6 @@ namespace ViewModels.ChargesWizard
             {
                 Logging.WriteLogLine("Changing Charge to override: was " + GetBaseChargeFromOverrideChargeId(toModify.ChargeId) +
                         ", now " + SelectedOverrideChargeId);
-                DeletedCharges.Add(new Charge { ChargeId = toModify.ChargeId, DeleteCharge = true });
                 toModify.ChargeId = MakeOverrideChargeId(this.SelectedOverrideChargeId);
                 toModify.Label = MakeOverrideChargeLabel(sourceCharge);
             }
@@ -1237,11 +1227,10 @@ namespace ViewModels.ChargesWizard
         {
             Logging.WriteLogLine("Saving Overrides");
             Charges charges = new Charges();
-            // This request carries Charges and DefaultCharges but not SurchargeCharges.
-            charges.AddRange(DeletedCharges);
+            // The combined list, as SaveCharges sends it: a group left out would not be kept.
             charges.AddRange(Charges);
             charges.AddRange(DefaultCharges);
-            DeletedCharges.Clear();
+            charges.AddRange(SurchargeCharges);
             await AzureRemoteService.Azure.Client.RequestAddUpdateCharges(charges);
             await this.GlobalDataModel.GetCharges();
             ArePendingOverrides = false;

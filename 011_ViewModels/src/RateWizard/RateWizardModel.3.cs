@@ -407,10 +407,8 @@ namespace ViewModels.RateWizard
             {
                 // Putting the Surcharges into one list
                 var charges = new Charges();
-                charges.AddRange(DeletedSurcharges);
                 charges.AddRange(AllNonSurchargeCharges);
                 charges.AddRange(Surcharges);
-                DeletedSurcharges.Clear();
 
                 await Azure.Client.RequestAddUpdateCharges(charges);
 
@@ -422,8 +420,6 @@ namespace ViewModels.RateWizard
                 SetArePendingChanges(false);
             });
         }
-
-        private readonly List<Charge> DeletedSurcharges = new List<Charge>();  // Sent with DeleteCharge set on the next save
 
         /// <summary>
         /// Removes only the first surcharge with the selected ChargeId, and only locally. Saving is
@@ -448,7 +444,6 @@ namespace ViewModels.RateWizard
                     {
                         if (Surcharges[i].ChargeId == chargeId)
                         {
-                            DeletedSurcharges.Add(new Charge { ChargeId = chargeId, DeleteCharge = true });
                             Surcharges.RemoveAt(i);
                             break;
                         }

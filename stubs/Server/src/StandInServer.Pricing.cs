@@ -113,13 +113,10 @@ namespace Server
 			case "GetAllCharges":
 				return Reply(C.Charges);
 			case "AddUpdateCharges":
-				foreach (Charge Ch in Read<Charges>(body))
-				{
-					if (Ch.DeleteCharge)
-						C.Charges.RemoveAll(k => k.ChargeId == Ch.ChargeId);
-					else
-						Keep(C.Charges, Ch, k => k.ChargeId == Ch.ChargeId);
-				}
+				// The screens send the carrier's whole charge list (charges, account defaults, surcharges):
+				// it replaces the kept one, less those marked DeleteCharge
+				C.Charges.Clear();
+				C.Charges.AddRange(Read<Charges>(body).Where(Ch => !Ch.DeleteCharge));
 				return (200, "");
 			case "GetFormulaVariables":
 				return Reply(C.FormulaVariables.TryGetValue(Read<string>(body), out FormulaVariables Variables) ? Variables : new FormulaVariables());
