@@ -32,10 +32,16 @@ namespace Server
 			public readonly List<LogEntry> Log = new List<LogEntry>();
 		}
 
+		/// <summary>
+		/// A staff member as kept: the staff record the client sent (its password in plain text) and the names of the roles held.
+		/// </summary>
 		public class StaffMember
 		{
-			public string UserName, Password;
-			public List<string> Roles;
+			public Staff Record = new Staff { Enabled = true };
+			public List<string> Roles = new List<string>();
+
+			[JsonIgnore]
+			public string UserName => Record.StaffId;
 		}
 
 		public class Session
@@ -81,7 +87,7 @@ namespace Server
 					C.Roles[W[1]] = R;
 					break;
 				case "staff":
-					C.Staff[W[1]] = new StaffMember { UserName = W[1], Password = W[2], Roles = W.Skip(3).ToList() };
+					C.Staff[W[1]] = new StaffMember { Record = new Staff { StaffId = W[1], Password = W[2], FirstName = W[1], Enabled = true }, Roles = W.Skip(3).ToList() };
 					break;
 				case "menu":
 					foreach (string Flag in W.Skip(1))
@@ -186,9 +192,13 @@ namespace Server
 			if (!(OkC && OkU && OkP && OkT))
 				return TIME_ERROR;
 
-			if (Carriers.TryGetValue(CarrierId.Trim(), out Carrier C) && C.Staff.TryGetValue(UserName.Trim(), out StaffMember Member) && Member.Password == Password
-			    && (!asDriver || RolesOf(C, Member.Roles).Any(r => r.IsDriver)))
-				return NewSession(new Session { Carrier = C, Staff = Member, Program = args["pgm"] }).ToTimeLimitedToken();
+			if (Carriers.TryGetValue(CarrierId.Trim(), out Carrier C) && C.Staff.TryGetValue(UserName.Trim(), out StaffMember Member) && Member.Record.Password == Password
+			    && Member.Record.Enabled && (!asDriver || RolesOf(C, Member.Roles).Any(r => r.IsDriver)))
+			{
+				var S = new Session { Carrier = C, Staff = Member, Program = args["pgm"] };
+				AddLog(S, LOG.LOGIN, Member.UserName, asDriver ? "Driver login" : "Login", "");
+				return NewSession(S).ToTimeLimitedToken();
+			}
 
 			Console.WriteLine($"Login refused: {UserName}@{CarrierId}");
 			return "";
@@ -202,17 +212,20 @@ namespace Server
 		}
 
 		/// <summary>
-		/// Keeps a log entry of the given kind for key (a user name, staff id or trip id), as GetLog answers them.
+		/// Keeps a log entry of the given kind for key (a user name, staff id or trip id), as GetLog answers them;
+		/// the audit trails show its time, operation, description (the key and who made the change), program and data.
 		/// </summary>
 		private static void AddLog(Session s, LOG kind, string key, string operation, object data)
 		{
+			var Now = DateTimeOffset.Now;
 			s.Carrier.Log.Add(new LogEntry
 			{
 				PartitionKey = $"{kind}:{key}",
-				RowKey = DateTime.UtcNow.Ticks.ToString("D19"),
-				Timestamp = DateTimeOffset.Now,
+				RowKey = Now.UtcTicks.ToString("D19"),
+				Timestamp = Now,
+				TimeZoneOffset = (int)Now.Offset.TotalMinutes,
 				Operation = operation,
-				Description = s.Staff.UserName,
+				Description = $"{key} ({s.Staff.UserName})",
 				Program = s.Program,
 				Data = data as string ?? JsonConvert.SerializeObject(data)
 			});
