@@ -266,14 +266,14 @@ namespace Server
 		/// <summary>
 		/// The named report (names as the report screens send them, any case) for its arguments, as an HTML page
 		/// computed from the trips, accounts, staff and invoices kept; null for a report this server does not make.
-		/// Dates: DateTimeArg1..2 on the call time; StringArg1: a driver or account ("All" or empty: all), a trip id
+		/// Dates: DateTimeArg1..2, whole days, on the call time (invoices: their date); StringArg1: a driver or account ("All" or empty: all), a trip id
 		/// or an invoice number; DecimalArg1..2: a status range (UNSET: open) or an invoice number.
 		/// </summary>
 		private static string Report(Carrier c, Report r)
 		{
 			string Arg = r.StringArg1.Trim();
 			bool All = Arg.IsNullOrWhiteSpace() || Arg.Equals("All", StringComparison.OrdinalIgnoreCase);
-			var InRange = c.Trips.Values.Where(t => t.CallTime >= r.DateTimeArg1 && t.CallTime <= r.DateTimeArg2).OrderBy(t => t.CallTime).ToList();
+			var InRange = c.Trips.Values.Where(t => t.CallTime?.Date >= r.DateTimeArg1.Date && t.CallTime?.Date <= r.DateTimeArg2.Date).OrderBy(t => t.CallTime).ToList();
 			var ByDriver = InRange.Where(t => All || t.Driver.Equals(Arg, StringComparison.OrdinalIgnoreCase)).ToList();
 			var Body = new StringBuilder();
 
@@ -331,7 +331,7 @@ namespace Server
 			case "invoicereport":
 			case "bulkinvoicereport":
 				var Invoices = long.TryParse(Arg, out long Number) ? c.Invoices.Where(i => i.InvoiceNumber == Number).ToList()
-				               : c.Invoices.Where(i => i.InvoiceDateTime >= r.DateTimeArg1 && i.InvoiceDateTime <= r.DateTimeArg2).ToList();
+				               : c.Invoices.Where(i => i.InvoiceDateTime.Date >= r.DateTimeArg1.Date && i.InvoiceDateTime.Date <= r.DateTimeArg2.Date).ToList();
 				if (Invoices.Count == 0)
 					return null;
 				foreach (Invoice I in Invoices.OrderBy(i => i.InvoiceNumber))
