@@ -204,7 +204,7 @@ namespace Server
 			Record.Password = Ok ? Password : Member.Record.Password;
 			Member.Record = Record;
 			Member.Roles = update.Roles.Select(r => r.Name).ToList();
-			AddLog(s, LOG.STAFF, Record.StaffId, IsNew ? "Staff member added" : "Staff member updated", new StaffAndRoles(WithoutPassword(Record), update.Roles));
+			AddLog(s, LOG.STAFF, Record.StaffId, IsNew ? "Staff member added" : "Staff member updated", new { Staff = WithoutPassword(Record), Member.Roles });
 			return (200, "");
 		}
 
@@ -352,7 +352,7 @@ namespace Server
 			}
 			return $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{Encode(r.Name)}</title>"
 			       + $"<style>@page {{ size: {(r.IsLandscape ? "landscape" : "portrait")}; }} td, th {{ border: 1px solid #999; padding: 2px 6px; }}</style></head>"
-			       + $"<body><h1>{Encode(r.Name)}</h1><p>{c.Id}, {r.DateTimeArg1:yyyy-MM-dd HH:mm} - {r.DateTimeArg2:yyyy-MM-dd HH:mm}</p>{Body}</body></html>";
+			       + $"<body><h1>{Encode(r.Name)}</h1><p>{Encode(c.Id)}{(r.DateTimeArg1 > DateTimeOffset.MinValue ? $", {r.DateTimeArg1:yyyy-MM-dd} - {r.DateTimeArg2:yyyy-MM-dd}" : "")}</p>{Body}</body></html>";
 		}
 
 		private static readonly (string Header, Func<Trip, object> Value)[] TripColumns =
