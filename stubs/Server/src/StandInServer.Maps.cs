@@ -71,6 +71,11 @@ namespace Server
 				return Reply(s.Carrier.MapsKeys);
 			case "PingTime":
 				return Reply(DateTime.UtcNow.Ticks);
+			case "LANVARIA_ResendeBOL":
+				// The Server Time page's resend button: no mail leaves this machine, the request goes into the trip's log
+				var Resend = Read<Dictionary<string, string>>(body);
+				AddLog(s, LOG.TRIP, Resend["tripId"], "Resend eBOL", Resend["emailAddress"]);
+				return Reply("");
 			case "Directions":
 				return Reply(Directions(s.Carrier, Read<RouteOptimisationAddresses>(body)));
 			}
