@@ -142,7 +142,8 @@ namespace Server
 		}
 
 		/// <summary>
-		/// Sets the statuses (and the driver, when one is named) of the kept trips in the list, logs each, and sends the change on.
+		/// Sets the statuses (and the driver, when one is named) of the kept trips in the list, logs each, and sends the change on
+		/// to the boards the broadcast flags name.
 		/// </summary>
 		private void UpdateTripStatus(Session s, TripUpdateStatus update)
 		{
@@ -159,7 +160,11 @@ namespace Server
 				T.LastModified = DateTimeOffset.Now;
 				AddLog(s, LOG.TRIP, Id, "UpdateTripStatus", T);
 			}
-			Broadcast(s.Carrier, update.Broadcast, new TripUpdateMessage(TripUpdateMessage.ACTION.UPDATE_STATUS, "", update));
+			// The drivers board holds only the trips it was sent whole, so a trip given to a driver goes to it as a trip update
+			var Message = new TripUpdateMessage(TripUpdateMessage.ACTION.UPDATE_STATUS, "", update);
+			Broadcast(s.Carrier, update.Broadcast & ~TripUpdateStatus.BROADCAST.DRIVERS_BOARD, Message);
+			if (update.BroadcastToDriversBoard)
+				PostToBoard(s.Carrier, Messaging.DRIVERS_BOARD, update.Status == STATUS.DISPATCHED ? new TripUpdateMessage(Message) { Action = TripUpdateMessage.ACTION.UPDATE_TRIP } : Message);
 		}
 
 		private static IEnumerable<Trip> SearchTrips(Carrier c, SearchTrips r)
