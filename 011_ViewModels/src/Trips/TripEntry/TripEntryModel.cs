@@ -364,6 +364,7 @@ namespace ViewModels.Trips.TripEntry
 
 		public string TripId { get => Get(() => TripId, ""); set => Set(() => TripId, value); }
 
+		[DependsUpon500(nameof(TripId))]
 		public async void WhenTripIdChanges()
 		{
 			// The server check runs only when the trip id field is editable and not empty. A
