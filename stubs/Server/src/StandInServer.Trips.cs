@@ -95,7 +95,7 @@ namespace Server
 				return Reply(All);
 			case "AddUpdateSchedule":
 				var Sched = Read<Schedule>(body);
-				if (Sched.Id == 0)
+				if (Sched.Id <= 0)                    // A new schedule (the dialog sends -1)
 					Sched.Id = ++C.LastScheduleId;
 				C.Schedules[Sched.Id] = Sched;
 				return Reply(Sched.Id);
