@@ -60,7 +60,9 @@ namespace Server
 				return (200, "");
 			case "AddUpdateTripAutoCreate":
 			case "AddUpdateTripAutoCreateDontUpdateAddresses":
-				KeepTrip(s, Read<Trip>(body), action);
+				var Auto = Read<Trip>(body);
+				AutoCreate(C, Auto, action == "AddUpdateTripAutoCreate");
+				KeepTrip(s, Auto, action);
 				return Reply(true);
 			case "AddUpdateTrips":
 				var List = Read<TripUpdateList>(body);
@@ -139,6 +141,39 @@ namespace Server
 			s.Carrier.Trips[trip.TripId] = trip;
 			AddLog(s, LOG.TRIP, trip.TripId, operation, trip);
 			Broadcast(s.Carrier, trip.B, new TripUpdateMessage { Action = TripUpdateMessage.ACTION.UPDATE_TRIP, Status = trip.Status1, Status1 = trip.Status2, Status2 = trip.Status3, Driver = trip.Driver, TripIdList = new List<string> { trip.TripId } });
+		}
+
+		/// <summary>
+		/// What an auto-create save makes before the trip is kept: its service level, package type and account where the
+		/// carrier has none of that name, and, when addresses are updated, its pickup and delivery companies in the account's
+		/// address book.
+		/// </summary>
+		private static void AutoCreate(Carrier c, Trip trip, bool updateAddresses)
+		{
+			if (trip.ServiceLevel.Trim().Length > 0 && !c.ServiceLevels.Any(l => Same(l.NewName, trip.ServiceLevel)))
+				c.ServiceLevels.Add(new ServiceLevel { Id = NextId(c.ServiceLevels.Select(l => l.Id)), NewName = trip.ServiceLevel.Trim(), OldName = trip.ServiceLevel.Trim() });
+			if (trip.PackageType.Trim().Length > 0 && !c.PackageTypes.Any(p => Same(p.Description, trip.PackageType)))
+				c.PackageTypes.Add(new PackageType { PackageTypeId = NextId(c.PackageTypes.Select(p => p.PackageTypeId)), Description = trip.PackageType.Trim() });
+			if (trip.AccountId.Trim().Length == 0)
+				return;
+			if (!c.Accounts.ContainsKey(trip.AccountId))
+				c.Accounts[trip.AccountId] = new CustomerCompany(trip.Program) { CustomerCode = trip.AccountId, Company = new Company { CompanyNumber = trip.AccountId, CompanyName = trip.BillingCompanyName, CompanyId = ++c.LastCompanyId } };
+			if (!updateAddresses)
+				return;
+			if (!c.AddressBooks.TryGetValue(trip.AccountId, out List<Company> Book))
+				c.AddressBooks[trip.AccountId] = Book = new List<Company>();
+			foreach (Company Co in new[]
+			         {
+				         new Company { CompanyName = trip.PickupCompanyName, Suite = trip.PickupAddressSuite, AddressLine1 = trip.PickupAddressAddressLine1, City = trip.PickupAddressCity, Region = trip.PickupAddressRegion, Country = trip.PickupAddressCountry, PostalCode = trip.PickupAddressPostalCode },
+				         new Company { CompanyName = trip.DeliveryCompanyName, Suite = trip.DeliveryAddressSuite, AddressLine1 = trip.DeliveryAddressAddressLine1, City = trip.DeliveryAddressCity, Region = trip.DeliveryAddressRegion, Country = trip.DeliveryAddressCountry, PostalCode = trip.DeliveryAddressPostalCode }
+			         })
+			{
+				if (Co.CompanyName.Trim().Length > 0 && !Book.Any(b => SameName(b, Co)))
+				{
+					Co.CompanyId = ++c.LastCompanyId;
+					Book.Add(Co);
+				}
+			}
 		}
 
 		/// <summary>
