@@ -136,6 +136,7 @@ namespace Server
 		private void KeepTrip(Session s, Trip trip, string operation)
 		{
 			trip.LastModified = DateTimeOffset.Now;
+			StampStatusTimes(trip);
 			s.Carrier.Trips[trip.TripId] = trip;
 			AddLog(s, LOG.TRIP, trip.TripId, operation, trip);
 			Broadcast(s.Carrier, trip.B, new TripUpdateMessage { Action = TripUpdateMessage.ACTION.UPDATE_TRIP, Status = trip.Status1, Status1 = trip.Status2, Status2 = trip.Status3, Driver = trip.Driver, TripIdList = new List<string> { trip.TripId } });
@@ -158,6 +159,7 @@ namespace Server
 				if (update.Driver.Length > 0)
 					T.Driver = update.Driver;
 				T.LastModified = DateTimeOffset.Now;
+				StampStatusTimes(T);
 				AddLog(s, LOG.TRIP, Id, "UpdateTripStatus", T);
 			}
 			// The drivers board holds only the trips it was sent whole, so a trip given to a driver goes to it as a trip update
@@ -165,6 +167,21 @@ namespace Server
 			Broadcast(s.Carrier, update.Broadcast & ~TripUpdateStatus.BROADCAST.DRIVERS_BOARD, Message);
 			if (update.BroadcastToDriversBoard)
 				PostToBoard(s.Carrier, Messaging.DRIVERS_BOARD, update.Status == STATUS.DISPATCHED ? new TripUpdateMessage(Message) { Action = TripUpdateMessage.ACTION.UPDATE_TRIP } : Message);
+		}
+
+		/// <summary>
+		/// A trip that has reached picked up, delivered or verified without that time gets it now: the boards and
+		/// Edit Selected Trips send the status alone, and the searches by time and the reports read the times.
+		/// </summary>
+		private static void StampStatusTimes(Trip t)
+		{
+			bool Reached(STATUS status) => t.Status1 >= status && t.Status1 <= STATUS.INVOICED;
+			if (Reached(STATUS.PICKED_UP) && t.PickupTime == null)
+				t.PickupTime = t.LastModified;
+			if (Reached(STATUS.DELIVERED) && t.DeliveryTime == null)
+				t.DeliveryTime = t.LastModified;
+			if (Reached(STATUS.VERIFIED) && t.VerifiedTime == DateTimeOffset.MinValue)
+				t.VerifiedTime = t.LastModified;
 		}
 
 		private static IEnumerable<Trip> SearchTrips(Carrier c, SearchTrips r)
