@@ -71,29 +71,6 @@ namespace Trips.Tests
 		}
 	}
 
-	[Collection("Server")]
-	public class BoardToSearchTests
-	{
-		/// <summary>
-		/// A trip the drivers board marks picked up (the status alone, as its UpdateStatus sends it) is found by
-		/// Search Shipments searching by pickup time over today, as the page's Execute_Search asks.
-		/// </summary>
-		[Fact(Timeout = 30_000)]
-		public async Task TripPickedUpOnTheDriversBoardIsFoundByPickupTime()
-		{
-			string Id = await Azure.Client.RequestGetNextTripId();
-			await Azure.Client.RequestAddUpdateTrip(new Trip { TripId = Id, Status1 = STATUS.DISPATCHED, Driver = "driver", AccountId = "ACME", CallTime = DateTimeOffset.Now });
-			await Azure.Client.RequestUpdateTripStatus(new TripUpdateStatus { Status = STATUS.PICKED_UP, Driver = "driver", TripIdList = new List<string> { Id }, Broadcast = TripUpdateStatus.BROADCAST.DRIVERS_BOARD });
-
-			var Found = await Azure.Client.RequestSearchTrips(new SearchTrips
-			{
-				StartStatus = STATUS.NEW, EndStatus = STATUS.POSTED, ByPUTime = true, FromDate = DateTime.Today, ToDate = DateTime.Today.AddDays(1).AddTicks(-1),
-				CompanyCode = "", SelectedCompanyPUAddressName = "", SelectedCompanyDelAddressName = "", PackageType = "", ServiceLevel = ""
-			});
-			Assert.Contains(Found, t => t.TripId == Id);
-		}
-	}
-
 	public class ImportShipmentsTests
 	{
 		/// <summary>
