@@ -61,7 +61,7 @@ namespace Server
 		///   role &lt;name&gt; [flag ...]              Role flags it grants (IsAdministrator, IsDriver, Shipment, Search, ...)
 		///   staff &lt;user&gt; &lt;password&gt; [role ...]  a staff member who can log in, and the roles held
 		///   menu [flag ...]                      MenuPreference flags (AutoOpenMenuTab, IsLanvaria, IsPriority, HasInventory)
-		///   preference &lt;description&gt; &lt;value&gt;  true/false switches it, anything else is its text value
+		///   preference &lt;description&gt; &lt;value&gt;  true/false switches it, anything else is its text value (a whole number its int value too)
 		/// A carrier without preferences is a new carrier (IsNewCarrier).
 		/// </summary>
 		public static StandInServer FromSeed(IEnumerable<string> lines)
@@ -95,15 +95,16 @@ namespace Server
 					break;
 				case "preference":
 					string Value = W[W.Length - 1];
-					bool IsBool = bool.TryParse(Value, out bool On);
+					bool IsBool = bool.TryParse(Value, out bool On), IsInt = int.TryParse(Value, out int Number);
 					C.Preferences.Add(new Preference
 					{
 						Id = C.Preferences.Count + 1,
 						DisplayOrder = C.Preferences.Count + 1,
 						Description = string.Join(" ", W.Skip(1).Take(W.Length - 2)),
-						DataType = IsBool ? Preference.BOOL : Preference.STRING,
+						DataType = IsBool ? Preference.BOOL : IsInt ? Preference.INT : Preference.STRING,
 						Enabled = !IsBool || On,
-						StringValue = IsBool ? "" : Value
+						StringValue = IsBool ? "" : Value,
+						IntValue = Number
 					});
 					break;
 				default:

@@ -180,6 +180,8 @@ namespace ViewModels.Customers.Accounts
                 // call and then becomes the global default-charge list.
                 await Azure.Client.RequestAddUpdateCharges(ToSave);
 				this.GlobalDataModel.DefaultCharges = ToSave;
+				// The Charges and Rate Wizards send the whole list back from AllCharges, so it is read again.
+				await this.GlobalDataModel.GetCharges();
 
 				if (showMessage)
 				{
