@@ -139,6 +139,8 @@ namespace Server
 					Administrator.JsonObject = Administrator.ToJson;
 					New.Roles[Administrator.Name] = Administrator;
 					New.Staff[Admin] = new StaffMember { Record = new Staff { StaffId = Admin, Password = Args["p"], FirstName = Admin, Enabled = true }, Roles = { Administrator.Name } };
+					foreach (var Variables in C.FormulaVariables)      // The formula variables are the service's, the same for every carrier
+						New.FormulaVariables[Variables.Key] = Variables.Value;
 					Carriers[Id] = New;
 				}));
 			case "BackupList":
@@ -249,11 +251,14 @@ namespace Server
 		}
 
 		/// <summary>
-		/// The restored copy takes the carrier's place, keeping its backups; sessions move to it.
+		/// The restored copy takes the carrier's place, keeping its backups and the boards' live listener queues; sessions move to it.
 		/// </summary>
 		private void Restore(Carrier current, Carrier restored)
 		{
 			restored.Backups = current.Backups;
+			foreach (var Queue in current.Feed)
+				restored.Feed[Queue.Key] = Queue.Value;
+			restored.LastPacketId = current.LastPacketId;
 			Carriers[current.Id] = restored;
 			foreach (Session S in Sessions.Values.Where(v => v.Carrier == current))
 			{
@@ -297,7 +302,7 @@ namespace Server
 				      new (string, Func<IGrouping<(string, string), Trip>, object>)[]
 				      {
 					      ("Date", g => g.Key.Item1), ("Driver", g => DriverName(c, g.Key.Item2)), ("Shipments", g => g.Count()),
-					      ("Fuel surcharge", g => g.SelectMany(t => t.TripCharges).Where(ch => ch.ChargeId.IndexOf("fuel", StringComparison.OrdinalIgnoreCase) >= 0).Sum(ch => ch.Value)),
+					      ("Fuel surcharge", g => g.SelectMany(t => t.TripCharges).Where(ch => c.Charges.Any(k => k.IsFuelSurcharge && k.ChargeId == ch.ChargeId)).Sum(ch => ch.Value)),
 					      ("Total", g => g.Sum(t => t.TotalAmount))
 				      });
 				break;

@@ -29,6 +29,7 @@ namespace Server
 			public readonly Dictionary<long, Schedule> Schedules = new Dictionary<long, Schedule>();                                     // Schedule id -> schedule
 			public readonly Dictionary<string, Notes> StaffNotes = new Dictionary<string, Notes>(StringComparer.OrdinalIgnoreCase);       // Staff id -> notes
 			public readonly Dictionary<string, Images> TripImages = new Dictionary<string, Images>(StringComparer.OrdinalIgnoreCase);     // Trip id -> images taken by drivers
+			[JsonIgnore]
 			public readonly Dictionary<string, List<FeedPacket>> Feed = new Dictionary<string, List<FeedPacket>>();                       // "board/listener" -> messages not yet acknowledged
 			public long LastTripNumber, LastScheduleId, LastPacketId;
 		}
@@ -60,7 +61,9 @@ namespace Server
 				return (200, "");
 			case "AddUpdateTripAutoCreate":
 			case "AddUpdateTripAutoCreateDontUpdateAddresses":
-				KeepTrip(s, Read<Trip>(body), action);
+				var Created = Read<Trip>(body);
+				AutoCreate(C, Created, action == "AddUpdateTripAutoCreate");
+				KeepTrip(s, Created, action);
 				return Reply(true);
 			case "AddUpdateTrips":
 				var List = Read<TripUpdateList>(body);
@@ -131,6 +134,38 @@ namespace Server
 		}
 
 		/// <summary>
+		/// What an auto-create save adds before the trip is kept: the account (its company named as the trip's billing company),
+		/// service level and package types the trip names that the carrier doesn't keep yet, and, updating addresses, the pickup
+		/// and delivery companies in the account's address book (replacing those of the same name).
+		/// </summary>
+		private static void AutoCreate(Carrier c, Trip trip, bool updateAddresses)
+		{
+			if (trip.AccountId.Trim() != "" && !c.Accounts.ContainsKey(trip.AccountId))
+				c.Accounts[trip.AccountId] = new CustomerCompany(trip.Program) { CustomerCode = trip.AccountId, Company = new Company { CompanyName = trip.BillingCompanyName, CompanyNumber = trip.AccountId, CompanyId = ++c.LastCompanyId } };
+			if (trip.ServiceLevel.Trim() != "" && !c.ServiceLevels.Any(l => l.NewName == trip.ServiceLevel))
+				c.ServiceLevels.Add(new ServiceLevel { OldName = trip.ServiceLevel, NewName = trip.ServiceLevel, Id = NextId(c.ServiceLevels.Select(l => l.Id)) });
+			foreach (string Type in trip.Packages.Select(p => p.PackageType).Concat(new[] { trip.PackageType }).Where(p => p.Trim() != "").Distinct().ToList())
+				if (!c.PackageTypes.Any(p => p.Description == Type))
+					c.PackageTypes.Add(new PackageType { Description = Type, PackageTypeId = NextId(c.PackageTypes.Select(p => p.PackageTypeId)) });
+			if (!updateAddresses || trip.AccountId.Trim() == "")
+				return;
+			if (!c.AddressBooks.TryGetValue(trip.AccountId, out List<Company> Book))
+				c.AddressBooks[trip.AccountId] = Book = new List<Company>();
+			foreach (Company Co in new[]
+			         {
+				         new Company { CompanyName = trip.PickupCompanyName, ContactName = trip.PickupContact, Suite = trip.PickupAddressSuite, AddressLine1 = trip.PickupAddressAddressLine1, City = trip.PickupAddressCity,
+				                       Region = trip.PickupAddressRegion, PostalCode = trip.PickupAddressPostalCode, Country = trip.PickupAddressCountry, Phone = trip.PickupAddressPhone },
+				         new Company { CompanyName = trip.DeliveryCompanyName, ContactName = trip.DeliveryContact, Suite = trip.DeliveryAddressSuite, AddressLine1 = trip.DeliveryAddressAddressLine1, City = trip.DeliveryAddressCity,
+				                       Region = trip.DeliveryAddressRegion, PostalCode = trip.DeliveryAddressPostalCode, Country = trip.DeliveryAddressCountry, Phone = trip.DeliveryAddressPhone }
+			         }.Where(co => co.CompanyName.Trim() != ""))
+			{
+				Co.CompanyId = Book.Find(b => SameName(b, Co))?.CompanyId ?? ++c.LastCompanyId;
+				Book.RemoveAll(b => SameName(b, Co));
+				Book.Add(Co);
+			}
+		}
+
+		/// <summary>
 		/// Keeps the trip (replacing the one with its id), logs it and sends it on to the boards its broadcast flags name.
 		/// </summary>
 		private void KeepTrip(Session s, Trip trip, string operation)
@@ -173,7 +208,7 @@ namespace Server
 				return c.Trips.TryGetValue(r.TripId, out Trip T) ? new[] { T } : new Trip[0];
 
 			bool InRange(DateTimeOffset? time) => time >= r.FromDate && time <= r.ToDate;
-			return c.Trips.Values.Where(t => t.Status1 >= r.StartStatus && t.Status1 <= r.EndStatus
+			return c.Trips.Values.Where(t => t.Status1 >= r.StartStatus && (r.EndStatus == STATUS.UNSET || t.Status1 <= r.EndStatus)
 				&& (!r.ByReference || t.Reference.Equals(r.Reference, StringComparison.OrdinalIgnoreCase))
 				&& (r.CompanyCode.Length == 0 || t.AccountId.Equals(r.CompanyCode, StringComparison.OrdinalIgnoreCase))
 				&& (r.SelectedCompanyPUAddressName.Length == 0 || t.PickupCompanyName.Equals(r.SelectedCompanyPUAddressName, StringComparison.OrdinalIgnoreCase))
