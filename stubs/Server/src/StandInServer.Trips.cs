@@ -193,6 +193,11 @@ namespace Server
 				if (update.Driver.Length > 0)
 					T.Driver = update.Driver;
 				T.LastModified = DateTimeOffset.Now;
+				// A trip marked picked up or delivered gets that time, as searches by those times and the arrive time report read it
+				if (update.Status == STATUS.PICKED_UP && T.PickupTime == null)
+					T.PickupTime = T.LastModified;
+				else if (update.Status == STATUS.DELIVERED && T.DeliveryTime == null)
+					T.DeliveryTime = T.LastModified;
 				AddLog(s, LOG.TRIP, Id, "UpdateTripStatus", T);
 			}
 			// The drivers board holds only the trips it was sent whole, so a trip given to a driver goes to it as a trip update
