@@ -152,7 +152,7 @@ namespace Server
 			case "AddUpdatePackageOverride":
 				var Override = Read<OverridePackage>(body);
 				if (Override.Id == 0)
-					Override.Id = C.Overrides.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
+					Override.Id = NextId(C.Overrides.Select(o => o.Id));
 				C.Overrides.RemoveAll(o => o.Id == Override.Id);
 				C.Overrides.Add(Override);
 				return (200, "");
@@ -168,7 +168,7 @@ namespace Server
 			case "AddUpdatePackageRedirect":
 				var Redirect = Read<RedirectPackage>(body);
 				if (Redirect.Id == 0)
-					Redirect.Id = C.Redirects.Select(r => r.Id).DefaultIfEmpty().Max() + 1;
+					Redirect.Id = NextId(C.Redirects.Select(r => r.Id));
 				C.Redirects.RemoveAll(r => r.Id == Redirect.Id);
 				C.Redirects.Add(Redirect);
 				return (200, "");
