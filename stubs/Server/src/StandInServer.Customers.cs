@@ -28,7 +28,7 @@ namespace Server
 
 		/// <summary>
 		/// Seed lines of this area:
-		///   account &lt;code&gt; &lt;company name&gt;   an account (login code = code, no password) with its company of that name
+		///   account &lt;code&gt; &lt;company name&gt;   an account (login code = code, no password) with its company and billing company of that name
 		/// </summary>
 		private static bool SeedCustomers(Carrier c, string[] w)
 		{
@@ -37,7 +37,7 @@ namespace Server
 			case "account":
 				var Co = new Company { CompanyNumber = w[1], CompanyName = string.Join(" ", w.Skip(2)), CompanyId = ++c.LastCompanyId };
 				c.Accounts[w[1]] = new CustomerCompany("seed") { CustomerCode = w[1], Company = Co };
-				c.Primaries[w[1]] = new PrimaryCompany { CustomerCode = w[1], LoginCode = w[1], Company = null };
+				c.Primaries[w[1]] = new PrimaryCompany { CustomerCode = w[1], LoginCode = w[1], Company = null, BillingCompany = new Company { CompanyName = Co.CompanyName, CompanyNumber = w[1] } };
 				return true;
 			}
 			return false;
@@ -51,7 +51,9 @@ namespace Server
 			// Accounts
 			case "AddUpdatePrimaryCompany":
 				var Primary = Read<AddUpdatePrimaryCompany>(body);
-				if (Primary.Company.CompanyId == 0)
+				if (C.Accounts.TryGetValue(Primary.CustomerCode, out CustomerCompany Known))      // An account kept keeps its company id, whatever was sent
+					Primary.Company.CompanyId = Known.Company.CompanyId;
+				else if (Primary.Company.CompanyId == 0)
 					Primary.Company.CompanyId = ++C.LastCompanyId;
 				C.Accounts[Primary.CustomerCode] = new CustomerCompany(Primary.ProgramName) { CustomerCode = Primary.CustomerCode, Company = Primary.Company };
 				C.Primaries[Primary.CustomerCode] = new PrimaryCompany
@@ -108,7 +110,11 @@ namespace Server
 				return Reply(true);
 			case "DeleteCustomerCompany":
 				var Deleted = Read<DeleteCustomerCompany>(body);
-				return Reply(BookOf(C, Deleted.CustomerCode).RemoveAll(co => SameName(co, Deleted.Company)) > 0);
+				bool Found = BookOf(C, Deleted.CustomerCode).RemoveAll(co => SameName(co, Deleted.Company)) > 0;
+				if (!C.AddressBooks.Values.Any(b => b.Any(co => SameName(co, Deleted.Company))))       // Groups hold company names: it leaves them once no address book holds that name
+					foreach (CompaniesWithinAddressGroup G in C.AddressGroups.Values)
+						G.Companies.RemoveAll(n => Same(n, Deleted.Company.CompanyName));
+				return Reply(Found);
 			case "GetCustomerCompaniesSummary":
 				var Summaries = new CompanySummaryList();
 				string SummaryCode = Read<Dictionary<string, string>>(body)["companyName"];
@@ -152,7 +158,7 @@ namespace Server
 			case "AddUpdatePackageOverride":
 				var Override = Read<OverridePackage>(body);
 				if (Override.Id == 0)
-					Override.Id = NextId(C.Overrides.Select(o => o.Id));
+					Override.Id = NextId(C, "override", C.Overrides.Select(o => o.Id));
 				C.Overrides.RemoveAll(o => o.Id == Override.Id);
 				C.Overrides.Add(Override);
 				return (200, "");
@@ -168,7 +174,7 @@ namespace Server
 			case "AddUpdatePackageRedirect":
 				var Redirect = Read<RedirectPackage>(body);
 				if (Redirect.Id == 0)
-					Redirect.Id = NextId(C.Redirects.Select(r => r.Id));
+					Redirect.Id = NextId(C, "redirect", C.Redirects.Select(r => r.Id));
 				C.Redirects.RemoveAll(r => r.Id == Redirect.Id);
 				C.Redirects.Add(Redirect);
 				return (200, "");

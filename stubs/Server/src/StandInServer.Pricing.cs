@@ -27,16 +27,32 @@ namespace Server
 		}
 
 		/// <summary>
-		/// Seed line: variables &lt;data type&gt; &lt;name&gt; ...   the variables a formula of that data type (TRIP, SHIFT) can use
+		/// Seed lines of this area, kept as the Rate Wizard's saves keep them (ids given out in order, sorted in seed order):
+		///   variables &lt;data type&gt; &lt;name&gt; ...   the variables a formula of that data type (TRIP, SHIFT) can use
+		///   zone &lt;name&gt; [abbreviation]            a zone
+		///   packagetype &lt;name&gt;                  a package type
+		///   servicelevel &lt;name&gt; [package type ...]   a service level, and the package types it takes (none: all)
 		/// </summary>
 		private static bool SeedPricing(Carrier c, string[] w)
 		{
-			if (w[0].ToLower() != "variables")
-				return false;
-			var Names = new FormulaVariables();
-			Names.AddRange(w.Skip(2));
-			c.FormulaVariables[w[1]] = Names;
-			return true;
+			switch (w[0].ToLower())
+			{
+			case "variables":
+				var Names = new FormulaVariables();
+				Names.AddRange(w.Skip(2));
+				c.FormulaVariables[w[1]] = Names;
+				return true;
+			case "zone":
+				c.Zones.Add(new Zone { Name = w[1], Abbreviation = w.Length > 2 ? w[2] : w[1], SortIndex = c.Zones.Count, Id = NextId(c, "zone", c.Zones.Select(z => z.Id)) });
+				return true;
+			case "packagetype":
+				c.PackageTypes.Add(new PackageType { Description = w[1], SortOrder = (ushort)c.PackageTypes.Count, PackageTypeId = NextId(c, "package type", c.PackageTypes.Select(p => p.PackageTypeId)) });
+				return true;
+			case "servicelevel":
+				c.ServiceLevels.Add(new ServiceLevel { OldName = w[1], NewName = w[1], PackageTypes = w.Skip(2).ToList(), SortOrder = (ushort)c.ServiceLevels.Count, Id = NextId(c, "service level", c.ServiceLevels.Select(l => l.Id)) });
+				return true;
+			}
+			return false;
 		}
 
 		private (int, string)? AnswerPricing(Session s, string action, string body)
@@ -50,7 +66,7 @@ namespace Server
 				foreach (Zone Z in Read<Zones>(body))
 				{
 					if (Z.Id == 0)
-						Z.Id = C.Zones.FirstOrDefault(k => k.Name == Z.Name)?.Id ?? NextId(C.Zones.Select(k => k.Id));
+						Z.Id = C.Zones.FirstOrDefault(k => k.Name == Z.Name)?.Id ?? NextId(C, "zone", C.Zones.Select(k => k.Id));
 					Keep(C.Zones, Z, k => k.Id == Z.Id);
 				}
 				return Reply(true);
@@ -64,6 +80,7 @@ namespace Server
 				return Reply(PostalZones);
 			case "AddUpdatePostalZones":
 				var PostalZone = Read<PostcodesToZonesBase>(body);
+				PostalZone.PostalCode = PostalCode(PostalZone.PostalCode);
 				Keep(C.PostalZones, PostalZone, p => Same(p.PostalCode, PostalZone.PostalCode));
 				return (200, "");
 			case "DeletePostalZones":
@@ -80,7 +97,7 @@ namespace Server
 				else
 				{
 					if (Pt.PackageTypeId == 0)
-						Pt.PackageTypeId = C.PackageTypes.Find(SamePt)?.PackageTypeId ?? NextId(C.PackageTypes.Select(p => p.PackageTypeId));
+						Pt.PackageTypeId = C.PackageTypes.Find(SamePt)?.PackageTypeId ?? NextId(C, "package type", C.PackageTypes.Select(p => p.PackageTypeId));
 					Keep(C.PackageTypes, Pt, p => p.PackageTypeId == Pt.PackageTypeId);
 				}
 				return (200, "");
@@ -100,7 +117,7 @@ namespace Server
 				{
 					Sl.OldName = Sl.NewName;
 					if (Sl.Id == 0)
-						Sl.Id = C.ServiceLevels.Find(SameSl)?.Id ?? NextId(C.ServiceLevels.Select(l => l.Id));
+						Sl.Id = C.ServiceLevels.Find(SameSl)?.Id ?? NextId(C, "service level", C.ServiceLevels.Select(l => l.Id));
 					Keep(C.ServiceLevels, Sl, l => l.Id == Sl.Id);
 				}
 				return (200, "");
@@ -126,7 +143,10 @@ namespace Server
 				return Reply(C.LanvariaRoutes);
 			case "LANVARIA_AddUpdateRoutes":
 				foreach (LanvariaRoute Route in Read<LanvariaRoutes>(body))
+				{
+					Route.PostalCode = PostalCode(Route.PostalCode);
 					Keep(C.LanvariaRoutes, Route, r => Same(r.PostalCode, Route.PostalCode));
+				}
 				return (200, "");
 			case "LANVARIA_DeletePostcodes":
 				var Postcodes = Read<LanvariaDeletePostCodes>(body);
@@ -137,7 +157,7 @@ namespace Server
 				long Imported = 0;
 				foreach (string[] Cells in Read<string>(body).Split('\n').Skip(1).Select(l => l.Trim().Split(',')).Where(c => c.Length >= 4 && c[0].Trim() != ""))
 				{
-					var Route = new LanvariaRoute { PostalCode = Cells[0].Trim(), Operation = Cells[1].Trim(), Region = Cells[2].Trim(), IdsRoute = Cells[3].Trim() };
+					var Route = new LanvariaRoute { PostalCode = PostalCode(Cells[0]), Operation = Cells[1].Trim(), Region = Cells[2].Trim(), IdsRoute = Cells[3].Trim() };
 					Keep(C.LanvariaRoutes, Route, r => Same(r.PostalCode, Route.PostalCode));
 					Imported++;
 				}
@@ -157,7 +177,12 @@ namespace Server
 				kept[Index] = item;
 		}
 
-		private static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
+		/// <summary>
+		/// The next id of a kind of item: above every id kept and every id given out before, so a deleted item's id is not given again.
+		/// </summary>
+		private static int NextId(Carrier c, string kind, IEnumerable<int> ids) =>
+			c.LastIds[kind] = Math.Max(c.LastIds.TryGetValue(kind, out int Last) ? Last : 0, ids.DefaultIfEmpty(0).Max()) + 1;
+		private static string PostalCode(string code) => code?.Trim().ToLower();     // Postal codes are kept trimmed and lower-cased, as the Zone Wizard's checks expect
 		private static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 		private static bool Matches(string wanted, string value) => wanted == null || wanted == "*" || Same(wanted, value);
 

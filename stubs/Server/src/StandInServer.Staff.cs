@@ -130,16 +130,18 @@ namespace Server
 			case "CreateCarrier":
 				var Args = Read<Dictionary<string, string>>(body);
 				string Id = Args["c"].Trim(), Admin = Args["a"].Trim();
-				if (Id.IsNullOrWhiteSpace() || Carriers.ContainsKey(Id))
+				bool Own = Id.Equals(C.Id, StringComparison.OrdinalIgnoreCase) && C.Preferences.Count == 0 && !C.IsSetUp;   // The caller's own carrier, while it is new
+				if (Id.IsNullOrWhiteSpace() || (Carriers.ContainsKey(Id) && !Own))
 					return (409, "");
 				return Reply(StartProcess(() =>
 				{
-					var New = new Carrier { Id = Id };
+					var New = Own ? C : new Carrier { Id = Id };
+					New.IsSetUp = true;
 					var Administrator = new Role { Name = "Administrator", IsAdministrator = true };
 					Administrator.JsonObject = Administrator.ToJson;
 					New.Roles[Administrator.Name] = Administrator;
 					New.Staff[Admin] = new StaffMember { Record = new Staff { StaffId = Admin, Password = Args["p"], FirstName = Admin, Enabled = true }, Roles = { Administrator.Name } };
-					foreach (var Variables in C.FormulaVariables)      // The formula variables are the service's, the same for every carrier
+					foreach (var Variables in C.FormulaVariables.ToList())      // The formula variables are the service's, the same for every carrier
 						New.FormulaVariables[Variables.Key] = Variables.Value;
 					Carriers[Id] = New;
 				}));
@@ -170,7 +172,7 @@ namespace Server
 
 			case "AddInvoice":
 				var Invoice = Read<Invoice>(body);
-				Invoice.InvoiceNumber = C.Invoices.Select(i => i.InvoiceNumber).DefaultIfEmpty(0).Max() + 1;
+				Invoice.InvoiceNumber = NextId(C, "invoice", C.Invoices.Select(i => (int)i.InvoiceNumber));
 				C.Invoices.Add(Invoice);
 				return Reply(Invoice.InvoiceNumber);
 			case "GetInvoices":
@@ -251,14 +253,15 @@ namespace Server
 		}
 
 		/// <summary>
-		/// The restored copy takes the carrier's place, keeping its backups and the boards' live listener queues; sessions move to it.
+		/// The restored copy takes the carrier's place, keeping its backups, the boards' live listener queues and the ids given out; sessions move to it.
 		/// </summary>
 		private void Restore(Carrier current, Carrier restored)
 		{
 			restored.Backups = current.Backups;
 			foreach (var Queue in current.Feed)
 				restored.Feed[Queue.Key] = Queue.Value;
-			restored.LastPacketId = current.LastPacketId;
+			(restored.LastIds, restored.LastCompanyId, restored.LastTripNumber, restored.LastScheduleId, restored.LastPacketId) =
+				(current.LastIds, current.LastCompanyId, current.LastTripNumber, current.LastScheduleId, current.LastPacketId);       // Ids given out since the backup are not given again
 			Carriers[current.Id] = restored;
 			foreach (Session S in Sessions.Values.Where(v => v.Carrier == current))
 			{

@@ -143,10 +143,10 @@ namespace Server
 			if (trip.AccountId.Trim() != "" && !c.Accounts.ContainsKey(trip.AccountId))
 				c.Accounts[trip.AccountId] = new CustomerCompany(trip.Program) { CustomerCode = trip.AccountId, Company = new Company { CompanyName = trip.BillingCompanyName, CompanyNumber = trip.AccountId, CompanyId = ++c.LastCompanyId } };
 			if (trip.ServiceLevel.Trim() != "" && !c.ServiceLevels.Any(l => l.NewName == trip.ServiceLevel))
-				c.ServiceLevels.Add(new ServiceLevel { OldName = trip.ServiceLevel, NewName = trip.ServiceLevel, Id = NextId(c.ServiceLevels.Select(l => l.Id)) });
+				c.ServiceLevels.Add(new ServiceLevel { OldName = trip.ServiceLevel, NewName = trip.ServiceLevel, Id = NextId(c, "service level", c.ServiceLevels.Select(l => l.Id)) });
 			foreach (string Type in trip.Packages.Select(p => p.PackageType).Concat(new[] { trip.PackageType }).Where(p => p.Trim() != "").Distinct().ToList())
 				if (!c.PackageTypes.Any(p => p.Description == Type))
-					c.PackageTypes.Add(new PackageType { Description = Type, PackageTypeId = NextId(c.PackageTypes.Select(p => p.PackageTypeId)) });
+					c.PackageTypes.Add(new PackageType { Description = Type, PackageTypeId = NextId(c, "package type", c.PackageTypes.Select(p => p.PackageTypeId)) });
 			if (!updateAddresses || trip.AccountId.Trim() == "")
 				return;
 			if (!c.AddressBooks.TryGetValue(trip.AccountId, out List<Company> Book))

@@ -23,6 +23,8 @@ namespace Server
 		{
 			public string Id;
 			public bool IsIds;
+			public bool IsSetUp;                                                                                // CreateCarrier has set it up: no longer new
+			public Dictionary<string, int> LastIds = new Dictionary<string, int>();                              // Kind of item -> the last id given out (NextId)
 			public readonly Dictionary<string, Role> Roles = new Dictionary<string, Role>(StringComparer.OrdinalIgnoreCase);
 			public readonly Dictionary<string, StaffMember> Staff = new Dictionary<string, StaffMember>(StringComparer.OrdinalIgnoreCase);
 			public readonly MenuPreference Menu = new MenuPreference();
@@ -57,12 +59,12 @@ namespace Server
 
 		/// <summary>
 		/// Seed lines (words split by spaces, # starts a comment):
-		///   carrier &lt;id&gt; [ids]                  the lines after it belong to this carrier; ids: the carrier that runs the service (IsIds)
+		///   carrier &lt;id&gt; [ids]                  the lines after it belong to this carrier; ids: a carrier of the service itself (IsIds: the Ids menus)
 		///   role &lt;name&gt; [flag ...]              Role flags it grants (IsAdministrator, IsDriver, Shipment, Search, ...)
 		///   staff &lt;user&gt; &lt;password&gt; [role ...]  a staff member who can log in, and the roles held
 		///   menu [flag ...]                      MenuPreference flags (AutoOpenMenuTab, IsLanvaria, IsPriority, HasInventory)
 		///   preference &lt;description&gt; &lt;value&gt;  true/false switches it, anything else is its text value (a whole number its int value too)
-		/// A carrier without preferences is a new carrier (IsNewCarrier).
+		/// A carrier without preferences is a new carrier (IsNewCarrier) until CreateCarrier sets it up.
 		/// </summary>
 		public static StandInServer FromSeed(IEnumerable<string> lines)
 		{
@@ -98,7 +100,7 @@ namespace Server
 					bool IsBool = bool.TryParse(Value, out bool On), IsInt = int.TryParse(Value, out int Number);
 					C.Preferences.Add(new Preference
 					{
-						Id = C.Preferences.Count + 1,
+						Id = NextId(C, "preference", C.Preferences.Select(p => p.Id)),
 						DisplayOrder = C.Preferences.Count + 1,
 						Description = string.Join(" ", W.Skip(1).Take(W.Length - 2)),
 						DataType = IsBool ? Preference.BOOL : IsInt ? Preference.INT : Preference.STRING,
@@ -162,14 +164,14 @@ namespace Server
 				case "IsIds":
 					return Reply(S.Carrier.IsIds);
 				case "UpdatePreference":
+					// One the carrier does not hold (a new one has Id 0 until the next load) is kept as a new one
 					var Changed = Read<Preference>(body);
-					int Index = S.Carrier.Preferences.FindIndex(p => p.Id == Changed.Id);
-					if (Index < 0)
-						return (404, "");
-					S.Carrier.Preferences[Index] = Changed;
+					int Index = S.Carrier.Preferences.FindIndex(p => Changed.Id != 0 ? p.Id == Changed.Id : p.Description == Changed.Description);
+					Changed.Id = Index >= 0 ? S.Carrier.Preferences[Index].Id : NextId(S.Carrier, "preference", S.Carrier.Preferences.Select(p => p.Id));
+					Keep(S.Carrier.Preferences, Changed, p => p.Id == Changed.Id);
 					return (200, "");
 				case "IsNewCarrier":
-					return Reply(S.Carrier.Preferences.Count == 0);
+					return Reply(S.Carrier.Preferences.Count == 0 && !S.Carrier.IsSetUp);
 				case "SignOut":
 					foreach (string T in Sessions.Where(s => s.Value == S).Select(s => s.Key).ToList())
 						Sessions.Remove(T);
