@@ -406,11 +406,7 @@ namespace ViewModels.RateWizard
                     RateMatrixItem Item = ToRateMatrixItem(Rate);
                     if (Item == null)
                         continue;
-                    RateMatrixItem Saved = GlobalDataModel.RateMatrixItems.LastOrDefault(R => R.PackageTypeId == Item.PackageTypeId && R.ServiceLevelId == Item.ServiceLevelId
-                                                                                              && R.FromZoneId == Item.FromZoneId && R.ToZoneId == Item.ToZoneId);
-                    bool Modified = Saved == null ? Item.Value != 0 || Item.Formula.IsNotNullOrWhiteSpace()
-                                                  : Saved.Value != Item.Value || (Saved.Formula ?? "") != Item.Formula;
-                    if (Modified)
+                    if (IsModified(Item))
                     {
                         Logging.WriteLogLine("Rates modified: " + Name);
                         if (!ModifiedRateNames.Contains(Name))
@@ -424,7 +420,20 @@ namespace ViewModels.RateWizard
         }
 
         /// <summary>
-        /// The rate matrix items of every modified package type and service level pair.
+        /// Whether a rate differs from the saved rate matrix: a cell without a saved rate only when
+        /// it has been given a value or formula.
+        /// </summary>
+        private bool IsModified(RateMatrixItem item)
+        {
+            RateMatrixItem Saved = GlobalDataModel.RateMatrixItems.LastOrDefault(R => R.PackageTypeId == item.PackageTypeId && R.ServiceLevelId == item.ServiceLevelId
+                                                                                      && R.FromZoneId == item.FromZoneId && R.ToZoneId == item.ToZoneId);
+            return Saved == null ? item.Value != 0 || item.Formula.IsNotNullOrWhiteSpace()
+                                 : Saved.Value != item.Value || (Saved.Formula ?? "") != item.Formula;
+        }
+
+        /// <summary>
+        /// The rate matrix items that differ from the saved ones, of every modified package type and
+        /// service level pair.
         /// </summary>
         public RateMatrixItems GetModifiedRateMatrixItems()
         {
@@ -432,7 +441,7 @@ namespace ViewModels.RateWizard
             foreach (string Name in ModifiedRateNames)
             {
                 if (SdRates.TryGetValue(Name, out List<LocalRateMatrixItem> Rates))
-                    Items.AddRange(Rates.Select(ToRateMatrixItem).Where(R => R != null));
+                    Items.AddRange(Rates.Select(ToRateMatrixItem).Where(R => R != null && IsModified(R)));
             }
             return Items;
         }

@@ -81,7 +81,7 @@ namespace ViewModels.Customers.Accounts
                     // replaces the original rather than sitting beside it.
                     Task.WaitAll(Task.Run(() =>
                     {
-                        Client.RequestDeletePackageOverride(Po.Id);
+                        return Client.RequestDeletePackageOverride(Po.Id);
                     }));
                 }
 
@@ -94,7 +94,7 @@ namespace ViewModels.Customers.Accounts
                 // so the save has been sent before status is set to true.
                 Task.WaitAll(Task.Run(() =>
                 {
-                    Client.RequestAddUpdatePackageOverride(Po);
+                    return Client.RequestAddUpdatePackageOverride(Po);
                 }));
 
                 status = true;
@@ -305,14 +305,14 @@ namespace ViewModels.Customers.Accounts
                     Logging.WriteLogLine("Updating so deleting original");
                     Task.WaitAll(Task.Run(() =>
                     {
-                        Client.RequestDeletePackageRedirect(Pr.Id);
+                        return Client.RequestDeletePackageRedirect(Pr.Id);
                     }));
                 }
 
                 // Now update on the server / db
                 Task.WaitAll(Task.Run(() =>
                 {
-                    Client.RequestAddUpdatePackageRedirect(Pr);
+                    return Client.RequestAddUpdatePackageRedirect(Pr);
                 }));
 
                 // Now add to our local collections

@@ -215,7 +215,7 @@ namespace ViewModels.Customers.Accounts
 						foreach (string Field in new[] { "BillingCountry", "ShippingCountry" })
 						{
 							string Country = Row[Array.IndexOf(FieldNames, Field)].AsString.Trim();
-							if (Country.IsNotNullOrWhiteSpace() && !CountriesRegions.Countries.Any(C => C.TrimToLower() == Country.TrimToLower()))
+							if (Country.IsNotNullOrWhiteSpace() && !CountriesRegions.Countries.Contains(CountriesRegions.GetCountryName(Country)))
 								LineErrors.Add($"Line {I + 1}: {Field}: {Country} must be one of '{string.Join(", ", CountriesRegions.Countries)}'");
 						}
 					}

@@ -568,7 +568,7 @@ namespace ViewModels.Trips.TripEntry
                                 ret = !charge.IsMultiplier ? field : charge.Value * field;
                             }
                             else
-                                ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalWeight, Model.TotalPieces, field);
+                                ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalPieces, Model.TotalWeight, field);
                         }
                         break;
                     case ChargeCharge:
@@ -591,7 +591,7 @@ namespace ViewModels.Trips.TripEntry
                                 ret = !charge.IsMultiplier ? field : charge.Value * field;
                             }
                             else
-                                ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalWeight, Model.TotalPieces, field);
+                                ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalPieces, Model.TotalWeight, field);
                         }
                         break;
                     default:
