@@ -149,6 +149,8 @@ namespace ViewModels.Invoicing
             Execute_Filter();
         }
 
+        static string FindStringResource(string name) => (string)System.Windows.Application.Current.TryFindResource(name);
+
         /// <summary>
         /// The posted shipments of the selected account, or of all accounts when none is selected.
         /// </summary>
@@ -156,7 +158,7 @@ namespace ViewModels.Invoicing
         {
             string AccountId = GetAccountIdFromFormattedCompanyName(CompanyName);
             var Trips = AccountId.IsNotNullOrWhiteSpace() ? PostedTrips.Where(T => T.AccountId == AccountId).ToList() : PostedTrips;
-            InvoicingSummary = $"{Trips.Count} posted shipments, total {Trips.Sum(T => T.TotalAmount):0.00}, {FromDate:d} - {ToDate:d}";
+            InvoicingSummary = FindStringResource("InvoicingSummary").Replace("@1", Trips.Count.ToString()).Replace("@2", Trips.Sum(T => T.TotalAmount).ToString("0.00")).Replace("@3", FromDate.ToString("d")).Replace("@4", ToDate.ToString("d"));
             return InvoicingSummary;
         }
 

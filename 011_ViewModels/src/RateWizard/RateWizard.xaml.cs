@@ -340,7 +340,7 @@ namespace ViewModels.RateWizard
 					if (!isEditable)
 						Cell = new TextBlock { Text = TestPrice(Rate, Pieces, Weight).ToString("0.00"), Margin = new Thickness(4, 2, 4, 2) };
 					else if (isRate == HasFormula)
-						Cell = new TextBlock { Text = HasFormula ? "Lane " + (int)Rate.Value : "-", Margin = new Thickness(4, 2, 4, 2), Foreground = System.Windows.Media.Brushes.Gray };
+						Cell = new TextBlock { Text = HasFormula ? (string)Application.Current.TryFindResource("RateWizardTabLanesLane") + " " + (int)Rate.Value : "-", Margin = new Thickness(4, 2, 4, 2), Foreground = System.Windows.Media.Brushes.Gray };
 					else
 					{
 						TextBox Tb = new TextBox { MinWidth = 50, Margin = new Thickness(1), Tag = Rate, Text = isRate ? Rate.Value.ToString() : ((int)Rate.Value).ToString() };
@@ -505,15 +505,15 @@ namespace ViewModels.RateWizard
 				Model.RemoveLanes.Add(Lane);
 
 				DockPanel Row = new DockPanel { Margin = new Thickness(2) };
-				Button Edit = new Button { Content = "Edit", Padding = new Thickness(8, 0, 8, 0), Margin = new Thickness(2), Tag = I };
+				Button Edit = new Button { Content = (string)Application.Current.TryFindResource("RateWizardTabLanesEdit"), Padding = new Thickness(8, 0, 8, 0), Margin = new Thickness(2), Tag = I };
 				Edit.Click += BtnEditLane_Click;
 				DockPanel.SetDock(Edit, Dock.Left);
 				Row.Children.Add(Edit);
-				Row.Children.Add(new TextBlock { Text = "Lane " + Lane + ": " + Lanes[I].Replace("\n", "  "), TextTrimming = TextTrimming.CharacterEllipsis, VerticalAlignment = VerticalAlignment.Center });
+				Row.Children.Add(new TextBlock { Text = (string)Application.Current.TryFindResource("RateWizardTabLanesLane") + " " + Lane + ": " + Lanes[I].Replace("\n", "  "), TextTrimming = TextTrimming.CharacterEllipsis, VerticalAlignment = VerticalAlignment.Center });
 				GridLanePricing.Children.Add(Row);
 			}
 
-			Button New = new Button { Content = "New lane", Padding = new Thickness(8, 0, 8, 0), Margin = new Thickness(4, 2, 2, 2), HorizontalAlignment = HorizontalAlignment.Left, Tag = -1 };
+			Button New = new Button { Content = (string)Application.Current.TryFindResource("RateWizardTabLanesNewLane"), Padding = new Thickness(8, 0, 8, 0), Margin = new Thickness(4, 2, 2, 2), HorizontalAlignment = HorizontalAlignment.Left, Tag = -1 };
 			New.Click += BtnEditLane_Click;
 			GridLanePricing.Children.Add(New);
 		}

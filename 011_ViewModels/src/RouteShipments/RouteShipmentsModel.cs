@@ -45,7 +45,7 @@ namespace ViewModels.RouteShipments
             {
                 var Found = string.IsNullOrWhiteSpace(SelectedDriver) ? null : await Azure.Client.RequestGetTripsForDriver(SelectedDriver);
                 Trips = Found?.Where(T => T.Status1 == STATUS.DISPATCHED || T.Status1 == STATUS.PICKED_UP).OrderBy(T => T.TripId).ToList() ?? new List<Trip>();
-                Message = Trips.Count + " shipments";
+                Message = Globals.Dictionary.AsString("PricingPostingNumberOfTrips").Replace("@1", Trips.Count.ToString());
             }
             catch (Exception E)
             {
@@ -81,7 +81,7 @@ namespace ViewModels.RouteShipments
                 };
                 var Legs = await Azure.Client.RequestDirections(Request);
                 if (Legs == null)
-                    Message = "No route";
+                    Message = Globals.Dictionary.AsString("RouteShipmentsNoRoute");
                 else
                 {
                     var N = 0;
@@ -93,13 +93,13 @@ namespace ViewModels.RouteShipments
                         Kilometres = L.DistanceInKilometres
                     }).ToList();
                     TotalKilometres = Stops.Sum(S => S.Kilometres);
-                    Message = Stops.Count + " legs";
+                    Message = Globals.Dictionary.AsString("RouteShipmentsLegs").Replace("@1", Stops.Count.ToString());
                 }
             }
             catch (Exception E)
             {
                 Logging.WriteLogLine("ERROR optimising the route: " + E);
-                Message = "Route failed";
+                Message = Globals.Dictionary.AsString("RouteShipmentsRouteFailed");
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using AzureRemoteService;
 using Protocol.Data;
 using Utils.Windows;
@@ -105,6 +106,11 @@ namespace ViewModels.Trips.SearchTrips
 			});
 		}
 
+		private static string FindStringResource(string name)
+		{
+			return (string)Application.Current.TryFindResource(name);
+		}
+
 		public async Task Execute_Search()
 		{
 			Searching = true;
@@ -135,13 +141,13 @@ namespace ViewModels.Trips.SearchTrips
 				Dispatcher.Invoke(() =>
 				{
 					Trips = new ObservableCollection<DisplayTrip>(Found.OrderBy(T => T.TripId).Select(T => new DisplayTrip(T, new Boards.Common.ServiceLevel())));
-					Message = Trips.Count + " shipments found";
+					Message = FindStringResource("SearchTripsShipmentsFound").Replace("@1", Trips.Count.ToString());
 				});
 			}
 			catch (Exception E)
 			{
 				Logging.WriteLogLine("ERROR searching trips: " + E);
-				Message = "Search failed";
+				Message = FindStringResource("SearchTripsSearchFailed");
 			}
 			finally
 			{

@@ -129,9 +129,9 @@ namespace ViewModels.Trips.TripEntry
             var List = new ListBox { Height = 150, DisplayMemberPath = nameof(ExtendedInventory.Description) };
             var Names = new ComboBox { MinWidth = 150, Margin = new Thickness(2), ItemsSource = Model.Inventory, DisplayMemberPath = "Description" };
             var Quantity = new TextBox { MinWidth = 40, Margin = new Thickness(2), Text = "1" };
-            var Add = new Button { Content = "Add", Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0) };
-            var Remove = new Button { Content = "Remove", Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0) };
-            var Ok = new Button { Content = "OK", Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0), IsDefault = true };
+            var Add = new Button { Content = FindStringResource("TripEntryPackageContentsAdd"), Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0) };
+            var Remove = new Button { Content = FindStringResource("Remove"), Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0) };
+            var Ok = new Button { Content = FindStringResource("OKCaption"), Margin = new Thickness(2), Padding = new Thickness(6, 0, 6, 0), IsDefault = true };
 
             void Refresh() => List.ItemsSource = Items.Select(I => new ExtendedInventory($"{I.Quantity} x {I.Description}", I.Quantity, I.ServiceLevel, I.Inventory)).ToList();
             Refresh();

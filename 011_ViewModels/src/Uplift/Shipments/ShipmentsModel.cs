@@ -66,7 +66,7 @@ namespace ViewModels.Uplift.Shipments
                 Dispatcher.Invoke(() =>
                 {
                     Trips = new ObservableCollection<Trip>((Found ?? new TripList()).OrderByDescending(T => T.CallTime));
-                    Summary = Trips.Count + " shipment(s)";
+                    Summary = Globals.Dictionary.AsString("UpliftShipmentsSummary").Replace("@1", Trips.Count.ToString());
                 });
             }
             catch (Exception Exception)
