@@ -75,7 +75,7 @@ namespace Maps.Tests
 			Assert.Equal(new[] { "T1", "T2" }, Model.Trips.Select(T => T.TripId));
 
 			Model.Execute_Optimise();
-			await Until(() => Model.Stops.Count > 0);
+			await Until(() => Model.TotalKilometres > 0);          // Set after the stops
 			Assert.Equal(new[] { "Depot, Depot St", "Far, Far St" }, Model.Stops.Select(S => S.From));
 			Assert.Equal("Depot, Depot St", Model.Stops[1].To);
 			Assert.InRange(Model.TotalKilometres, 13m, 14m);
