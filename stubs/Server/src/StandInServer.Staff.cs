@@ -130,7 +130,7 @@ namespace Server
 			case "CreateCarrier":
 				var Args = Read<Dictionary<string, string>>(body);
 				string Id = Args["c"].Trim(), Admin = Args["a"].Trim();
-				bool Own = Id.Equals(C.Id, StringComparison.OrdinalIgnoreCase) && C.Preferences.Count == 0 && !C.IsSetUp;   // The caller's own carrier, while it is new
+				bool Own = Id.Equals(C.Id, StringComparison.OrdinalIgnoreCase) && C.IsNew;   // The caller's own carrier, while it is new
 				if (Id.IsNullOrWhiteSpace() || (Carriers.ContainsKey(Id) && !Own))
 					return (409, "");
 				return Reply(StartProcess(() =>

@@ -24,6 +24,8 @@ namespace Server
 			public string Id;
 			public bool IsIds;
 			public bool IsSetUp;                                                                                // CreateCarrier has set it up: no longer new
+			[JsonIgnore]
+			public bool IsNew => Preferences.Count == 0 && !IsSetUp;
 			public Dictionary<string, int> LastIds = new Dictionary<string, int>();                              // Kind of item -> the last id given out (NextId)
 			public readonly Dictionary<string, Role> Roles = new Dictionary<string, Role>(StringComparer.OrdinalIgnoreCase);
 			public readonly Dictionary<string, StaffMember> Staff = new Dictionary<string, StaffMember>(StringComparer.OrdinalIgnoreCase);
@@ -171,7 +173,7 @@ namespace Server
 					Keep(S.Carrier.Preferences, Changed, p => p.Id == Changed.Id);
 					return (200, "");
 				case "IsNewCarrier":
-					return Reply(S.Carrier.Preferences.Count == 0 && !S.Carrier.IsSetUp);
+					return Reply(S.Carrier.IsNew);
 				case "SignOut":
 					foreach (string T in Sessions.Where(s => s.Value == S).Select(s => s.Key).ToList())
 						Sessions.Remove(T);
