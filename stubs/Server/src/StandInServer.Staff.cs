@@ -141,8 +141,9 @@ namespace Server
 					Administrator.JsonObject = Administrator.ToJson;
 					New.Roles[Administrator.Name] = Administrator;
 					New.Staff[Admin] = new StaffMember { Record = new Staff { StaffId = Admin, Password = Args["p"], FirstName = Admin, Enabled = true }, Roles = { Administrator.Name } };
-					foreach (var Variables in C.FormulaVariables.ToList())      // The formula variables are the service's, the same for every carrier
-						New.FormulaVariables[Variables.Key] = Variables.Value;
+					if (!Own)
+						foreach (var Variables in C.FormulaVariables)      // The formula variables are the service's, the same for every carrier
+							New.FormulaVariables[Variables.Key] = Variables.Value;
 					Carriers[Id] = New;
 				}));
 			case "BackupList":
