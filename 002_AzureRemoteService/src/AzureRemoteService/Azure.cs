@@ -249,9 +249,8 @@ namespace AzureRemoteService
 						{
 							try
 							{
-								// Refreshes through the shared default Client rather than this
-								// instance.
-								string Result = await AzureRemoteService.Azure.Client.RequestReLogin();
+								// Refreshes through this instance.
+								string Result = await RequestReLogin();
 
 								// A null or undecodable reply keeps the current token, and
 								// exceptions are swallowed so the timer keeps running.
