@@ -222,7 +222,7 @@ namespace EvraVex
                     Width = HamburgerWidth,
                     Background = HamburgerBackground,
                     Foreground = HamburgerForeground,
-                    ListBox = { ItemsSource = new List<HamburgerItem>() }
+                    ListBox = { ItemsSource = HamburgerContent?.Items ?? new List<HamburgerItem>() }
                 };
             }
             // Assigning each property to itself runs the setters again after InitializeComponent,
