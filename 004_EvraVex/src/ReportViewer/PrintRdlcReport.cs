@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using EvraVex.Utils;
@@ -112,7 +113,7 @@ namespace EvraVex.ReportViewer
             private static string ToInches(int hundrethsOfInch)
             {
                 double inches = hundrethsOfInch/100.0;
-                return $"{inches}in";
+                return inches.ToString(CultureInfo.InvariantCulture) + "in";
             }
 
             private bool Print()
@@ -132,6 +133,8 @@ namespace EvraVex.ReportViewer
                 };
                 if (!printDoc.PrinterSettings.IsValid)
                     throw new Exception("Error: cannot find printer: " + PrinterName);
+                printDoc.DefaultPageSettings.PaperSize = PaperSize;
+                printDoc.DefaultPageSettings.Margins = Margins;
 
                 // The index is reset so that each print starts with the first page.
                 CurrentPageIndex = 0;
