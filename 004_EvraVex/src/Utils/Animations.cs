@@ -333,7 +333,7 @@ namespace EvraVex.Utils
                 // This reads the declared Width or Height, not ActualWidth or ActualHeight. The
                 // element therefore needs an explicit size on that axis, because an unset one is
                 // NaN.
-                double value = direction is Animations.DIRECTION.LEFT or Animations.DIRECTION.RIGHT ? element.Width : element.Height;
+                double value = direction is Animations.DIRECTION.LEFT or Animations.DIRECTION.RIGHT ? (double)element.GetAnimationBaseValue(FrameworkElement.WidthProperty) : (double)element.GetAnimationBaseValue(FrameworkElement.HeightProperty);
                 var propPath = direction is Animations.DIRECTION.LEFT or Animations.DIRECTION.RIGHT ? "Width" : "Height";
 
                 // -- Setup our Storyboard with our from, to and duration properties:
