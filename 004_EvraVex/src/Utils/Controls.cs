@@ -20,7 +20,7 @@ namespace EvraVex.Utils
         /// </summary>
         public static ComboBox SetReadOnlyColour(this ComboBox combo, bool isReadOnly)
         {
-            if (combo.TextBox().Parent is Border aBorder)
+            if (combo.TextBox()?.Parent is Border aBorder)
                 aBorder.Background = ComboBoxReadonlyColor(isReadOnly);
             return combo;
         }
