@@ -228,8 +228,8 @@ namespace EvveRen.Animations
             {
                 var seconds = TimeSpan.FromSeconds(duration);
                 // FillBehavior.Stop releases the animated Opacity when the storyboard ends, and
-                // the property then reads its local value again. That local value is the one
-                // assigned on the next line.
+                // the property then reads its local value again. That local value is set to the
+                // end value of the fade in the Completed handler below.
                 var sb = new Storyboard { FillBehavior = FillBehavior.Stop };
                 // The local opacity is set before Begin so the element shows the starting value if
                 // the dispatcher renders before the first animation tick.
@@ -251,6 +251,8 @@ namespace EvveRen.Animations
                 Storyboard.SetTarget(animation, element);
 
                 sb.Children.Add(animation);
+
+                sb.Completed += (sender, args) => { element.Opacity = show ? 1.0 : 0.0; };
 
                 // Only a non-null callback is subscribed. Completed fires once per Begin, after
                 // the single child finishes.
@@ -580,6 +582,7 @@ namespace EvveRen.Animations
                 Storyboard.SetTarget(da2, element);
 
                 sb.Children.Add(da2);
+                sb.Completed += (sender, args) => { element.Opacity = show ? 1.0 : 0.0; };
                 // Completed waits for both children, so with a show it comes at the end of the
                 // delayed fade, not at the end of the scale.
                 if (completeCallback is object)
