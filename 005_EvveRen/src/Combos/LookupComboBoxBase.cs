@@ -37,18 +37,22 @@ namespace EvveRen.Combos {
 		private ALookupComboBoxModelBase ViewModel;
 		private VirtualizingStackPanel VPanel;
 		private int TotalDelta;
+		private ListView SelectionHookedListView;
 
 		/// <summary>
-		/// The finalizer unhooks the handlers and disposes the search timer.
+		/// The finalizer disposes the search timer, and unhooks the handlers only when it runs on
+		/// the thread that owns the control.
 		/// </summary>
 		~LookupComboBoxBase() {
-			this.ListVieWindow.Visibility = Visibility.Collapsed;
-			this.ListVieWindow.LostKeyboardFocus -= this.OnLostFocus;
-			this.ListVieWindow.PreviewMouseWheel -= ListViewWindowOnPreviewMouseWheel;
-			this.KeyUp -= this.OnKeyUp;
-			this.LostFocus -= this.OnLostFocus;
-			this.GotFocus -= this.OnGotFocus;
-			this.Loaded -= this.OnLoaded;
+			if (this.Dispatcher.CheckAccess()) {
+				this.ListVieWindow.Visibility = Visibility.Collapsed;
+				this.ListVieWindow.LostKeyboardFocus -= this.OnLostFocus;
+				this.ListVieWindow.PreviewMouseWheel -= ListViewWindowOnPreviewMouseWheel;
+				this.KeyUp -= this.OnKeyUp;
+				this.LostFocus -= this.OnLostFocus;
+				this.GotFocus -= this.OnGotFocus;
+				this.Loaded -= this.OnLoaded;
+			}
 			this.SearchTimer.Dispose();
 		}
 
@@ -115,8 +119,9 @@ namespace EvveRen.Combos {
 					this.Timer = null;
 				}, null, 10, -1);
 			};
-			Inp.KeyUp += (_, _) => {
-				this.StartSearchTimer();
+			Inp.KeyUp += (_, args) => {
+				if (args.Key is not (Key.Return or Key.Tab or Key.PageUp or Key.PageDown or Key.Up or Key.Down))
+					this.StartSearchTimer();
 			};
 			this.KeyUp += this.OnKeyUp;
 			this.DropDownButton = new Button
@@ -185,9 +190,8 @@ namespace EvveRen.Combos {
 			this.ViewModel.CollectionChanged = () => {
 				this.Dispatcher.Invoke(() => {
 					if (this.CurrentListView != null) this.CurrentListView.ItemsSource = this.ViewModel.GetItems();
-					if (this.VPanel == null) return;
-					// The scroll hook is attached only when VPanel is already set. Each time this
-					// callback runs, it adds another ScrollChanged handler.
+					if (this.VPanel != null) return;
+					// The scroll hook is attached once, the first time VPanel is found.
 					this.VPanel = TreeHelper.FindChild<VirtualizingStackPanel>(ListView);
 					if (this.VPanel == null) return;
 					TreeHelper.FindParent<ScrollViewer>(this.VPanel).ScrollChanged += (_, eventArgs) => {
@@ -199,7 +203,8 @@ namespace EvveRen.Combos {
 				});
 			};
 			this.ViewModel.ListView = this.CurrentListView;
-			if (this.CurrentListView != null)
+			if (this.CurrentListView != null && !ReferenceEquals(this.CurrentListView, this.SelectionHookedListView)) {
+				this.SelectionHookedListView = this.CurrentListView;
 				this.CurrentListView.SelectionChanged += (_, eventArgs) => {
 					eventArgs.Handled = true;
 					var List = eventArgs.AddedItems;
@@ -215,6 +220,7 @@ namespace EvveRen.Combos {
 						this.JustSetText = false;
 					}
 				};
+			}
 			this.ViewModel?.WhenSearchTextChanges();
 		}
 
