@@ -108,7 +108,7 @@ namespace EvveRen.Combos
                             Itms.Select(CurrentItem => new
                                         {
                                             CurrentItem,
-                                            Item = items.Where(NewItem => Compare(Key(NewItem), Key(CurrentItem)) != 0)
+                                            Item = items.Where(NewItem => Compare(Key(NewItem), Key(CurrentItem)) == 0)
                                                         .FirstOrDefault()
                                         }).Where(c => c.Item == null)
                                 .Select(c => c.CurrentItem)
@@ -132,14 +132,16 @@ namespace EvveRen.Combos
                     Results.AddRange(NewItems.Select(A => new LookupItem(A)));
 
                     var Index = 0u;
+                    Tk SelKey = Key(SelectItem);
 
                     // Sorts by the display string of the key, not by Compare, then numbers rows
                     // from 0. For example, keys "B" and "A" become A=0 and B=1. Every row is
-                    // rewrapped, so each new wrapper starts with Selected false.
+                    // rewrapped, and the row whose key matches SelectItem is marked Selected.
                     var Sorted = Results.OrderBy(Item => AsString(Key(Item.Item)))
                                         .Select(Item => new LookupItem(Item)
                                         {
-                                            Index = Index++
+                                            Index = Index++,
+                                            Selected = Compare(Key(Item.Item), SelKey) == 0
                                         });
 
                     // The setter raises CollectionChanged once for the whole batch.
@@ -572,6 +574,7 @@ namespace EvveRen.Combos
             }
             catch (Exception E)
             {
+                ProcessingRequest = false;
                 Console.WriteLine("WhenSearchTextChanges");
                 Console.WriteLine(E);
             }
