@@ -13,7 +13,7 @@ namespace EvveRen.Convertors
                           ? (DateTimeOffset)dateTime.ToLocalTime()
                           : value is DateTimeOffset offset
                               ? offset.ToLocalTime()
-                              : (DateTimeOffset) DateTime.MinValue;
+                              : DateTimeOffset.MinValue;
             return tmp;
         }
 
