@@ -13,7 +13,7 @@ namespace EvveRen.Convertors
                           ? (DateTimeOffset)dateTime.ToLocalTime()
                           : value is DateTimeOffset offset
                               ? offset.ToLocalTime()
-                              : (DateTimeOffset) DateTime.MinValue;
+                              : DateTimeOffset.MinValue;
             // The general short pattern "g" formats with the current thread culture, not the
             // binding culture.
             return string.Format("{0:g}", tmp);
