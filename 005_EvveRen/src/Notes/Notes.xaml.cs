@@ -159,7 +159,7 @@ namespace EvveRen.Notes
                 ItemsSourceDictionary = Temp;
 
                 NoteTextBox.Clear();
-                NoteList.SelectedIndex = ItemsSourceDictionary.Count - 1;
+                NoteList.SelectedIndex = NoteList.Items.IndexOf(NoteName);
 
                 ElapsedEventHandler FocusHandler = null;
                 // The handler removes itself, so it runs once even though every Add shares the
