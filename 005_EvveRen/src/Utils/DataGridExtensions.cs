@@ -20,6 +20,7 @@ namespace EvveRen.Utils
 				// Column indexes the grid columns, so an index out of range throws here.
 				var columnItem = grid.Columns[column];
 				grid.ScrollIntoView(row, columnItem);
+				grid.UpdateLayout();
 				cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
 			}
 
