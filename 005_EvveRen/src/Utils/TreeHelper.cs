@@ -118,13 +118,14 @@ public static class TreeHelper {
 		int ChildCount = VisualTreeHelper.GetChildrenCount(parent);
 		for (int i = 0; i < ChildCount; i++) {
 			DependencyObject Child = VisualTreeHelper.GetChild(parent, i);
-			if (Child is not T foundChild)
-				foundChild = Child.FindChild<T>(name);
-
-			// A child of type T with the wrong name ends that branch; its own descendants are not
-			// searched.
-			if (foundChild is FrameworkElement element && element.Name == name)
+			if (Child is T foundChild && foundChild is FrameworkElement element && element.Name == name)
 				return foundChild;
+
+			// A child of type T with the wrong name does not end that branch; its own descendants are
+			// searched.
+			T foundDescendant = Child.FindChild<T>(name);
+			if (foundDescendant != null)
+				return foundDescendant;
 		}
 		return null;
 	}
