@@ -83,7 +83,7 @@ namespace EvveRen.Validation {
 		private static void HasErrorMessagePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			if (d is Validator validator) {
 				if (e.NewValue is bool hasErrorMessage)
-					validator.ErrorMessageTextBox.Visibility = hasErrorMessage ? Visibility.Hidden : Visibility.Collapsed;
+					validator.ErrorMessageTextBox.Visibility = hasErrorMessage ? (validator.InError ? Visibility.Visible : Visibility.Hidden) : Visibility.Collapsed;
 			}
 		}
 
@@ -99,9 +99,12 @@ namespace EvveRen.Validation {
 		private static void ErrorBrushPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			if (d is Validator validator && e.NewValue is Brush brush) {
 				// Recomputes the text colour and pale background from the new brush before the
-				// border takes it.
+				// border takes it while in error.
 				validator.SetErrorBackGround();
-				validator.ErrorBorder.BorderBrush = brush;
+				if (validator.InError) {
+					validator.ErrorBorder.BorderBrush = brush;
+					validator.ErrorBorder.Background = validator.ErrorBackground;
+				}
 			}
 		}
 
