@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace EvveRen.Virtualisation
 {
     /// <summary>
-    /// Collection that is its own enumerator, so every GetEnumerator call shares one position in
-    /// the underlying list.
+    /// Collection that is also an enumerator over the underlying list; GetEnumerator returns a
+    /// fresh enumerator of that list for each call.
     /// </summary>
     public abstract class AVirtualDataCollection<TK,TV> : AsyncObservableCollection<TV>, IEnumerator<TV>
     {
@@ -22,7 +22,7 @@ namespace EvveRen.Virtualisation
 
         object IEnumerator.Current => Current;
 
-        public IEnumerator<TV> GetEnumerator() => this;
+        public IEnumerator<TV> GetEnumerator() => base.GetEnumerator();
 
         protected virtual void Dispose(bool disposing)
         {
