@@ -62,9 +62,14 @@ namespace EvveRen.Virtualisation
 		{
 			List<T> list = new List<T>(this);
 			list.Sort(comparison);
-			// Each Move raises its own change notice; IndexOf finds the first equal item, so
-			// duplicate values may not end in the sorted order.
-			for (int i = 0; i < list.Count; i++) Move(IndexOf(list[i]), i);
+			// Each Move raises its own change notice; the search starts at the current position,
+			// so items already placed are not moved again.
+			for (int i = 0; i < list.Count; i++)
+			{
+				int j = i;
+				while (!EqualityComparer<T>.Default.Equals(this[j], list[i])) j++;
+				Move(j, i);
+			}
 		}
 
 		private static void EnableCollectionSynchronization(IEnumerable collection, object lockObject)
