@@ -31,8 +31,8 @@ namespace EvveRen.Virtualisation
 				// event, and moves the key to the newest position.
 				SuppressEvent = true;
 				Remove(index);
-				Add(index, value);
 				SuppressEvent = false;
+				Add(index, value);
 			}
 		}
 
@@ -48,6 +48,7 @@ namespace EvveRen.Virtualisation
 			base.Clear();
 			AgeList.Clear();
 			AgeDict.Clear();
+			ByValue.Clear();
 		}
 
 		public new void Remove(Tk key)
