@@ -108,6 +108,8 @@ namespace EvveRen.Window {
             // WPF accepts AllowsTransparency only together with WindowStyle.None. DataContext
             // points at this control, so bindings inside the moved content resolve against its
             // properties.
+            object content = this.Content;
+            this.Content = null;
             this.Window = new System.Windows.Window {
                   WindowStyle = WindowStyle.None,
                   AllowsTransparency = true,
@@ -118,7 +120,7 @@ namespace EvveRen.Window {
                   ShowInTaskbar = false,
                   ResizeMode = ResizeMode.NoResize,
                   SizeToContent = this.SizeToContent,
-                  Content = this.Content,
+                  Content = content,
                   DataContext = this,
                };
             // GetWindow returns null when the control is not inside a Window. The child then has
