@@ -487,7 +487,7 @@ namespace EvveRen.Window
                 ParentWindow.LocationChanged += (_, _) =>
                 {
                     Point win = Mouse.GetPosition(ParentWindow);
-                    Point sceen = ParentWindow.PointToScreen(win);
+                    Point sceen = FixPosition(ParentWindow.PointToScreen(win));
                     OnPositionChanged(new Point(ParentWindow.Left, ParentWindow.Top), sceen);
                 };
             }
