@@ -111,13 +111,21 @@ namespace SyviDex.Images
                 ImageWidth = Iw;
             }
 
-            // There is no try/catch, and the method is async void, so a failed download throws out
-            // of this handler unobserved by any caller.
-            Protocol.Data.Images DownloadedImages = await ((IdsClient) Azure.Client).RequestDownloadImageByType(new GetImages
+            // The method is async void, so a failed download is caught here and the current
+            // images are kept.
+            Protocol.Data.Images DownloadedImages;
+            try
             {
-                ImageType = ImageType, ImageNameOrId = Name,
-                Resolution = new GetImages.ImageResolution {Height = Ih, Width = Iw}
-            });
+                DownloadedImages = await ((IdsClient) Azure.Client).RequestDownloadImageByType(new GetImages
+                {
+                    ImageType = ImageType, ImageNameOrId = Name,
+                    Resolution = new GetImages.ImageResolution {Height = Ih, Width = Iw}
+                });
+            }
+            catch (Exception)
+            {
+                return;
+            }
             Dispatcher.Invoke(() =>
             {
                 ObservableCollection<ImageAndDetails> Sources = new ObservableCollection<ImageAndDetails>();
