@@ -49,8 +49,7 @@ namespace SyviDex.Staff
     /// </summary>
     private static void SelectedItemPropertyChangedCallback(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
     {
-      // Context is null until Loaded, so values set before the control loads never reach the view
-      // model.
+      // Context is null until Loaded; a value set before then is passed on when the control loads.
       if (d is StaffLookupComboBox Control && Control.Context.IsNotNull() && !Control.DesignMode && e.NewValue is StaffLookupSummary Value && Value.IsNotNull())
         Control.Context.SelectItem = Value;
     }
@@ -74,8 +73,8 @@ namespace SyviDex.Staff
       {
         var DataContext = Control.Context;
 
-        // Context is null before Loaded, so an earlier StaffId is held only by this control and is
-        // never passed on.
+        // Context is null before Loaded; an earlier StaffId is held by this control and passed on
+        // when it loads.
         if(DataContext.IsNotNull())
           DataContext.StaffId = Value;
       }
@@ -106,6 +105,12 @@ namespace SyviDex.Staff
 
            // Back-reference used by WhenStaffIdChanges to push StaffId into this control.
            Context.StaffLookupComboBox = this;
+
+           // Passes on values that were set before the control loaded.
+           if (!string.IsNullOrEmpty(StaffId))
+             Context.StaffId = StaffId;
+           if (!DesignMode && SelectedItem.IsNotNull())
+             Context.SelectItem = SelectedItem;
 
            // Runs the first search by hand, since no search-text change has happened yet.
            Context.WhenSearchTextChanges();
