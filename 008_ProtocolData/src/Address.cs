@@ -221,6 +221,7 @@ namespace Protocol.Data
             Fax = a.Fax;
             Mobile = a.Mobile;
             Mobile1 = a.Mobile1;
+            ContactName = a.ContactName;
             EmailAddress = a.EmailAddress;
             EmailAddress1 = a.EmailAddress1;
             EmailAddress2 = a.EmailAddress2;
