@@ -350,6 +350,7 @@ namespace Protocol.Data
         public CompanyByAccountSummary(CompanyByAccountSummary c) : base(c)
         {
             Found = c.Found;
+            Enabled = c.Enabled;
             Suite = c.Suite;
             AddressLine1 = c.AddressLine1;
             AddressLine2 = c.AddressLine2;
