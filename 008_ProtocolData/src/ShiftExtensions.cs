@@ -63,9 +63,11 @@ namespace Protocol.Data
             var startDateTime = new DateTime(startTime.Ticks).AddDays((short)startDay);
             var endDateTime = new DateTime(endTime.Ticks).AddDays((short)endDay);
             if (endDateTime < startDateTime) endDateTime = endDateTime.AddDays(7);
-            // The window is built on the same base date as Duration, so the result only holds for
-            // a time given on that same scale.
-            return (time >= startDateTime && time <= endDateTime);
+            // The window is built on the same base date as Duration, so the time is placed on that
+            // same scale by its weekday and time of day before comparing.
+            var weekTime = new DateTime(time.TimeOfDay.Ticks).AddDays((int)time.DayOfWeek);
+            if (weekTime < startDateTime) weekTime = weekTime.AddDays(7);
+            return (weekTime >= startDateTime && weekTime <= endDateTime);
         }
 
         /// <summary>
