@@ -49,9 +49,9 @@ namespace Utils.Csv
                 case TYPE.DOUBLE:
                     return _DoubleContent;
                 case TYPE.STRING:
-	                // Parsing uses the current culture, but ToString writes the invariant culture.
+	                // Parsing uses the invariant culture, as ToString writes the invariant culture.
 	                // Text that does not parse becomes 0.
-	                if (!double.TryParse(_StringContent, out value))
+	                if (!double.TryParse(_StringContent, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 		                value = 0;
                     break;
                 case TYPE.DECIMAL:
@@ -78,7 +78,7 @@ namespace Utils.Csv
 	                value = (decimal)_DoubleContent;
                     break;
                 case TYPE.STRING:
-	                if (!decimal.TryParse(_StringContent, out value))
+	                if (!decimal.TryParse(_StringContent, NumberStyles.Number, CultureInfo.InvariantCulture, out value))
 		                value = 0;
                     break;
                 default:
