@@ -79,9 +79,8 @@ namespace Utils.Csv
 
 					bool firstCell = true;
 
-					// A data row with more cells than the header reads names past its end and
-					// throws IndexOutOfRangeException.
-					for( int cellNdx = 0; cellNdx < row.CellCount; cellNdx++ )
+					// Cells of a data row beyond the header's column count are ignored.
+					for( int cellNdx = 0; cellNdx < row.CellCount && cellNdx < columns; cellNdx++ )
 					{
 						if( !firstCell ) text.Append( ',' );
 						else firstCell = false;
