@@ -43,6 +43,9 @@ namespace Utils.Csv
 
 			var blank = new StringBuilder();
 
+			// Positions in blank of the line breaks that lie outside quotes
+			var breaks = new List<int>();
+
 			// Quote state is not reset at line ends, so a quoted cell may span several lines.
 			bool InQuote = false;
 
@@ -78,6 +81,7 @@ namespace Utils.Csv
 					// Commas inside quotes become a private token so the next replace turns only
 					// real separators into the COMMA token.
 					if( ( c == ',' ) & InQuote ) c = (char)TOKENS.COMMA_IN_QUOTE;
+					if( ( c == '\n' ) & !InQuote ) breaks.Add( blank.Length );
 					blank.Append( c );
 				}
 			}
@@ -89,7 +93,17 @@ namespace Utils.Csv
 			blank.Replace( (char)TOKENS.COMMA_IN_QUOTE, ',' );
 
 			//prepare 
-			string[] rows = blank.ToString().TrimEnd().Split( '\n' );
+			string text = blank.ToString().TrimEnd();
+			var rowList = new List<string>();
+			int start = 0;
+			foreach( int brk in breaks )
+			{
+				if( brk >= text.Length ) break;
+				rowList.Add( text.Substring( start, brk - start ) );
+				start = brk + 1;
+			}
+			rowList.Add( text.Substring( start ) );
+			string[] rows = rowList.ToArray();
 
 			// Row keys are the line positions 0..n-1; a blank input still produces one row holding
 			// one empty cell.
