@@ -55,6 +55,7 @@ namespace Utils.Csv
 		public int AppendRow()
 		{
 			int ndx = Count;
+			while( ContainsKey( ndx ) ) ndx++;
  
 			AddRow( ndx, new Row() );
 
