@@ -140,7 +140,7 @@ namespace Utils
     public static DateTime LocalTimeToServerTime(this DateTimeOffset serverTime)
     {
       var local = DateTime.SpecifyKind(serverTime.DateTime, DateTimeKind.Local);
-      return local < Epoch.Date ? serverTime.DateTime : local.ToLocalTime();
+      return local < Epoch.Date ? serverTime.DateTime : local.ToUniversalTime();
     }
 
     public static DateTimeOffset KindUnspecified(this DateTimeOffset time) => new DateTimeOffset(DateTime.SpecifyKind(time.DateTime, DateTimeKind.Unspecified), TimeSpan.Zero);
@@ -149,13 +149,13 @@ namespace Utils
 
     public static long UnixTicksSeconds(this DateTime time) => (long)(time - Epoch).TotalSeconds;
 
-    public static long UnixTicksSeconds(this DateTimeOffset time) => (long)(time - Epoch).TotalSeconds;
+    public static long UnixTicksSeconds(this DateTimeOffset time) => (long)(time - new DateTimeOffset(Epoch, TimeSpan.Zero)).TotalSeconds;
 
     public static long UnixTicksMilliSeconds(this DateTime time) => (long)(time - Epoch).TotalMilliseconds;
 
     public static long UnixTicksMilliSeconds() => DateTime.UtcNow.UnixTicksMilliSeconds();
 
-    public static long UnixTicksMilliSeconds(this DateTimeOffset time) => (long)(time - Epoch).TotalMilliseconds;
+    public static long UnixTicksMilliSeconds(this DateTimeOffset time) => (long)(time - new DateTimeOffset(Epoch, TimeSpan.Zero)).TotalMilliseconds;
 
     public static DateTime UnixTicksToDateTime(this long ticks) => Epoch + TimeSpan.FromMilliseconds(ticks);
 
@@ -168,13 +168,13 @@ namespace Utils
       if (time < Epoch) return Epoch;
       var utcTime = DateTime.SpecifyKind(time.ToUniversalTime(), DateTimeKind.Unspecified);
       var utcOffset = PacificTimeZoneInfo.BaseUtcOffset;
-      var utcZone = new DateTimeOffset(utcTime, utcOffset);
+      var utcZone = new DateTimeOffset(utcTime.Add(utcOffset), utcOffset);
       // DST is tested on the standard-offset value, and one hour is then added by hand, so the
       // shift is fixed at one hour.
       if (PacificTimeZoneInfo.IsDaylightSavingTime(utcZone))
       {
         utcOffset += ONE_HOUR;
-        utcZone = new DateTimeOffset(utcTime, utcOffset);
+        utcZone = new DateTimeOffset(utcTime.Add(utcOffset), utcOffset);
       }
 
       return utcZone.FixDateTime();
@@ -189,7 +189,7 @@ namespace Utils
       utcTime = utcTime.AddHours(PacificTimeZoneInfo.BaseUtcOffset.Hours);
       var utcZone = new DateTimeOffset(utcTime, PacificTimeZoneInfo.BaseUtcOffset);
       if (PacificTimeZoneInfo.IsDaylightSavingTime(utcZone))
-        utcZone = utcZone.AddHours(1);
+        utcZone = utcZone.ToOffset(utcZone.Offset + ONE_HOUR);
 
       return utcZone.FixDateTime();
     }
