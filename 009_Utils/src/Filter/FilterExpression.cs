@@ -221,7 +221,7 @@ namespace Filter {
                         break;
                      }
                      case DateTimeOffset X: {
-                        decimal value2 = X.Ticks - DateTimeOffset.Parse(ValueToUse).Ticks;
+                        decimal value2 = X.UtcTicks - DateTimeOffset.Parse(ValueToUse).UtcTicks;
                         bc(value2, condition);
                         break;
                      }
@@ -343,10 +343,9 @@ namespace Filter {
                case bool X when X == (bool)o2.Item1:
                   Compare = 0;
                   break;
-               // Unequal bools always give -1 regardless of operand order, so the ordering of true
-               // against false is not consistent.
+               // Unequal bools order false before true.
                case bool X:
-                  Compare = -1;
+                  Compare = X ? 1 : -1;
                   break;
                case string X:
 
@@ -448,10 +447,10 @@ namespace Filter {
                   break;
                }
                case DateTimeOffset X: {
-                  long cmp = ((DateTimeOffset)o2.Item1).Ticks;
+                  long cmp = ((DateTimeOffset)o2.Item1).UtcTicks;
 
-                  if (X.Ticks < cmp) Compare = -1;
-                  else if (X.Ticks > cmp) Compare = 1;
+                  if (X.UtcTicks < cmp) Compare = -1;
+                  else if (X.UtcTicks > cmp) Compare = 1;
                   else Compare = 0;
 
                   break;
