@@ -168,12 +168,11 @@ namespace Utils
 						// after list; the names are swapped relative to what they hold.
 						bool b1 = enumerator2.MoveNext();
 						PropertyDifferences before1 = b1 ? enumerator2.Current : default;
+						// fetch first values.
+						b2 = enumerator.MoveNext();
+						after1 = b2 ? enumerator.Current : default;
 						while (true)
 						{
-							// fetch next values.
-							b2 = enumerator.MoveNext();
-							after1 = b2 ? enumerator.Current : default;
-
 							// check: both have items.
 							if (!(b2 && b1))
 								break;
@@ -195,6 +194,9 @@ namespace Utils
 								// fetch next before item.
 								b1 = enumerator2.MoveNext();
 								before1 = b1 ? enumerator2.Current : default;
+								// fetch next values.
+								b2 = enumerator.MoveNext();
+								after1 = b2 ? enumerator.Current : default;
 								continue;
 							}
 
@@ -217,7 +219,7 @@ namespace Utils
 								}
 
 								before1 = enumerator2.Current;
-							} while (before1 != null && after1 != null && after1.ParentClass == before1.ParentClass);
+							} while (before1 != null && after1 != null && after1.ParentClass != before1.ParentClass);
 						}
 
 						// check: after items are all used up.
@@ -268,6 +270,10 @@ namespace Utils
 			// for each property
 			foreach (PropertyInfo info in o1.GetType().GetProperties())
 			{
+				// indexer properties have no single value to read.
+				if (info.GetIndexParameters().Length > 0)
+					continue;
+
 				// retrieve value.
 				object value = info.GetValue(o1);
 
@@ -309,7 +315,7 @@ namespace Utils
 						{
 							empty = false;
 							result.AddRange(
-								GetValues(innerValue, string.Format("{0}[{1}].", info.Name, index++)));
+								GetValues(innerValue, string.Format("{0}{1}[{2}].", parentClass, info.Name, index++)));
 						}
 
 						// An empty collection still produces one entry with empty values, so going
@@ -374,8 +380,8 @@ namespace Utils
 								Value2 = NULL
 							});
 						// check: if its a class.
-						else if (IsClassOrStruct(value))
-							result.AddRange(GetValues(value, info.Name + "."));
+						else if (!(value is Enum) && IsClassOrStruct(value))
+							result.AddRange(GetValues(value, parentClass + info.Name + "."));
 						// it must be a primitive.
 						else
 							result.Add(new PropertyDifferences
