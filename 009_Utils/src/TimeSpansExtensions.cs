@@ -24,8 +24,8 @@ namespace Utils
 
 		public static string ToIso8601(this TimeSpan time)
 		{
-			// Milliseconds are not padded, so 5 ms prints as "0.5S", meaning half a second.
-			return time.Days == 0 ? $"PT{time.Hours}H{time.Minutes}M{time.Seconds}.{time.Milliseconds}S" : $"P{time.Days}DT{time.Hours}H{time.Minutes}M{time.Seconds}.{time.Milliseconds}S";
+			// Milliseconds are padded to three digits, so 5 ms prints as "0.005S".
+			return time.Days == 0 ? $"PT{time.Hours}H{time.Minutes}M{time.Seconds}.{time.Milliseconds:D3}S" : $"P{time.Days}DT{time.Hours}H{time.Minutes}M{time.Seconds}.{time.Milliseconds:D3}S";
 		}
 	}
 }
