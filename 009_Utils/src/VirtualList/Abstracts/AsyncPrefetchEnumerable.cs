@@ -11,11 +11,11 @@ namespace Utils.VirtualList.Abstracts
     {
         private static readonly object LockObject = new object();
         /// <summary>
-        /// Items and TotalItems are static, so they are shared by all instances with the same T,
-        /// and a different source overwrites the same indexes.
+        /// Items and TotalItems belong to this instance, so each source keeps its own indexes.
         /// </summary>
-        private static readonly ConcurrentDictionary<int, ValueTuple<DateTime, T>> Items = new ConcurrentDictionary<int, ValueTuple<DateTime, T>>();
-        private static int TotalItems;
+        private readonly ConcurrentDictionary<int, ValueTuple<DateTime, T>> Items = new ConcurrentDictionary<int, ValueTuple<DateTime, T>>();
+        private int TotalItems;
+        private readonly Task InitTask;
         private int Index = -1;
         private readonly SemaphoreSlim MoveSemaphoreSlim = new SemaphoreSlim(1,1);
 
@@ -24,8 +24,8 @@ namespace Utils.VirtualList.Abstracts
         {
             this.PreFetchCount = preFetchCount;
             // Fetches the count and first page in the background. A fetch happens only when the
-            // shared total changed.
-            Task.Run(async () =>
+            // total changed.
+            InitTask = Task.Run(async () =>
             {
                 int Count = await TotalCount();
                 bool DoFetch;
@@ -65,6 +65,7 @@ namespace Utils.VirtualList.Abstracts
 
         public IEnumerator<T> GetEnumerator()
         {
+            Reset();
             return this;
         }
 
@@ -72,6 +73,7 @@ namespace Utils.VirtualList.Abstracts
         public bool MoveNext()
         {
             MoveSemaphoreSlim.Wait();
+            Task.WaitAny(InitTask);
             try
             {
                 bool Result;
@@ -121,8 +123,17 @@ namespace Utils.VirtualList.Abstracts
                 {
                     Tasks.RunVoid(async () =>
                     {
-                        await PreFetchNext(Upper);
-                        MoveSemaphoreSlim.Release();
+                        try
+                        {
+                            await PreFetchNext(Upper);
+                        }
+                        catch
+                        {
+                        }
+                        finally
+                        {
+                            MoveSemaphoreSlim.Release();
+                        }
                     });
                 }
                 else
@@ -151,16 +162,17 @@ namespace Utils.VirtualList.Abstracts
             return Item.Item2;
         }
 
-        private bool InPreFetchNext;
+        private volatile bool InPreFetchNext;
         private readonly int PreFetchCount;
+        private readonly SemaphoreSlim PreFetchSemaphoreSlim = new SemaphoreSlim(1, 1);
 
         /// <summary>
-        /// InPreFetchNext is a plain flag and not a lock. A call that arrives during a running
-        /// fetch returns at once without loading its index.
+        /// InPreFetchNext is a flag and not a lock. A call that arrives during a running
+        /// fetch waits for it to finish and then loads its index.
         /// </summary>
         private async Task PreFetchNext(int index, CancellationToken cancellationToken = default)
         {
-            if (!InPreFetchNext)
+            await PreFetchSemaphoreSlim.WaitAsync(cancellationToken);
             {
                 try
                 {
@@ -180,6 +192,7 @@ namespace Utils.VirtualList.Abstracts
                 finally
                 {
                     InPreFetchNext = false;
+                    PreFetchSemaphoreSlim.Release();
                 }
             }
         }
