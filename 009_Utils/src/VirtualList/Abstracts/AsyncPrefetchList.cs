@@ -33,6 +33,8 @@ namespace Utils.VirtualList.Abstracts
 		}
 		
 		private readonly Prefetch Fetch;
+		private readonly int PreFetchCount;
+		private readonly CancellationToken CancellationToken;
 		protected abstract Task<T[]> InternalGetNext(int currentIndex, int preFetchCount, CancellationToken cancellationToken);
 		protected abstract Task<int> TotalCount();
 		protected abstract void OnUpdated(ValueTuple<DateTime, T> updated);
@@ -61,6 +63,8 @@ namespace Utils.VirtualList.Abstracts
 		protected internal AsyncPrefetchList(int preFetchCount, CancellationToken cancellationToken = default)
 		{
 			Fetch = new Prefetch(this, preFetchCount, cancellationToken);
+			PreFetchCount = preFetchCount;
+			CancellationToken = cancellationToken;
 		}
 
 		public T this[int index]
@@ -85,10 +89,10 @@ namespace Utils.VirtualList.Abstracts
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
 		/// <summary>
-		/// The same enumerator instance is returned on every call, so enumerations share a position
-		/// and are not reset.
+		/// A new enumerator instance is returned on every call, so each enumeration starts from
+		/// the beginning.
 		/// </summary>
-		public IEnumerator<T> GetEnumerator() => Fetch;
+		public IEnumerator<T> GetEnumerator() => new Prefetch(this, PreFetchCount, CancellationToken);
 
 		public void Add(T item)
 		{
