@@ -45,20 +45,12 @@ namespace Utils.VirtualList
 		private readonly VList<T>.BackingAsyncPrefetchList BackingData;
 
 		/// <summary>
-		/// Any fetch or conversion failure gives an empty page instead of an exception, so a failed
-		/// page looks like missing items.
+		/// Any fetch or conversion failure is passed on to the caller as an exception.
 		/// </summary>
 		protected sealed override async Task<string[]> InternalGetNext(int currentIndex, int preFetchCount, CancellationToken cancellationToken)
 		{
-			try
-			{
-				T[] Items = await GetNext(currentIndex, preFetchCount, cancellationToken);
-				return Items.Select(I => ToString(I)).ToArray();
-			}
-			catch
-			{
-				return System.Array.Empty<string>();
-			}
+			T[] Items = await GetNext(currentIndex, preFetchCount, cancellationToken);
+			return Items.Select(I => ToString(I)).ToArray();
 		}
 
 		protected abstract Task<T[]> GetNext(int currentIndex, int preFetchCount, CancellationToken cancellationToken);
