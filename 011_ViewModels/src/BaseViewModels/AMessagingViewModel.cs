@@ -26,7 +26,7 @@ namespace ViewModels.BaseViewModels
   public abstract class AMessagingViewModel: ViewModelBase, IDisposable
   {
     /// <summary>
-    /// Pause between retries of a failed server call. It blocks the calling thread.
+    /// Pause between retries of a failed server call. In the update listener it blocks the calling thread.
     /// </summary>
     protected const int ERROR_TIMEOUT_MS = 10000;
     protected const int DEFAULT_TIME_TO_LIVE_IN_HOURS = 1;
@@ -110,7 +110,7 @@ namespace ViewModels.BaseViewModels
           }
           catch
           {
-            Thread.Sleep(ERROR_TIMEOUT_MS);
+            await Task.Delay(ERROR_TIMEOUT_MS);
           }
         }
       }
@@ -181,7 +181,7 @@ namespace ViewModels.BaseViewModels
                                                     switch (UpdateMessage.Status)
                                                     {
                                                       case STATUS.DELETED:
-                                                        foreach (string TripId in UpdateMessage.TripIdList) OnRemoveTrip(TripId);
+                                                        Dispatcher.Invoke(() => { foreach (string TripId in UpdateMessage.TripIdList) OnRemoveTrip(TripId); });
                                                         break;
 
                                                       default:
