@@ -600,9 +600,9 @@ namespace ViewModels.ChargesWizard
             // depends on the resource string being unchanged.
             charge.IsText = this.SelectedChargeType == FindStringResource("ChargesWizardChargesTabChargeTypeReference");
 
-            // decimal.Parse throws on non-numeric text. Blank minimum or maximum fields become 0.
-            charge.Min = (SelectedMinimum.Trim().Length > 0) ? decimal.Parse(SelectedMinimum.Trim()) : 0M;
-            charge.Max = (SelectedMaximum.Trim().Length > 0) ? decimal.Parse(SelectedMaximum.Trim()) : 0M;
+            // Non-numeric text and blank minimum or maximum fields become 0.
+            charge.Min = decimal.TryParse(SelectedMinimum.Trim(), out decimal parsedMin) ? parsedMin : 0M;
+            charge.Max = decimal.TryParse(SelectedMaximum.Trim(), out decimal parsedMax) ? parsedMax : 0M;
 
             charge.IsTax = this.IsTax;
             charge.AlwaysApplied = this.AlwaysApply;
@@ -1019,10 +1019,11 @@ namespace ViewModels.ChargesWizard
 
         private string GetBaseChargeFromOverrideChargeId(string overrideId)
         {
-            // The base charge id is the text before the first underscore, so "FUEL_override2"
-            // gives "FUEL". An id without an underscore makes Substring throw, because IndexOf
-            // returns -1.
-            string chargeId = overrideId.Substring(0, overrideId.IndexOf('_'));
+            // The base charge id is the text before the last "_override", so "FUEL_override2"
+            // gives "FUEL". Without that marker it is the text before the first underscore. An id
+            // with neither makes Substring throw, because IndexOf returns -1.
+            int end = overrideId.LastIndexOf("_override", StringComparison.Ordinal);
+            string chargeId = overrideId.Substring(0, end >= 0 ? end : overrideId.IndexOf('_'));
             return chargeId;
         }
 
