@@ -520,7 +520,7 @@ namespace ViewModels.ChargesWizard
                      // (+) 11:+               ✓
                      //     12:300
 
-                     pricingObject = pcs[4].Substring(1);
+                     pricingObject = pcs[4].Substring(2);
                      op = pcs[5];
                      stringValue = pcs[6].Replace(")", "");
                      if(decimal.TryParse(stringValue, out temp)) {
