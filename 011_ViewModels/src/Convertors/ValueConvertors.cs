@@ -152,6 +152,7 @@ namespace ViewModels.Convertors
             {
                 case STATUS.DISPATCHED: return Dispatched;
                 case STATUS.PICKED_UP: return PickedUp;
+                case STATUS.DELIVERED: return Delivered;
             }
             return Default;
         }
