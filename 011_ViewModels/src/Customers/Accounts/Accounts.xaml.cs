@@ -531,7 +531,8 @@ namespace ViewModels.Customers.Accounts
         {
             Logging.WriteLogLine("Adding account discount");
 
-            if (Strings.IsNotNullOrWhiteSpace(Model.SelectedAccountName))
+            if (Strings.IsNotNullOrWhiteSpace(Model.SelectedAccountName) &&
+                CbDiscountFromZone.SelectedIndex > -1 && CbDiscountToZone.SelectedIndex > -1)
             {
                 // Both zone combo boxes must have a selection, since SelectedIndex is used
                 // directly as an index into DiscountZones.
