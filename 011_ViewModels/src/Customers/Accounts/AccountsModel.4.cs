@@ -48,9 +48,9 @@ namespace ViewModels.Customers.Accounts
                                 if (PrimaryCompany != null && ResellerCompany != null)
                                 {
                                     // The assignments run on the UI thread through the dispatcher,
-                                    // and WaitAll blocks until they finish, so pcode is filled in
+                                    // and WhenAll is awaited until they finish, so pcode is filled in
                                     // before the method returns it.
-                                    System.Threading.Tasks.Task.WaitAll(new Task[]
+                                    await System.Threading.Tasks.Task.WhenAll(new Task[]
                                     {
                                         Task.Run(()=>{ Dispatcher.Invoke(() =>
                                         {
@@ -165,7 +165,7 @@ namespace ViewModels.Customers.Accounts
                                             SelectedAccountShippingZone = Sc.ZoneName;
 
                                             // The shipping postal code is the method's result,
-                                            // read after WaitAll has returned.
+                                            // read after WhenAll has completed.
                                             pcode = SelectedAccountShippingPostalZip;
                                         });})
                                     });
