@@ -287,6 +287,7 @@ namespace ViewModels.Customers.Accounts
                 catch (System.Exception E)
                 {
                     Logging.WriteLogLine("Exception thrown when saving Account Details: " + E);
+                    Errors.Add(E.Message);
                 }
             }
 
