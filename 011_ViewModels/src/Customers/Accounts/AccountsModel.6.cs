@@ -282,6 +282,7 @@ namespace ViewModels.Customers.Accounts
                 catch (Exception E)
                 {
                     Logging.WriteLogLine("Exception thrown when saving Account Details: " + E);
+                    Errors.Add("Exception thrown when saving Account Details: " + E.Message);
                 }
             }
             return Errors;
