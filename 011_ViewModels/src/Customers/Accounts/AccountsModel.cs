@@ -235,6 +235,7 @@ namespace ViewModels.Customers.Accounts
 			{
 				PasswordInError = false;
 				LoginCodeInError = false;
+				DoSaveEnable();
 			}
 		}
 
@@ -262,6 +263,8 @@ namespace ViewModels.Customers.Accounts
 						if (Error)
 							LoginCodeErrorMessage = AlreadyUsed;
 					}
+					else
+						LoginCodeInError = false;
 				}
 				else
 				{
@@ -408,7 +411,7 @@ namespace ViewModels.Customers.Accounts
 				PackageType NewPackageType = PackageTypes.Where(P => P.PackageTypeId == Override.ToPackageTypeId).FirstOrDefault();
 				
 				if (BasePackageType != null && NewPackageType != null)
-					DisplayPackageOverrides.Add(FormatPackageOverride(BasePackageType.Description, NewPackageType.Description));
+					OverrideCollection.Add(FormatPackageOverride(BasePackageType.Description, NewPackageType.Description));
 			}
 
 			return OverrideCollection;
