@@ -123,8 +123,8 @@ namespace ViewModels.Customers.Accounts
         }
 
         /// <summary>
-        /// Only overwrites SortIndex when at least one flag is set. With both flags false, the
-        /// current SortIndex stays as it is.
+        /// Only overwrites SortIndex when at least one flag is set. With both flags false, a
+        /// flag code in SortIndex is reset to 0 and any other SortIndex stays as it is.
         /// </summary>
         private void MakeSortIndex()
         {
@@ -132,6 +132,7 @@ namespace ViewModels.Customers.Accounts
             if (IsOverrideApplied && IsChargeApplied) rv = -3;
             else if (IsOverrideApplied) rv = -2;
             else if (IsChargeApplied) rv = -1;
+            else if (rv >= -3 && rv <= -1) rv = 0;
             SortIndex = rv;
         }
 
