@@ -572,6 +572,7 @@ namespace ViewModels.Customers.AddressBook
                     }
                     catch (Exception E)
                     {
+                        ClearWaitCursor();
                         // Hides the progress panel, which may have been left visible by an earlier
                         // import.
                         SpImporting.Visibility = System.Windows.Visibility.Hidden;
