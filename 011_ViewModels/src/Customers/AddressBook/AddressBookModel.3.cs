@@ -29,6 +29,7 @@ namespace ViewModels.Customers.AddressBook
          // This snapshot lets the finally block put the account's addresses back after they were
          // swapped out for the global ones below.
          List<ExtendedCompanyAddress> previousExtendedAddress = new List<ExtendedCompanyAddress>();
+         bool addressesSwapped = false;
          string previousSelectedAccountId = SelectedAccountId;
 
          if ( IsGlobalSelected )
@@ -42,6 +43,7 @@ namespace ViewModels.Customers.AddressBook
             if ( IsGlobalAddressBookSelected == false )
             {
                previousExtendedAddress.AddRange(ExtendedAddresses);
+               addressesSwapped = true;
                ExtendedAddresses.Clear();
                foreach ( CompanyDetail ga in GlobalAddressesModel.GlobalDetailedAddresses.Values )
                {
@@ -336,10 +338,13 @@ namespace ViewModels.Customers.AddressBook
                if ( IsGlobalAddressBookSelected == false )
                {
                   SelectedAccountId = previousSelectedAccountId;
-                  ExtendedAddresses.Clear();
-                  foreach ( ExtendedCompanyAddress address in previousExtendedAddress )
+                  if ( addressesSwapped )
                   {
-                     ExtendedAddresses.Add(address);
+                     ExtendedAddresses.Clear();
+                     foreach ( ExtendedCompanyAddress address in previousExtendedAddress )
+                     {
+                        ExtendedAddresses.Add(address);
+                     }
                   }
                }
             }
