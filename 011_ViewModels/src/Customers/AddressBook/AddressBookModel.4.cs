@@ -118,9 +118,9 @@ namespace ViewModels.Customers.AddressBook
                 Notes = this.AddressNotes
               };
               this.ShowImportProgress(CompanyName);
-              // An add is sent when there was no barcode or name match, or when the final name is
-              // not yet in the book. An update is sent only when both lookups found an entry.
-              if (Address == null || !isUpdate)
+              // An add is sent when the final name is not yet in the book. An update is sent when
+              // it is.
+              if (!isUpdate)
               {
                 Logging.WriteLogLine("Adding new address: " + Line[0].AsString + " to " + this.SelectedAccountId);
                 AddCustomerCompany Acc = new AddCustomerCompany(nameof (AddressBookModel));
@@ -387,8 +387,8 @@ namespace ViewModels.Customers.AddressBook
         Logging.WriteLogLine("Country " + str7);
         string str8 = row[7].AsString.Trim();
         Logging.WriteLogLine("PostalCode " + str8);
-        // Column 8 is read even when accounts are not in the file, so a header with only eight
-        // columns lands in the catch block and reports that the file is unreadable.
+        // Column 8 is read even when accounts are not in the file. A header with only eight
+        // columns reads it as blank, because reading past the end of a row adds empty cells.
         string str9 = row[8].AsString.Trim();
         Logging.WriteLogLine("AccountId " + str9);
         if (str1 != "Address Name")
