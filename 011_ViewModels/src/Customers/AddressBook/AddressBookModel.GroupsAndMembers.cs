@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -215,9 +216,9 @@ namespace ViewModels.Customers.AddressBook
 
         /// <summary>
         /// Switches to the edit tab straight away, then loads the members in the background.
-        /// Clear() mutates the bound list without raising notification. Only a non-empty server
+        /// The bound list is first replaced with an empty one. Only a non-empty server
         /// result replaces the list, sorted ordinally with the default comparer. An empty group
-        /// leaves the cleared list in place.
+        /// leaves the empty list in place.
         /// </summary>
         public void Execute_ModifyGroup()
         {
@@ -230,7 +231,7 @@ namespace ViewModels.Customers.AddressBook
                 Task.Run(async () =>
                {
                    var cag = GetGroupForName(SelectedGroup);
-                   GroupAddressNames.Clear();
+                   GroupAddressNames = new List<string>();
                    if (cag != null)
                    {
                        // Only the first entry returned is read. It is treated as the member list
@@ -281,9 +282,9 @@ namespace ViewModels.Customers.AddressBook
 
                 CompanyAddressGroup Cag = GetGroupForName(group);
 
-                // An empty name list sends nothing to the server. Existing members are not
-                // removed, yet the saved message is still shown.
-                if (copyOfNames.Count > 0)
+                // An empty name list for a group that does not exist yet sends nothing to the
+                // server. For an existing group, all current members are removed.
+                if (copyOfNames.Count > 0 || Cag != null)
                 {
                     if (Cag == null)
                     {
@@ -644,15 +645,15 @@ namespace ViewModels.Customers.AddressBook
             try
             {
                 var l1 = BuildAddressQuery(country, region, city, postalCode, addressLine1);
-                var url = "http://dev.virtualearth.net/REST/v1/Locations?" + l1 + "&o=xml&key=" + BingMapApiKey;
+                var url = "https://dev.virtualearth.net/REST/v1/Locations?" + l1 + "&o=xml&key=" + BingMapApiKey;
 
                 var response = GetXmlResponse(url);
 
                 var (lat, lon) = GetPointD(response);
-                // decimal.Parse uses the current culture. In a culture whose decimal separator is
-                // a comma, a value like "47.6" fails to parse and the result falls back to (0, 0).
-                resLat = decimal.Parse(lat);
-                resLong = decimal.Parse(lon);
+                // The service returns values with a period as decimal separator, so they are
+                // parsed with the invariant culture.
+                resLat = decimal.Parse(lat, CultureInfo.InvariantCulture);
+                resLong = decimal.Parse(lon, CultureInfo.InvariantCulture);
 
             }
             catch (Exception ex)
