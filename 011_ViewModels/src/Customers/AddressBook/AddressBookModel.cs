@@ -262,20 +262,28 @@ namespace ViewModels.Customers.AddressBook
                         else
                         {
                             // Fallback for addresses whose Region does not equal the selected
-                            // value exactly. A match needs the selected value to be one of the
-                            // country's abbreviation keys, and the address Region to equal that
-                            // key's full name, ignoring case. For example, selecting an
-                            // abbreviation matches an address that spells the region out in full.
+                            // value exactly. A match needs the selected value and the address
+                            // Region to be one of the country's abbreviation keys and that key's
+                            // full name, in either order, ignoring case for the full name. For
+                            // example, selecting a full name matches an address that lists the
+                            // abbreviation, and selecting an abbreviation matches an address that
+                            // spells the region out in full.
                             Dictionary<string, string> AbbreviatedStatesToFullNames = CountriesRegions.GetRegionAndAbbreviationsForCountry(Eca.Ca.Country);
 
                             foreach (var AbbreviatedStateKey in AbbreviatedStatesToFullNames.Keys)
                             {
                                 Logging.WriteLogLine("Comparing " + AbbreviatedStatesToFullNames[AbbreviatedStateKey].ToLower() + " to " + Eca.Ca.Region.ToLower());
                                 if (
-                                    (AbbreviatedStateKey == FilterSelectedRegion) 
-                                    &&
                                     (
+                                        (AbbreviatedStateKey == FilterSelectedRegion) 
+                                        &&
                                         string.Equals(AbbreviatedStatesToFullNames[AbbreviatedStateKey], Eca.Ca.Region, StringComparison.CurrentCultureIgnoreCase)
+                                    )
+                                    ||
+                                    (
+                                        string.Equals(AbbreviatedStatesToFullNames[AbbreviatedStateKey], FilterSelectedRegion, StringComparison.CurrentCultureIgnoreCase)
+                                        &&
+                                        string.Equals(AbbreviatedStateKey, Eca.Ca.Region, StringComparison.CurrentCultureIgnoreCase)
                                     )
                                 )
                                 {
