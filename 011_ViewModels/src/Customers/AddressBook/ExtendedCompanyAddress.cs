@@ -11,14 +11,14 @@ namespace ViewModels.Customers.AddressBook
         public string UserName { get; set; }
         /// <summary>
         /// Formats as "Suite-Street, Line2, City, Region", for example "4-12 Main St, Toronto, ON".
-        /// The suite is left out when blank, and a null suite throws.
+        /// The suite is left out when blank or null.
         /// </summary>
         public string AddressString
         {
             get
             {
                 string addressString = string.Empty;
-                if (Ca.Suite.Trim().Length > 0)
+                if (!string.IsNullOrWhiteSpace(Ca.Suite))
                     addressString = addressString + Ca.Suite + "-";
 
                 string address = Ca.AddressLine1;
