@@ -40,24 +40,30 @@ namespace ViewModels.Dialogues {
 			// The report is chosen and loaded in a background task, so the constructor returns
 			// before any data arrives.
 			Task.Run(async () => {
-				(string Rep, ReportDataSource ReportDataSource) = await PickReport(reportSettings.Description);
+				try {
+					(string Rep, ReportDataSource ReportDataSource) = await PickReport(reportSettings.Description);
 
-				// An unknown description leaves both values empty and the viewer blank.
-				if(Strings.IsNotNullOrWhiteSpace(Rep) && ReportDataSource != null) {
-					LocalReport Local = this.ReportViewer.LocalReport;
-					Local.EnableExternalImages = true;
-					Local.ReportEmbeddedResource = Rep;
+					// An unknown description leaves both values empty and the viewer blank.
+					if(Strings.IsNotNullOrWhiteSpace(Rep) && ReportDataSource != null) {
+						this.Dispatcher.Invoke(() => {
+							LocalReport Local = this.ReportViewer.LocalReport;
+							Local.EnableExternalImages = true;
+							Local.ReportEmbeddedResource = Rep;
 
-					Local.DataSources.Clear();
+							Local.DataSources.Clear();
 
-					Local.DataSources.Add(ReportDataSource);
+							Local.DataSources.Add(ReportDataSource);
 
-					try {
-						// refresh last
-						this.ReportViewer.RefreshReport();
-					} catch(Exception E) {
-						Logging.WriteLogLine("Exception caught: " + E);
+							try {
+								// refresh last
+								this.ReportViewer.RefreshReport();
+							} catch(Exception E) {
+								Logging.WriteLogLine("Exception caught: " + E);
+							}
+						});
 					}
+				} catch(Exception E) {
+					Logging.WriteLogLine("Exception caught: " + E);
 				}
 			});
 		}
