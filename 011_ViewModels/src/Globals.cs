@@ -211,10 +211,12 @@ namespace ViewModels {
 								_Preferences = Preferences;
 							}
 							catch (Exception Exception) {
-								// If the fetch fails the application is shut down, because the
-								// polling loop below would otherwise wait forever.
+								// If the fetch fails the application is shut down on the UI thread.
+								// Defaults end the polling loop below, so a UI thread waiting in it
+								// is freed to run the shutdown.
 								global::Utils.Windows.Logging.WriteLogLine("Failed to get menu preferences: " + Exception.Message, "Preferences");
-								Application.Current.Shutdown();
+								Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
+								_Preferences = new Protocol.Data.MenuPreference();
 							}
 						});
 					}
@@ -366,7 +368,7 @@ namespace ViewModels {
 				// Surrounding whitespace is trimmed, and malformed text makes the System.Uri
 				// constructor throw before anything is launched.
 				System.Uri UriParts = new System.Uri(uri.Trim());
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(UriParts.AbsoluteUri));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(UriParts.AbsoluteUri) { UseShellExecute = true });
             }
 		}
 
