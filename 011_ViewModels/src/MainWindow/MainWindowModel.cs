@@ -1275,6 +1275,7 @@ namespace ViewModels.MainWindow
 
         private void HideMenuOptions()
         {
+            InventoryVisible = false;
             PreferencesVisible = false;
             RolesVisible = false;
             ShipmentsVisible = false;
