@@ -191,9 +191,9 @@ namespace ViewModels.MapBrowser
 
         public async void CentreMapOnPoint(GpsPoint point)
 		{
-			// The coordinates use the current culture's ToString. Under a locale with a decimal
-			// comma, 51.5 prints as "51,5", so the script would get an extra argument.
-			string Script = "CentreMapOnPoint(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ");";
+			// The coordinates use the invariant culture, so a locale with a decimal comma still
+			// prints 51.5 as "51.5" and the script gets exactly two arguments.
+			string Script = "CentreMapOnPoint(" + point.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");";
             await webView.CoreWebView2.ExecuteScriptAsync(Script);
        }
         #endregion			/* Application Section */
