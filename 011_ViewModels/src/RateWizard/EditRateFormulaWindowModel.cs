@@ -755,7 +755,7 @@ namespace ViewModels.RateWizard
                                 default:
                                 {
                                     //This line has a pricing object modifier, eg Mileage+500 >= 6000
-                                    if (pieces.Length == 7)
+                                    if (pieces.Length >= 7)
                                     {
                                         // MathOpsWithBlank is used because the op token must not
                                         // be mistaken for a Conditions entry; "=" is not in it, so
@@ -1124,6 +1124,7 @@ namespace ViewModels.RateWizard
                                                             // This is a Pricing Object.
                                                             case "pieces":
                                                             case "weight":
+                                                            case "mileage":
                                                                 SelectedResultFormulaSecondPricingObject = pricingObjectText;
                                                                 SelectedResultFormulaSecondMathOp = pieces[11].Trim();
                                                                 pricingObjectText = pieces[12].Trim().Replace(")", "");
@@ -1235,8 +1236,8 @@ namespace ViewModels.RateWizard
             var newFormula = string.Empty;
 
             // If SelectedPricingObjectModifier is null the comparison is false and the modifier
-            // branch runs; if the modifier is set but its value is 0, no "If" line is written at
-            // all and newFormula stays empty until the Then part is appended.
+            // branch runs; if the modifier is set but its value is 0, the "If" line is written
+            // without the modifier.
             if (SelectedPricingObjectModifier?.Trim() == string.Empty)
             {
                 // With no modifier the condition is "If <object> <cond> <limit>"; the doubled
@@ -1254,6 +1255,8 @@ namespace ViewModels.RateWizard
                     // error and evaluates to false.
                     newFormula = $"Total = 0\nIf {SelectedPricingObject} {SelectedPricingObjectModifier} {SelectedPricingObjectModifierValue} {SelectedCondition}  {SelectedConditionLimit} ";
                 }
+                else
+                    newFormula = $"Total = 0\nIf {SelectedPricingObject} {SelectedCondition}  {SelectedConditionLimit} ";
             }
 
             // SelectedLogicOp defaults to "", and LogicalOps' first entry is " ", so both count as
@@ -1423,6 +1426,10 @@ namespace ViewModels.RateWizard
         internal static bool EvaluateCondition(string condition, decimal pieces, decimal weight, decimal mileage)
         {
             var ret = false;
+
+            // A trailing "Then", as written by BuildFormula, is not part of the condition.
+            if (condition.EndsWith(" Then", StringComparison.OrdinalIgnoreCase))
+                condition = condition.Substring(0, condition.Length - 5);
 
             var pieces2 = condition.Split(' ');
 
