@@ -124,7 +124,7 @@ namespace ViewModels.RateWizard {
                             }
                         } else {
                             foreach (var p in parts) {
-                                result = EvaluateFormulaPiece(p, pieces, weight, mileage, isResultValueChecked);
+                                result = EvaluateFormulaPiece(p, pieces, weight, mileage, isResultValueChecked, pricingObjectModifier, pricingObjectModifierValue);
                                 if (result > 0) {
                                     break;
                                 }
@@ -457,7 +457,7 @@ namespace ViewModels.RateWizard {
                 result = EvaluateCondition(pieces_[1], pieces_[4], pieces_[5], pieces, weight, mileage);
             } else if (pieces_.Length >= 8) {
                 var cond1 = EvaluateCondition(pieces_[1], pieces_[2], pieces_[3], pieces, weight, mileage);
-                var cond2 = EvaluateCondition(pieces_[5], pieces_[6], pieces_[7], pieces1, weight1, mileage1);
+                var cond2 = EvaluateCondition(pieces_[5], pieces_[6], pieces_[7], pieces, weight, mileage);
                 if (pieces_[4].ToLower() == "and")
                     result = cond1 && cond2;
                 else
