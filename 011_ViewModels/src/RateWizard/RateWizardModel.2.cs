@@ -41,7 +41,7 @@ namespace ViewModels.RateWizard
 
             // Swapping needs both sort orders inside the list. Out-of-range values are only
             // logged, and the list below is still rebuilt from whatever orders the items hold.
-            if (newSortOrder < PackageTypeObjects.Count && pt.SortOrder < PackageTypeObjects.Count)
+            if (newSortOrder >= 0 && newSortOrder < PackageTypeObjects.Count && pt.SortOrder < PackageTypeObjects.Count)
             {
                 // The item at the target position takes the moved item's old order. This assumes
                 // each item's SortOrder matches its index, so SortOrder can be used as an index.
@@ -157,13 +157,11 @@ namespace ViewModels.RateWizard
                 for (int index = 0; index < list.Count; index++)
                 {
                     PackageType ept = list[index];
-                    // Only items whose order actually changed are sent to the server.
+                    // Only items whose order actually changed are renumbered. SavePackageTypes
+                    // sends them to the server when the user clicks Save.
                     if (ept.SortOrder != index)
                     {
                         ept.SortOrder = (ushort)index;
-                        // This is sent to the server straight away and not awaited, so some sort
-                        // orders reach the server before the user clicks Save.
-                        AzureRemoteService.Azure.Client.RequestAddUpdatePackageType(ept);
                     }
                     // Keys are the new contiguous indices, so Add never meets a duplicate key.
                     sortedList.Add(index, ept);
@@ -267,7 +265,7 @@ namespace ViewModels.RateWizard
                     Logging.WriteLogLine("Exception thrown: " + E);
                     // E is the exception object itself, so the dialog shows its full text,
                     // including the stack trace.
-                    MessageBox.Show("Error Saving Package Types:\n" + E, "Error", MessageBoxButton.OK);
+                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("Error Saving Package Types:\n" + E, "Error", MessageBoxButton.OK)));
                 }
             })
             );
