@@ -611,32 +611,18 @@ namespace ViewModels.RateWizard
 
                 if (lines.Count > 1)
                 {
-                    // With the "empty" option set, every existing package type is marked deleted
-                    // and saved before any row is read. This happens even if a later row fails to
-                    // parse.
-                    if (EmptyPackageTypes)
-                    {
-                        Logging.WriteLogLine("Emptying PackageTypes before importing");
-
-                        PackageTypeObjectsToDelete.Clear();
-
-                        foreach (var p in PackageTypeObjects)
-                        {
-                            p.Deleted = true;
-                            PackageTypeObjectsToDelete.Add(p);
-                        }
-
-                        SavePackageTypes();
-                    }
-
                     // Rows are indexed by fixed column positions: 1 description, 2 sort order, 10,
                     // 15, 18 and 19 flags, 21 and 22 weights, 23 package refs. A row with fewer
-                    // than 24 columns throws here and ends the loop.
+                    // than 24 columns is padded with empty columns.
                     for (int i=1; i < lines.Count;i++)
                     {
                         Logging.WriteLogLine("Processing line " + i);
 
                         var line = lines[i];
+                        while (line.Count < 24)
+                        {
+                            line.Add(string.Empty);
+                        }
                         var packageType = new PackageType();
 
                         // Taking the values of PackageType's Description, SortOrder, Hide On TripEntry, Limit MaxToNexCutoff, Cumulative, and Use Pieces For Cutoffs
@@ -723,6 +709,23 @@ namespace ViewModels.RateWizard
                         }
                     }
 
+                    // With the "empty" option set, every existing package type is marked deleted
+                    // and saved, but only once every row has been read.
+                    if (EmptyPackageTypes)
+                    {
+                        Logging.WriteLogLine("Emptying PackageTypes before importing");
+
+                        PackageTypeObjectsToDelete.Clear();
+
+                        foreach (var p in PackageTypeObjects)
+                        {
+                            p.Deleted = true;
+                            PackageTypeObjectsToDelete.Add(p);
+                        }
+
+                        SavePackageTypes();
+                    }
+
                     // Both imported lists are replaced only after every row has been read. An
                     // exception earlier keeps the previous ImportRaw values.
                     ImportRawPackageTypes = packageTypes;
@@ -737,9 +740,11 @@ namespace ViewModels.RateWizard
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged and success stays true, so the merge below still runs
-                // with whatever ImportRaw lists are current.
+                // Exceptions are logged and set success to false, so the merge below does not
+                // run.
                 Logging.WriteLogLine(string.Format("ERROR {0}", ex));
+                success = false;
+                message = ex.Message;
             }
 
             // Merge the ids of the imported packages that exist in the database with the raw imported package types
