@@ -58,8 +58,8 @@ namespace ViewModels.RateWizard
         }
         /// <summary>
         /// Reads the service-level file and merges its rows into ServiceLevelObjects by name, then
-        /// saves and reloads. Returns false with a message only when the file has no data rows. An
-        /// exception while reading is logged, and ok stays true.
+        /// saves and reloads. Returns false with a message when the file has no data rows. An
+        /// exception while reading is logged, and ok becomes false.
         /// </summary>
         public (bool,string) ImportServiceLevels()
         {
@@ -142,10 +142,11 @@ namespace ViewModels.RateWizard
             catch (Exception e)
             {
                 Logging.WriteLogLine($"ERROR {e}");
+                ok = false;
+                resultText = e.Message;
             }
 
-            // If reading failed after the old entries were cleared, this still merges whatever
-            // ImportRawServiceLevels already held.
+            // If reading failed, nothing is merged or saved.
             if (ok)
             {
                 //before saving we need to be sure that, for new service levels, we're not about to overwrite an existing one with the same name
@@ -228,6 +229,8 @@ namespace ViewModels.RateWizard
             catch (Exception e)
             {
                 Logging.WriteLogLine($"ERROR {e}");
+                ok = false;
+                resultText = e.Message;
             }
 
             if (ok)
@@ -368,11 +371,12 @@ namespace ViewModels.RateWizard
             catch (Exception e)
             {
                 Logging.WriteLogLine($"ERROR {e}");
+                ok = false;
+                resultText = e.Message;
             }
 
-            // This tests the property and not ok, so rates from an earlier import are uploaded
-            // again even when this file had no data.
-            if (ImportRawRateMatrixItems.Count > 0)
+            // Nothing is uploaded when this file had no data or could not be read.
+            if (ok && ImportRawRateMatrixItems.Count > 0)
             {
                 Dictionary<string, string> strForPackRef = new Dictionary<string, string>();
 
