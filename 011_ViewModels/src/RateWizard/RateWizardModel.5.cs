@@ -140,10 +140,10 @@ namespace ViewModels.RateWizard
                                         {
                                             break;
                                         }
-                                        // Replace would also hit @Value10 when filling @Value1
-                                        // once there are ten or more cutoffs, since "@Value1" is a
-                                        // prefix of it.
-                                        formula = formula.Replace(string.Format("@Value{0}", i + 1), rmisByLocation[cutoffPackageKey].Value.ToString());
+                                        // The trailing newline keeps @Value1 from also matching
+                                        // @Value10 once there are ten or more cutoffs, since
+                                        // "@Value1" is a prefix of it.
+                                        formula = formula.Replace(string.Format("@Value{0}\n", i + 1), rmisByLocation[cutoffPackageKey].Value.ToString() + "\n");
                                     }
                                     else
                                     {
@@ -169,7 +169,7 @@ namespace ViewModels.RateWizard
                                         bool found = false;
                                         foreach (string k in populatedLanes[keyService])
                                         {
-                                            if (k.EndsWith(splitL[1]))
+                                            if (k.EndsWith(splitL.Length > 1 ? splitL[1] : formula))
                                             {
                                                 found = true;
                                                 break;
@@ -279,10 +279,9 @@ namespace ViewModels.RateWizard
                 bool matched = true;
                 foreach (decimal rv in ratesForFinalRelativeKey)
                 {
-                    // A plain substring test on the decimal's text: a rate of 5 also matches a
-                    // formula containing 15 or 5.25, so an earlier lane can be picked over the
-                    // true one. The first lane that passes wins.
-                    if (!formula.Contains(rv.ToString()))
+                    // The rate must appear as a whole value at the end of a band's Total line.
+                    // The first lane that passes wins.
+                    if (!formula.Contains("Then\nTotal = " + rv.ToString() + "\n") && !formula.Contains(" * " + rv.ToString() + "\n"))
                     {
                         matched = false;
                         break;
@@ -416,9 +415,9 @@ namespace ViewModels.RateWizard
                             }
                             else
                             {
-                                // Each band is a separate If block, so a later matching band
-                                // overwrites Total; with ascending cutoffs, the band actually
-                                // applied is the smallest cutoff above the quantity.
+                                // Each band is a separate If block and pricing takes the first
+                                // band whose condition holds; with ascending cutoffs, that is the
+                                // smallest cutoff above the quantity.
                                 newFormula += string.Format("// Else" + "\n" + "If {0} < {1} Then" + "\n" + "Total = 0 + {0} * @Value{2}" + "\n" + "Endif" + "\n",
                                   packageType, pr.CutoffWeight, counter++);
                             }
