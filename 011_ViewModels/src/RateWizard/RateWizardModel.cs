@@ -258,7 +258,10 @@ namespace ViewModels.RateWizard
 					catch (Exception E)
 					{
 						Logging.WriteLogLine("Exception thrown: " + E);
-						Xceed.Wpf.Toolkit.MessageBox.Show("Error Saving Service Levels:\n" + E, "Error", MessageBoxButton.OK);
+						Dispatcher.BeginInvoke(new Action(() =>
+						{
+							Xceed.Wpf.Toolkit.MessageBox.Show("Error Saving Service Levels:\n" + E, "Error", MessageBoxButton.OK);
+						}));
 					}
 				})
 			);
