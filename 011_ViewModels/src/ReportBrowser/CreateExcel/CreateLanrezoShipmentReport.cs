@@ -327,9 +327,8 @@ namespace ViewModels.ReportBrowser.CreateExcel
                             trips = await Azure.Client.RequestSearchTrips(st);
                             Logging.WriteLogLine("DEBUG Finished fetching " + trips?.Count + " trips for report");
                             tripList.AddRange(trips);
-                            // The window moves forward only on success. A failed request therefore
-                            // retries the same chunk on the next pass, showing the error box each
-                            // time it fails.
+                            // The window moves forward after every request. A failed request shows
+                            // the error box once, and the loop then goes on with the next chunk.
                             chunkFrom = chunkTo;
                             chunkTo = chunkTo.AddMonths(1);
                         }
@@ -343,6 +342,8 @@ namespace ViewModels.ReportBrowser.CreateExcel
                             string title = FindStringResource("ReportDialogErrorTitle");
                             string msg = FindStringResource("ReportDialogErrorFetchingTripsMessage");
                             MessageBox.Show(msg, title, MessageBoxButton.OK, MessageBoxImage.Error);
+                            chunkFrom = chunkTo;
+                            chunkTo = chunkTo.AddMonths(1);
                         }
                     }
 
@@ -803,7 +804,7 @@ namespace ViewModels.ReportBrowser.CreateExcel
         private void CreatePickedUpData()
         {
             int col = 1;
-            int finalCol = 0;
+            int finalCol = col + 1;
 
             // PICKEDUP DATA
             int row = 13;
@@ -875,9 +876,9 @@ namespace ViewModels.ReportBrowser.CreateExcel
                         Worksheet.Cell(row++, col).Value = Completed;
                         Worksheet.Cell(row++, col).Value = Verified;
                         Worksheet.Cell(row++, col).Value = NotYetAssigned;
-                        // This row total leaves out NotYetAssigned, but the TOTAL column below
-                        // includes it.
-                        Worksheet.Cell(row++, col).Value = NotYetCompleted + FutileNotReady + FutileNoStock + Completed + Verified;
+                        // This row total includes NotYetAssigned, as the TOTAL column below
+                        // does.
+                        Worksheet.Cell(row++, col).Value = NotYetCompleted + FutileNotReady + FutileNoStock + Completed + Verified + NotYetAssigned;
 
                         // leave a blank line
                         row++;
@@ -934,7 +935,7 @@ namespace ViewModels.ReportBrowser.CreateExcel
             }
 
             // Rows 24 and 25 line up with the "% To be Completed" and "% Completed" labels. If no
-            // operation has any region, finalCol stays 0, and writing to column 0 throws.
+            // operation has any region, finalCol stays at column B, where the TOTAL header sits.
             row = 24;
             col = finalCol;
 
