@@ -110,7 +110,7 @@ namespace ViewModels.ReportViewer
             private static string ToInches(int hundrethsOfInch)
             {
                 double inches = hundrethsOfInch / 100.0;
-                return $"{inches}in";
+                return inches.ToString(System.Globalization.CultureInfo.InvariantCulture) + "in";
             }
 
 
@@ -134,6 +134,8 @@ namespace ViewModels.ReportViewer
                 }
                 else
                 {
+                    printDoc.DefaultPageSettings.PaperSize = PaperSize;
+                    printDoc.DefaultPageSettings.Margins = Margins;
                     // Each print job must start at the first page stream.
                     CurrentPageIndex = 0;
                     printDoc.PrintPage += new System.Drawing.Printing.PrintPageEventHandler((_, pageEventArgs) =>
