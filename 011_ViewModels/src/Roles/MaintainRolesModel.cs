@@ -216,6 +216,7 @@ namespace ViewModels.Roles
                 {
                     DRoles.Add(R.Name);
                     Rs.RemoveAt(I);
+                    ChangedRoles.Remove(R);
                 }
             }
             // The rows are already gone from the list before the service call, and they are not
@@ -234,24 +235,24 @@ namespace ViewModels.Roles
                 {
                     // A renamed role is sent as a rename from OriginalName to Name. Anything else
                     // is sent as an add or update keyed by Name.
-                    foreach(CheckableRole role in ChangedRoles)
+                    foreach(CheckableRole role in ChangedRoles.ToList())
                     {
+                        ChangedRoles.Remove(role);
                         if (role.IsRename)
                         {
-                            // The permissions sent come from the current menu checkboxes through
-                            // GetRole, not from the role object in the list.
-                            await Azure.Client.RequestRenameRole(new RoleRename(){NewName = role.Name, Name = role.OriginalName, IsAdministrator = role.IsAdmin, IsDriver = role.IsDriver, JsonObject=GetRole().ToJson});
+                            // The permissions sent come from the role object in the list, not
+                            // from the current menu checkboxes; a role with no areas sends none.
+                            await Azure.Client.RequestRenameRole(new RoleRename(){NewName = role.Name, Name = role.OriginalName, IsAdministrator = role.IsAdmin, IsDriver = role.IsDriver, JsonObject=role.Role?.ToJson ?? ""});
                         }
                         else 
-                            await Azure.Client.RequestAddUpdateRole(new Role(){ Name = role.Name, IsAdministrator = role.IsAdmin, IsDriver = role.IsDriver, JsonObject=GetRole().ToJson});
+                            await Azure.Client.RequestAddUpdateRole(new Role(){ Name = role.Name, IsAdministrator = role.IsAdmin, IsDriver = role.IsDriver, JsonObject=role.Role?.ToJson ?? ""});
                     }
                 }
                 
-                // The list is cleared and Save disabled after the loop, whether or not any roles
-                // were sent.
+                // Each role leaves the list as it is sent. Save stays enabled after the loop only
+                // if roles were changed while saving.
                 Logging.WriteLogLine("DEBUG Clearing " + ChangedRoles.Count + " roles");
-                ChangedRoles.Clear();
-                EnableSaveButton = false;
+                EnableSaveButton = ChangedRoles.Count > 0;
             }
 		}
 
@@ -393,8 +394,13 @@ namespace ViewModels.Roles
                     // clears every area. WhenMenuChanges then copies the result into the role and
                     // records it as changed.
                     case nameof(CheckableRole.IsAdmin):
-                        SetupAdmin(c.IsAdmin);
-						await WhenMenuChanges();
+                        if (c == SelectedRole)
+                        {
+                            SetupAdmin(c.IsAdmin);
+                            await WhenMenuChanges();
+                        }
+                        else
+                            await OnChanged(string.Empty, c);
                         break;
                     // Ticking a row for deletion is not a role change. It only decides whether
                     // Delete is available, but Save is still enabled above.
