@@ -234,7 +234,7 @@ namespace ViewModels.Settings
             Logging.WriteLogLine("Saving preferences: " + DictChangedPreferences.Count + " changed: " + Names);
 
             if (!IsInDesignMode)
-                foreach (KeyValuePair<string, Preference> KeyVales in DictChangedPreferences)
+                foreach (KeyValuePair<string, Preference> KeyVales in DictChangedPreferences.ToList())
                 {
                     Logging.WriteLogLine("Saving preference: " + KeyVales.Key);
                     await ((IdsClient)Azure.Client).RequestUpdatePreference(KeyVales.Value);
