@@ -31,6 +31,7 @@ namespace ViewModels.Trips.Boards.Common
 				if (_HasTrips == value) return;
 				_HasTrips = value;
 				OnPropertyChanged(nameof(HasTrips));
+				OnPropertyChanged(nameof(IsVisible));
 			}
 		}
 
