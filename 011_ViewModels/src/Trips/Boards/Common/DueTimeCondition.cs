@@ -81,7 +81,7 @@ namespace ViewModels.Trips.Boards.Common
 			// Check if we are in the WARNING or CRITICAL time window service levels
 			if (warningMinutes > -1 && criticalMinutes > -1)
 			{
-				if (currentTime >= _DueTime.AddMinutes(-warningMinutes) && currentTime < _DueTime.AddMinutes(-criticalMinutes))
+				if (currentTime.AddMinutes(warningMinutes) >= _DueTime && currentTime.AddMinutes(criticalMinutes) < _DueTime)
 				{
 					placedDueTimeCondition = true;
 					Text = "WARN";
@@ -93,7 +93,7 @@ namespace ViewModels.Trips.Boards.Common
 			// Check if we are in the CRITICAL and LATE time window service levels
 			if (!placedDueTimeCondition && criticalMinutes > -1 && beyondMinutes > -1)
 			{
-				if (currentTime >= _DueTime.AddMinutes(-criticalMinutes) && currentTime < _DueTime)
+				if (currentTime.AddMinutes(criticalMinutes) >= _DueTime && currentTime < _DueTime)
 				{
 					placedDueTimeCondition = true;
 					Text = "CRITICAL";
