@@ -87,7 +87,7 @@ namespace ViewModels.Trips.Boards.Common
 			{
 				// For example, ready 10:00 with warning 30 and critical 10 gives WARN from 09:30
 				// until 09:50.
-				if (currentTime >= _ReadyTime.AddMinutes(-warningMinutes) && currentTime < _ReadyTime.AddMinutes(-criticalMinutes))
+				if (currentTime.AddMinutes(warningMinutes) >= _ReadyTime && currentTime.AddMinutes(criticalMinutes) < _ReadyTime)
 				{
 					placedReadyTimeCondition = true;
 					Text = "WARN";
@@ -101,7 +101,7 @@ namespace ViewModels.Trips.Boards.Common
 			{
 				// Continuing that example, CRITICAL runs from 09:50 until 10:00 and needs a beyond
 				// value as well.
-				if (currentTime >= _ReadyTime.AddMinutes(-criticalMinutes) && currentTime < _ReadyTime)
+				if (currentTime.AddMinutes(criticalMinutes) >= _ReadyTime && currentTime < _ReadyTime)
 				{
 					placedReadyTimeCondition = true;
 					Text = "CRITICAL";
