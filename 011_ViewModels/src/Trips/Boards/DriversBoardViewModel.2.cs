@@ -488,7 +488,7 @@ namespace ViewModels.Trips.Boards
 
                         if (Filter != null && Filter.Length > 0)
                         {
-                            if (DoesTripMatchAdHocFilter(T, Filter.TrimToLower()))
+                            if (Valid && DoesTripMatchAdHocFilter(T, Filter.TrimToLower()))
                             {
                                 if (!FilteredTrips.Contains(T))
                                     FilteredTrips.Add(T);
@@ -505,8 +505,8 @@ namespace ViewModels.Trips.Boards
                             }
                         }
 
-                        // Valid is the final answer. An ad hoc match alone makes a trip visible
-                        // even when no saved filter matched it.
+                        // Valid is the final answer. An ad hoc match alone does not make a trip
+                        // visible when no saved filter matched it.
                         T.IsVisible = Valid;
                     }
                 }
