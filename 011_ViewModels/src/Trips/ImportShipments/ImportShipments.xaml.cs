@@ -97,6 +97,7 @@ namespace ViewModels.Trips.ImportShipments
                     Model.DictInputFileMapping.Clear();
                     Model.SelectedImportFile = string.Empty;
                     Model.IsImportButtonEnabled = false;
+                    BtnImport.IsEnabled = false;
                     string title = ((string)Application.Current.TryFindResource("AddressBookImportAddressesFormatErrorsInFileHeaderTitle"));
                     string results = ((string)Application.Current.TryFindResource("AddressBookImportAddressesFormatErrorsInFileHeader"));
                     // "@1" in the resource text is the placeholder for the file name.
@@ -121,6 +122,7 @@ namespace ViewModels.Trips.ImportShipments
                         {
                             Model.SelectedImportFile = string.Empty;
                             Model.IsImportButtonEnabled = false;
+                            BtnImport.IsEnabled = false;
                             string title = ((string)Application.Current.TryFindResource("AddressBookImportAddressesErrorsInFileTitle"));
                             string results = ((string)Application.Current.TryFindResource("AddressBookImportAddressesErrorsInFile"));
                             results = results.Replace("@1", fileName);
