@@ -371,9 +371,10 @@ namespace ViewModels.Trips.PricingPosting
                     View?.SetWaitCursor();
                     foreach (DisplayTrip T in selected)
                     {
-                        // Only Trips loses the rows. UnFilteredTrips still holds them until the
-                        // next load, so clearing the filter can bring them back.
+                        // Both lists lose the rows, so clearing the filter does not bring them
+                        // back.
                         this.Trips.Remove(T);
+                        this.UnFilteredTrips.Remove(T);
                     }
                     NumberOfLoadedTrips = Trips.Count;
                     View?.ClearWaitCursor();
@@ -509,9 +510,9 @@ namespace ViewModels.Trips.PricingPosting
                         EndStatus = STATUS.VERIFIED,
                         FromDate = DateTime.Now.AddMonths(-24)
                     });
-                Logging.WriteLogLine("Found " + trips.Count + " shipments");
+                Logging.WriteLogLine("Found " + trips?.Count + " shipments");
 
-                Logging.WriteLogLine("Found " + trips.Count + " shipments");
+                Logging.WriteLogLine("Found " + trips?.Count + " shipments");
 
                 if (trips?.Count > 0)
                 {
@@ -588,6 +589,7 @@ namespace ViewModels.Trips.PricingPosting
                     foreach (DisplayTrip T in selected)
                     {
                         this.Trips.Remove(T);
+                        this.UnFilteredTrips.Remove(T);
                     }
                     NumberOfLoadedTrips = Trips.Count;
                 });
@@ -1078,7 +1080,7 @@ namespace ViewModels.Trips.PricingPosting
             // A degree of parallelism of 1 makes this loop run one item at a time, so only one
             // write to the dictionary happens at any moment.
             parallelOpts.MaxDegreeOfParallelism = 1;
-            Parallel.ForEach(DictionaryColumnVisibility.Keys, parallelOpts, col =>
+            Parallel.ForEach(DictionaryColumnVisibility.Keys.ToList(), parallelOpts, col =>
             {
                 DictionaryColumnVisibility[col] = Visibility.Collapsed;
             });
