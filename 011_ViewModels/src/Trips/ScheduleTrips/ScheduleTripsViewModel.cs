@@ -808,9 +808,8 @@ namespace ViewModels.Trips.ScheduleTrips
       }
       else
       {
-        // TriggerDateInError is not cleared here, so a value set while a dated type was chosen
-        // stays until the type changes back or the date is fixed.
-        HourInError = MinuteInError = false;
+        // Without a trigger date none of the date or time checks apply.
+        TriggerDateInError = HourInError = MinuteInError = false;
       }
     }
 
@@ -961,7 +960,7 @@ namespace ViewModels.Trips.ScheduleTrips
 
     public bool TripInError
     {
-      get => Get(() => false);
+      get => Get(() => true);
       set => Set(value);
     }
 
