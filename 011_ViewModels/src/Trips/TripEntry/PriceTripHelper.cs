@@ -79,21 +79,23 @@ namespace ViewModels.Trips.TripEntry
                         if(defc != null)
                         {
                             string chargeId = GetChargeIdFromDefaultTripCharge(c.ChargeId, Model.SelectedAccount);
+                            string entered = string.Empty;
                             if (dict.ContainsKey(chargeId))
                             {
+                                entered = dict[chargeId];
                                 dict.Remove(chargeId);
                             }
                             c = defc;
                             if(!dict.ContainsKey(c.ChargeId))
                             {
-                                dict.Add(c.ChargeId, string.Empty);
+                                dict.Add(c.ChargeId, entered);
                             }
                         }
 
                         if(!c.IsText)
                         {
-                            // An account charge added above has an empty value. CalculateCharge
-                            // then takes its non-numeric path.
+                            // An account charge added above carries the value entered for the
+                            // generic charge. An empty value takes CalculateCharge's non-numeric path.
                             TripCharge tc = CalculateCharge(c, dict[c.ChargeId], null);
                             Model.TripCharges.Add(tc);
                             Model.TotalCharges += tc.Value;
@@ -497,9 +499,9 @@ namespace ViewModels.Trips.TripEntry
                 payrollcs = Model?.Charges.Where(C => dict.ContainsKey(C.ChargeId) && !C.IsTax && !C.ExcludeFromPayroll).ToList();
                 otherCs = Model?.Charges.Where(C => dict.ContainsKey(C.ChargeId) && !C.IsTax && !C.IsFuelSurcharge).ToList();
 
-                // Every default charge for all accounts is appended to or replaces entries in
-                // otherCs, whether or not it is selected in the dictionary.
-                List<Charge> defCs = Model?.GetDefaultChargesForAccount(null).Where(C => !C.IsTax && !C.IsFuelSurcharge).ToList();
+                // Each default charge of the selected account that is selected in the dictionary,
+                // under its own or its generic id, is appended to or replaces entries in otherCs.
+                List<Charge> defCs = Model?.GetDefaultChargesForAccount(Model?.SelectedAccount).Where(C => !C.IsTax && !C.IsFuelSurcharge && (dict.ContainsKey(C.ChargeId) || dict.ContainsKey(GetChargeIdFromDefaultTripCharge(C.ChargeId, Model?.SelectedAccount)))).ToList();
                 if (defCs.Count > 0 )
                 {
                     foreach (Charge c in defCs)
@@ -564,8 +566,9 @@ namespace ViewModels.Trips.TripEntry
                             if (!charge.IsFormula)
                             {
                                 // A non-multiplier charge returns the field itself. A multiplier
-                                // scales its Value by the field; for example, 1.5 × 4 = 6.
-                                ret = !charge.IsMultiplier ? field : charge.Value * field;
+                                // scales its Value by the field; for example, 1.5 × 4 = 6. With no
+                                // field input (decimal.MinValue) the charge's Value is used.
+                                ret = field == decimal.MinValue ? charge.Value : !charge.IsMultiplier ? field : charge.Value * field;
                             }
                             else
                                 ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalPieces, Model.TotalWeight, field);
@@ -626,6 +629,11 @@ namespace ViewModels.Trips.TripEntry
                         foreach (Charge inc in include)
                         {
                             TripCharge tc = Model.TripCharges.Where(T => T.ChargeId == inc.ChargeId).FirstOrDefault();
+                            if (tc == null)
+                            {
+                                string id = MakeDefaultChargeId(Model.SelectedAccount, inc.ChargeId);
+                                tc = Model.TripCharges.Where(T => T.ChargeId == id).FirstOrDefault();
+                            }
                             if (tc != null)
                             {
                                 tripTotal += tc.Value;
@@ -977,10 +985,9 @@ namespace ViewModels.Trips.TripEntry
 
             if (prs?.Count > 0)
             {
-                // Only the first redirect for this package type and service level is considered.
-                // If its zones do not fit, no other redirect with the same package and service is
-                // tried.
-                ret = prs.Where(P => P.PackageTypeId == package.PackageTypeId && P.ServiceLevelId == serviceLevel.ServiceLevelId).FirstOrDefault();
+                // The first redirect for this package type and service level whose zones fit the
+                // trip, directly or by wildcard, is used.
+                ret = prs.Where(P => P.PackageTypeId == package.PackageTypeId && P.ServiceLevelId == serviceLevel.ServiceLevelId && (P.FromZoneId == -1 || P.FromZoneId == fromZone.ZoneId) && (P.ToZoneId == -1 || P.ToZoneId == toZone.ZoneId)).FirstOrDefault();
                 if (ret != null)
                 {
                     // Found Override with * in both zones or with the trip's zones
@@ -995,7 +1002,7 @@ namespace ViewModels.Trips.TripEntry
                     {
                         ret = null;
                     }
-                    else
+                    else if (ret.FromZoneId != -1 && ret.ToZoneId != -1)
                     {
                         ret = null;
                     }
