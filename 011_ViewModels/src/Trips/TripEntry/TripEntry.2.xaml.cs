@@ -61,14 +61,14 @@ namespace ViewModels.Trips.TripEntry
                 temp.Add(new DisplayPackage(tp));
                 model.TripPackages = temp;
             }
-            // Check to make sure both pieces and weight are not below 1. Force to 1
+            // Check to make sure pieces and weight are not below their allowed minimum. Force to 1
             else
             {
                 // A supplied package is expected to be in model.TripPackages already at index
-                // newRowNumber - 1. Only its own pieces and weight are raised to 1 here. For
-                // example, a weight of 0.5 becomes 1 even when the weight field itself allows 0.1.
+                // newRowNumber - 1. Only its own pieces and weight are raised to 1 here. A
+                // fractional weight such as 0.5 is kept when the weight field allows values below one.
                 if (tp.Pieces < 1) tp.Pieces = 1;
-                if (tp.Weight < 1) tp.Weight = 1;
+                if (tp.Weight < 1 && !(model.IsMinimumWeightChangeLessThanOne && tp.Weight > 0)) tp.Weight = 1;
             }
 
             // Column number needs to be manipulated for each row that is added, since a new column index needs to be added for each added row.
