@@ -126,21 +126,22 @@ namespace ViewModels.Trips.TripEntry {
 							if (!TripTextBox.Name.Contains("Row_Totals")) {
 								if (TripTextBox.Name.ToLower().Contains("weight")) {
 									if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
-										// decimal.Parse throws on text that is not a number, so
-										// one bad weight entry aborts the whole recalculation.
-										decimal Value = decimal.Parse(TripTextBox.Text.Trim());
+										// Text that is not a number counts as 0 rather than
+										// aborting the whole recalculation.
+										decimal.TryParse(TripTextBox.Text.Trim(), out decimal Value);
 										Weight += Value;
 									}
 								} else if (TripTextBox.Name.ToLower().Contains("pieces")) {
 									if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
 										// Fractional pieces are truncated toward zero, e.g. "2.7"
 										// counts as 2.
-										int Value = decimal.ToInt32(decimal.Parse(TripTextBox.Text.Trim()));
+										decimal.TryParse(TripTextBox.Text.Trim(), out decimal Parsed);
+										int Value = decimal.ToInt32(Parsed);
 										Pieces += Value;
 									}
 								} else if (TripTextBox.Name.ToLower().Contains("original")) {
 									if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
-										decimal Value = decimal.Parse(TripTextBox.Text.Trim());
+										decimal.TryParse(TripTextBox.Text.Trim(), out decimal Value);
 										Original += Value;
 									}
 								} else if (TripTextBox.Name.ToLower().Contains("rate")) {
@@ -160,12 +161,11 @@ namespace ViewModels.Trips.TripEntry {
 									} else {
 										// Reset to zero for blanks
 
-										Rate = 0;
 										// A blank rate, or any rate when suppressRate is true,
-										// sets the running rate back to 0 and rewrites that box as
+										// adds nothing to the running rate and rewrites that box as
 										// zero in currency format. With suppressRate every rate
 										// box is cleared this way.
-										TripTextBox.Text = Rate.ToString("C");
+										TripTextBox.Text = 0m.ToString("C");
 									}
 								}
 							}
@@ -188,17 +188,18 @@ namespace ViewModels.Trips.TripEntry {
 					if (!TripTextBox.Name.Contains("Row_Totals")) {
 						if (TripTextBox.Name.ToLower().Contains("weight")) {
 							if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
-								decimal Value = decimal.Parse(TripTextBox.Text.Trim());
+								decimal.TryParse(TripTextBox.Text.Trim(), out decimal Value);
 								Weight += Value;
 							}
 						} else if (TripTextBox.Name.ToLower().Contains("pieces")) {
 							if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
-								int Value = decimal.ToInt32(decimal.Parse(TripTextBox.Text.Trim()));
+								decimal.TryParse(TripTextBox.Text.Trim(), out decimal Parsed);
+								int Value = decimal.ToInt32(Parsed);
 								Pieces += Value;
 							}
 						} else if (TripTextBox.Name.ToLower().Contains("original")) {
 							if (TripTextBox.Text.IsNotNullOrWhiteSpace()) {
-								decimal Value = decimal.Parse(TripTextBox.Text.Trim());
+								decimal.TryParse(TripTextBox.Text.Trim(), out decimal Value);
 								Original += Value;
 							}
 						} else if (TripTextBox.Name.ToLower().Contains("rate")) {
@@ -213,8 +214,7 @@ namespace ViewModels.Trips.TripEntry {
 							} else {
 								// Reset to zero for blanks
 
-								Rate = 0;
-								TripTextBox.Text = Rate.ToString("C");
+								TripTextBox.Text = 0m.ToString("C");
 							}
 						}
 					}
