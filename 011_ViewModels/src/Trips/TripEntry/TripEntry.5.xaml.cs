@@ -103,9 +103,9 @@ namespace ViewModels.Trips.TripEntry
                         {
                             Model.PickupProvState = tmp2.Region;
                         }
-                        // This overwrites the zone picked above with the latest address's zone,
-                        // even when that value is empty.
-                        Model.PickupZone = tmp2.ZoneName;
+                        // The latest address's zone is used here only when no zone was picked
+                        // above.
+                        if (Model.PickupZone.IsNullOrWhiteSpace()) Model.PickupZone = tmp2.ZoneName;
 
                         Model.PickupName = tmp2.ContactName;
                         Model.PickupPhone = tmp2.Phone;
@@ -245,9 +245,9 @@ namespace ViewModels.Trips.TripEntry
                         {
                             Model.DeliveryProvState = tmp2.Region;
                         }
-                        // As on the pickup side, the latest address's zone replaces whatever was
-                        // picked above.
-                        Model.DeliveryZone = tmp2.ZoneName;
+                        // As on the pickup side, the latest address's zone is used only when no
+                        // zone was picked above.
+                        if (Model.DeliveryZone.IsNullOrWhiteSpace()) Model.DeliveryZone = tmp2.ZoneName;
 
                         Model.DeliveryName = tmp2.ContactName;
                         Model.DeliveryPhone = tmp2.Phone;
@@ -309,16 +309,16 @@ namespace ViewModels.Trips.TripEntry
                         // The delivery fallback also reruns the country change handler here, which
                         // the pickup fallback does not.
                         Model.WhenDeliveryCountryChanges();
-                        // The province or state is set again from FindRegionForCountry with no
-                        // check on whether a match was found, replacing the abbreviation or
-                        // raw-region result set above.
+                        // The province or state is set again from FindRegionForCountry only when
+                        // a match is found; otherwise the abbreviation or raw-region result set
+                        // above is kept.
                         var tmp1 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
                         string region1 = tmp1.Item1;
-                        Model.DeliveryProvState = region1;
+                        if (tmp1.Item2) Model.DeliveryProvState = region1;
 
                         var tmp3 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
                         string region2 = tmp3.Item1;
-                        Model.DeliveryProvState = region2;
+                        if (tmp3.Item2) Model.DeliveryProvState = region2;
 
                         this.Dispatcher.Invoke(() =>
                         {
