@@ -286,7 +286,7 @@ public partial class TripEntry : Page, IDisposable, IComponentConnector
         List<OverridePackage> overridePackages = PriceTripHelper.GetOverridesAndRedirects(Model).Item1;
 
         // Check to see if we need to use a different package type
-        PackageType packageType = Model.PackageTypeObjects.Where(P => P.Description == Model.PackageType).FirstOrDefault();
+        PackageType packageType = Model.PackageTypeObjects.Where(P => P.Description == Model.TripPackages[index].PackageType).FirstOrDefault();
         if (packageType != null)
         {
             // Do a contract package check
@@ -296,7 +296,7 @@ public partial class TripEntry : Page, IDisposable, IComponentConnector
             if (overridenPackageType != null)
             {
                 Logging.WriteLogLine("Package override exists for current account " + Model.Account
-                                     + " - changing " + Model.PackageType + " to " + overridenPackageType.Description);
+                                     + " - changing " + Model.TripPackages[index].PackageType + " to " + overridenPackageType.Description);
                 this.ChangePackageTypeInRow(row, overridenPackageType.Description);
             }
         }
