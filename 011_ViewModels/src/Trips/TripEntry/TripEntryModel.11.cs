@@ -30,7 +30,7 @@ namespace ViewModels.Trips.TripEntry
 			{
 				// This may fail if there are two companies with the same name differing only in case
 				if (
-						(dt.Company.CompanyName.ToLower().IsNotNullOrWhiteSpace())
+						(dt.Company.CompanyName.IsNotNullOrWhiteSpace())
 						&& (!DetailedAddresses.ContainsKey(dt.Company.CompanyName.ToLower()))
 					)
 				{
@@ -86,7 +86,7 @@ namespace ViewModels.Trips.TripEntry
 					Region = dt.Address.Region,
 					Suite = dt.Address.Suite
 				};
-				if (!displayByAccount.ContainsKey(add.CompanyName.ToLower()))
+				if (add.CompanyName.IsNotNullOrWhiteSpace() && !displayByAccount.ContainsKey(add.CompanyName.ToLower()))
 					displayByAccount.Add(add.CompanyName.ToLower(), add);
 			}
 
