@@ -169,7 +169,7 @@ namespace ViewModels.Trips.TripEntry
 		public Dictionary<string, CompanyDetail> DetailedAddresses { get => Get<Dictionary<string, CompanyDetail>>(() => DetailedAddresses, new Dictionary<string, CompanyDetail>()); set => Set(() => DetailedAddresses, value); }
 
 		/// <summary>
-		/// async void: exceptions from the account lookup above the try are not caught here, and
+		/// async void: a failed primary-company lookup is logged and skipped, and
 		/// callers cannot await completion.
 		/// </summary>
 		public async void WhenAccountChanges()
@@ -179,7 +179,15 @@ namespace ViewModels.Trips.TripEntry
 				Account = SelectedAccount;
 				await WhenSelectedAccountChanges(false);
 
-				PrimaryCompany Company = await Azure.Client.RequestGetPrimaryCompanyByCustomerCode(SelectedAccount);
+				PrimaryCompany? Company = null;
+				try
+				{
+					Company = await Azure.Client.RequestGetPrimaryCompanyByCustomerCode(SelectedAccount);
+				}
+				catch (Exception e)
+				{
+					WriteLogLine("Exception thrown: " + e);
+				}
 				if (Company != null)
 				{
 					string tmp = Company.BillingCompany.CompanyName;
