@@ -75,7 +75,7 @@ namespace ViewModels.Trips.TripEntry
                         || DeliveryCountry != Company.Company?.Country
                         || DeliveryCountry != Company.BillingCompany?.Country)
                     {
-                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.PickupAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
+                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.DeliveryAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
                     }
 
                     // The net effect is that PickupProvState takes the trip's pickup region
@@ -294,7 +294,7 @@ namespace ViewModels.Trips.TripEntry
                         || DeliveryCountry != Company.Company?.Country
                         || DeliveryCountry != Company.BillingCompany?.Country)
                     {
-                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.PickupAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
+                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.DeliveryAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
                     }
 
                     if (Strings.IsNullOrWhiteSpace(PickupProvState) ||
@@ -459,7 +459,7 @@ namespace ViewModels.Trips.TripEntry
 
                     if (Strings.IsNullOrWhiteSpace(DeliveryCountry))
                     {
-                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.PickupAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
+                        if (CurrentTrip != null && Strings.IsNotNullOrWhiteSpace(CurrentTrip.DeliveryAddressCountry)) DeliveryCountry = CurrentTrip.DeliveryAddressCountry;
                         else if (Strings.IsNotNullOrWhiteSpace(Company.Company.Country)) DeliveryCountry = Company.Company.Country;
                         else if (Strings.IsNotNullOrWhiteSpace(Company.BillingCompany.Country)) DeliveryCountry = Company.BillingCompany.Country;
                     }
