@@ -263,7 +263,7 @@ namespace ViewModels.Trips.TripEntry
 
 					Company DelCompany = new Company()
 					{
-						CompanyName = SelectedDeliveryAddress.Trim() + (UseGlobalAddressBook?"'":""),
+						CompanyName = SelectedDeliveryAddress.Trim(),
 						CompanyNumber = Id,
 						ContactName = DeliveryName,
 						UserName = DeliveryName,
