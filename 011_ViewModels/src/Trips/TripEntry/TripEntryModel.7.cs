@@ -45,9 +45,19 @@ namespace ViewModels.Trips.TripEntry
 			// reversed addresses while the request is pending.
 			Execute_SwapAddresses();
 
-			// Being async void, any exception from this request escapes to the dispatcher, and the
-			// clone is left half done with addresses already swapped.
-			var NewTripId = await Azure.Client.RequestGetNextTripId();
+			// Being async void, any exception from this request is caught and logged here, and the
+			// clone stops with addresses already swapped.
+			var tripIdTask = Azure.Client.RequestGetNextTripId();
+			try
+			{
+				await tripIdTask;
+			}
+			catch (Exception E)
+			{
+				Logging.WriteLogLine("ERROR - exception thrown fetching new tripid: " + E);
+				return;
+			}
+			var NewTripId = await tripIdTask;
 			
 			Logging.WriteLogLine("Got new tripid: " + NewTripId);
 
@@ -441,15 +451,15 @@ namespace ViewModels.Trips.TripEntry
                         }
                         else
                         {
-                            // Add throws when a second override without a marker reaches this
-                            // branch for the same charge, or when a later override match has
-                            // already added it.
-                            dicCharges.Add(cid, activeCharges[cid]);
+                            // The entered value is added only when the charge is not already
+                            // present.
+                            if (!dicCharges.ContainsKey(cid))
+                                dicCharges.Add(cid, activeCharges[cid]);
                         }
                     }
 
                     // Without any match the entered value is kept once.
-                    if (!overrideFound)
+                    if (!overrideFound && !dicCharges.ContainsKey(cid))
                         dicCharges.Add(cid, activeCharges[cid]);
                 }
                 else
