@@ -252,10 +252,10 @@ namespace ViewModels.Trips.TripEntry {
 
         XmlDocument xmlDoc = GetXmlResponse(requestUrl);
         (string latitude, string longitude) = GetPointD(xmlDoc);
-        // decimal.Parse uses the current culture. Under a culture with a comma decimal separator,
-        // a value like "43.65" may fail to parse, and the catch then returns zeros.
-        latitudeDecimal = decimal.Parse(latitude);
-        longitudeDecimal = decimal.Parse(longitude);
+        // decimal.Parse uses the invariant culture, so a value like "43.65" is read with a dot
+        // decimal separator whatever the current culture is.
+        latitudeDecimal = decimal.Parse(latitude, System.Globalization.CultureInfo.InvariantCulture);
+        longitudeDecimal = decimal.Parse(longitude, System.Globalization.CultureInfo.InvariantCulture);
         Logging.WriteLogLine("DEBUG latitude: " + latitudeDecimal + ", longitude: " + longitudeDecimal);
       } catch (Exception ex) {
         Logging.WriteLogLine("Can't find get gps location " + ex.ToString());
