@@ -369,14 +369,21 @@ namespace ViewModels.Trips.TripEntry
 		{
 			// The server check runs only when the trip id field is editable and not empty. A
 			// negative answer is reported through OnInvalidTripId, and any exception from the
-			// request escapes this async void method.
+			// request is logged.
 			if (!IsInDesignMode && !IsTripIdNotEditable)
 			{
 				string Tid = TripId;
 				if (Strings.IsNotNullOrWhiteSpace(Tid))
 				{
-					if (!await AzureRemoteService.Azure.Client.RequestIsTripIdValid(Tid))
-						OnInvalidTripId?.Invoke(Tid);
+					try
+					{
+						if (!await AzureRemoteService.Azure.Client.RequestIsTripIdValid(Tid))
+							OnInvalidTripId?.Invoke(Tid);
+					}
+					catch (Exception ex)
+					{
+						Logging.WriteLogLine(ex.ToString());
+					}
 				}
 			}
 		}
