@@ -4,6 +4,7 @@ using Protocol.Data;
 using Protocol;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.ConstrainedExecution;
 using Utils.Windows;
@@ -14,7 +15,7 @@ namespace Utils
     {
         public static async void MapDriver(string driver, GpsPoint point, WebView2 webView, string content, bool showInfoBox)
         {
-            string script = "MapDriver(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" +
+            string script = "MapDriver(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                 EscapeScriptString(driver) + "','red');";
             await webView.CoreWebView2.ExecuteScriptAsync(script);
 
@@ -897,6 +898,7 @@ namespace Utils
                 var obj = map.entities.get(i);
                 if (obj instanceof Microsoft.Maps.Polyline) {
                     map.entities.removeAt(i);
+                    i--;
                 }
             }
         }
@@ -1271,7 +1273,7 @@ namespace Utils
 
         function MapRoute() {
             var locs = [];
-            for (i = 1; i < arguments.length; i++) {
+            for (i = 0; i < arguments.length; i++) {
                 var pieces = arguments[i].split(',');
                 var loc = new Microsoft.Maps.Location(pieces[0], pieces[1]);
                 locs.push(loc);
