@@ -344,6 +344,7 @@ namespace ViewModels._Customers.Lanvaria
 
           LanvariaInventoryList Items = new LanvariaInventoryList();
           LanvariaInventoryList DeletedItems = new LanvariaInventoryList();
+          List<KeyValuePair<DisplayInventory, DisplayInventory.STATE>> ItemStates = new List<KeyValuePair<DisplayInventory, DisplayInventory.STATE>>();
 
           foreach (DisplayInventory Inv in Inventory)
           {
@@ -355,11 +356,14 @@ namespace ViewModels._Customers.Lanvaria
               {
                 case DisplayInventory.STATE.NONE: break;
                 case DisplayInventory.STATE.DELETED: DeletedItems.Add(Inv); break;
-                default: Items.Add(Inv); break;
+                default:
+                  Items.Add(Inv);
+                  ItemStates.Add(new KeyValuePair<DisplayInventory, DisplayInventory.STATE>(Inv, Inv.State));
+                  break;
               }
 
-              // States are reset before the requests finish. A failed request is only logged and
-              // the rows stay marked unchanged.
+              // States are reset before the requests finish. A failed request restores the
+              // previous states of its rows.
               Inv.State = DisplayInventory.STATE.NONE;
             }
           }
@@ -376,6 +380,14 @@ namespace ViewModels._Customers.Lanvaria
                        catch (Exception Exception)
                        {
                          Windows.Logging.WriteLogLine(Exception);
+                         Dispatcher.Invoke(() =>
+                                           {
+                                             foreach (KeyValuePair<DisplayInventory, DisplayInventory.STATE> S in ItemStates)
+                                             {
+                                               if (S.Key.State == DisplayInventory.STATE.NONE) S.Key.State = S.Value;
+                                             }
+                                             DoEnableSave();
+                                           });
                        }
                      });
           }
@@ -391,6 +403,14 @@ namespace ViewModels._Customers.Lanvaria
                        catch (Exception Exception)
                        {
                          Windows.Logging.WriteLogLine(Exception);
+                         Dispatcher.Invoke(() =>
+                                           {
+                                             foreach (DisplayInventory D in DeletedItems)
+                                             {
+                                               if (D.State == DisplayInventory.STATE.NONE) D.State = DisplayInventory.STATE.DELETED;
+                                             }
+                                             DoEnableSave();
+                                           });
                        }
                      });
           }
