@@ -46,7 +46,8 @@ namespace ViewModels._Diagnostics.ServerTime
         /// <summary>
         /// A flag controlling whether a task is running or no. Used to terminate the task in responsive way.
         /// </summary>
-        private bool Running = false;
+        private volatile bool Running = false;
+        private volatile int RunId = 0;
 
         public ObservableCollection<DiffItem> ErrorList
         {
@@ -92,10 +93,11 @@ namespace ViewModels._Diagnostics.ServerTime
                 ButtonCaption = STOP;
                 // Threshold is truncated to whole seconds, so 2.9 becomes a 2 second limit.
                 Int64 Thresh = new TimeSpan(0, 0, (int)Threshold).Ticks;
+                int MyRun = ++RunId;
                 _ = Task.Run(async () =>
                 {
                     // Pings back to back with no delay while running.
-                    while (Running)
+                    while (Running && MyRun == RunId)
                     {
                         try
                         {
@@ -139,7 +141,8 @@ namespace ViewModels._Diagnostics.ServerTime
                         }
                     }
                     // Runs once the loop has seen Running turn false.
-                    ButtonCaption = START;
+                    if (MyRun == RunId)
+                        ButtonCaption = START;
                 });
             }
         }
