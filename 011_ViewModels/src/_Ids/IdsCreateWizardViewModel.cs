@@ -94,6 +94,7 @@ namespace ViewModels._Ids {
         public void Execute_Execute() {
             ShowBusy = true;
 			Task.Run(async () => {
+				bool Created = false;
 				try {
 					// The server returns a process id for the creation job; the wizard then polls
 					// every 10 seconds until that process stops running.
@@ -102,11 +103,16 @@ namespace ViewModels._Ids {
 					do {
 						System.Threading.Thread.Sleep(10000);
 					} while (await ((Ids.IdsClient)AzureRemoteService.Azure.Client).RequestIsProcessRunning(Pid));
+					Created = true;
+				}
+				catch (System.Exception ex) {
+					Dispatcher.Invoke(() => System.Windows.MessageBox.Show(ex.Message));
 				}
 				finally {
 					Dispatcher.Invoke(() => {
 						ShowBusy = false;
-						Globals.Login.SignOut();
+						if (Created)
+							Globals.Login.SignOut();
 					});
 				}
 			});
