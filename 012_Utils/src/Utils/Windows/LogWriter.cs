@@ -43,20 +43,23 @@ namespace Utils.Windows
 						}
 						break;
 					}
-					var pos = FileStream.Position;
-					try
+					lock (LockObject)
 					{
-						// Reads the whole file from the start, including earlier runs on the same
-						// day, then restores the position so appends continue at the end.
-						FileStream.Position = 0;
-						var len = FileStream.Length;
-						var buf = new byte[len];
-						FileStream.Read(buf, 0, (int)len);
-						return this.Encoding.GetString(buf);
-					}
-					finally
-					{
-						FileStream.Position = pos;
+						var pos = FileStream.Position;
+						try
+						{
+							// Reads the whole file from the start, including earlier runs on the same
+							// day, then restores the position so appends continue at the end.
+							FileStream.Position = 0;
+							var len = FileStream.Length;
+							var buf = new byte[len];
+							FileStream.Read(buf, 0, (int)len);
+							return this.Encoding.GetString(buf);
+						}
+						finally
+						{
+							FileStream.Position = pos;
+						}
 					}
 				}
 			}
@@ -68,6 +71,8 @@ namespace Utils.Windows
 			public override Encoding Encoding { get; } = Encoding.ASCII;
 
 			private readonly object LockObject = new object();
+
+			private Task Pending = Task.CompletedTask;
 
 			public LogWriter(string logFileName, TextWriter oldWriter)
 			{
@@ -85,9 +90,8 @@ namespace Utils.Windows
 				{
 					OldWriter.Write(value);
 					OldWriter.Flush();
-					// Queued file writes may run in a different order than they were issued, since
-					// each is a separate task.
-					Task.Run(() =>
+					// Queued file writes are chained so they run in the order they were issued.
+					Pending = Pending.ContinueWith(_ =>
 					{
 						lock (LockObject)
 						{
@@ -98,7 +102,7 @@ namespace Utils.Windows
 							}
 							catch { }
 						}
-					});
+					}, TaskScheduler.Default);
 				}
 			}
 
@@ -108,7 +112,7 @@ namespace Utils.Windows
 				{
 					OldWriter.Write(value);
 					OldWriter.Flush();
-					Task.Run(() =>
+					Pending = Pending.ContinueWith(_ =>
 					{
 						lock (LockObject)
 						{
@@ -119,7 +123,7 @@ namespace Utils.Windows
 							}
 							catch { }
 						}
-					});
+					}, TaskScheduler.Default);
 				}
 			}
 
@@ -129,7 +133,7 @@ namespace Utils.Windows
 				{
 					OldWriter.WriteLine();
 					OldWriter.Flush();
-					Task.Run(() =>
+					Pending = Pending.ContinueWith(_ =>
 					{
 						lock (LockObject)
 						{
@@ -140,7 +144,7 @@ namespace Utils.Windows
 							}
 							catch { }
 						}
-					});
+					}, TaskScheduler.Default);
 				}
 			}
 
@@ -150,7 +154,7 @@ namespace Utils.Windows
 				{
 					OldWriter.WriteLine(value);
 					OldWriter.Flush();
-					Task.Run(() =>
+					Pending = Pending.ContinueWith(_ =>
 					{
 						lock (LockObject)
 						{
@@ -161,7 +165,7 @@ namespace Utils.Windows
 							}
 							catch { }
 						}
-					});
+					}, TaskScheduler.Default);
 				}
 			}
 
