@@ -591,7 +591,7 @@ namespace ViewModels.Trips.TripEntry
                         {
                             if (!charge.IsFormula)
                             {
-                                ret = !charge.IsMultiplier ? field : charge.Value * field;
+                                ret = field == decimal.MinValue ? charge.Value : !charge.IsMultiplier ? field : charge.Value * field;
                             }
                             else
                                 ret = EvaluateChargeFormulaHelper.EvaluateFullFormula(charge.Formula, Model.TotalPieces, Model.TotalWeight, field);
