@@ -20,7 +20,8 @@ namespace Trips.Tests
 		{
 			"carrier Demo",
 			"role Dispatcher Shipment Boards DispatchBoard",
-			"staff dispatch secret Dispatcher"
+			"staff dispatch secret Dispatcher",
+			"account DISC Discount Co"
 		});
 		private readonly HttpHost Host;
 
@@ -68,6 +69,27 @@ namespace Trips.Tests
 			{
 				Azure.Client.CancelTripUpdateListen(Token);
 			}
+		}
+
+		/// <summary>
+		/// An account's discount applies when its zones fit the trip, one of them given as every zone (-1), even
+		/// behind an earlier discount of the same package and service for other zones.
+		/// </summary>
+		[Fact(Timeout = 30_000)]
+		public async Task AccountDiscountWithOneWildcardZoneApplies()
+		{
+			long Company = (await Azure.Client.RequestGetPrimaryCompanyByCustomerCode("DISC")).Company.CompanyId;
+			await Azure.Client.RequestAddUpdatePackageRedirect(new RedirectPackage { CompanyId = Company, OverrideId = 1, PackageTypeId = 3, ServiceLevelId = 4, FromZoneId = 7, ToZoneId = 8, Charge = 0.9m });
+			await Azure.Client.RequestAddUpdatePackageRedirect(new RedirectPackage { CompanyId = Company, OverrideId = 1, PackageTypeId = 3, ServiceLevelId = 4, FromZoneId = -1, ToZoneId = 2, Charge = 0.5m });
+
+			decimal Rate = ViewModels.Trips.TripEntry.PriceTripHelper.GetRateForTripPackage("DISC", new TripPackage { PackageType = "Box", Pieces = 1, Weight = 2 }, "A1", "B1", "Rush",
+				new List<PackageType> { new PackageType { Description = "Box", PackageTypeId = 3 } },
+				new List<ServiceLevel> { new ServiceLevel { OldName = "Rush", ServiceLevelId = 4 } },
+				new List<Zone> { new Zone { Name = "A1", ZoneId = 1 }, new Zone { Name = "B1", ZoneId = 2 } },
+				new List<RateMatrixItem> { new RateMatrixItem { FromZoneId = 1, ToZoneId = 2, PackageTypeId = 3, ServiceLevelId = 4, Value = 20 } },
+				new List<Charge>());
+
+			Assert.Equal(10m, Rate);
 		}
 	}
 
