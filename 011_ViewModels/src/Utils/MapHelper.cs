@@ -65,7 +65,7 @@ namespace Utils
 
             // Use the last loc as the point for the infobox
             string[] pieces = locs[locs.Count - 1].Split(',');
-            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0]), Longitude = Double.Parse(pieces[1]) };
+            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0], CultureInfo.InvariantCulture), Longitude = Double.Parse(pieces[1], CultureInfo.InvariantCulture) };
 
             if (showInfoBox)
             {
@@ -92,7 +92,7 @@ namespace Utils
 
             // Use the last loc as the point for the infobox
             string[] pieces = locs[locs.Count - 1].Split(',');
-            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0]), Longitude = Double.Parse(pieces[1]) };
+            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0], CultureInfo.InvariantCulture), Longitude = Double.Parse(pieces[1], CultureInfo.InvariantCulture) };
 
             if (showInfoBox)
             {
@@ -120,7 +120,7 @@ namespace Utils
 
             // Use the last loc as the point for the infobox
             string[] pieces = locs[locs.Count - 1].Split(',');
-            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0]), Longitude = Double.Parse(pieces[1])};
+            GpsPoint point = new GpsPoint { Latitude = Double.Parse(pieces[0], CultureInfo.InvariantCulture), Longitude = Double.Parse(pieces[1], CultureInfo.InvariantCulture)};
             
             if (showInfoBox)
             {
@@ -130,7 +130,7 @@ namespace Utils
 
         public static async void MapDriverInfobox(string driver, string content, GpsPoint point, WebView2 webView)
         {
-            string script = "MapDriverInfobox(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" +
+            string script = "MapDriverInfobox(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                 EscapeScriptString(driver) + "','" + EscapeScriptString(content) + "');";
             try
             {
@@ -179,7 +179,7 @@ namespace Utils
             string script = showInfoBox ? "MapPUTrips(" : "MapPUTripsWithoutInfoBox(";
             for (int i = 0; i < tripIds.Count; ++i)
             {
-                script = script + points[i].Latitude.ToString() + "," + points[i].Longitude.ToString() + ",'" +
+                script = script + points[i].Latitude.ToString(CultureInfo.InvariantCulture) + "," + points[i].Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                     EscapeScriptString(tripIds[i].Trim()) + "','" + EscapeScriptString(titles[i].Trim()) + "','" + EscapeScriptString(descriptions[i].Trim()) + "',";
             }
             script = script.Substring(0, script.Length - 1);
@@ -215,7 +215,7 @@ namespace Utils
 
         public static async void MapPUTrip(string tripId, string description, GpsPoint point, WebView2 webView)
         {
-            string script = "MapPUTrip(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" + EscapeScriptString(tripId.Trim()) + "','" + 
+            string script = "MapPUTrip(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" + EscapeScriptString(tripId.Trim()) + "','" + 
                 EscapeScriptString(CleanString(description.Trim())) + "');";
 
             Logging.WriteLogLine("DEBUG script: " + script);
@@ -232,7 +232,7 @@ namespace Utils
 
         public static async void MapPUTripWithStopNumber(string tripId, string description, GpsPoint point, int stopNumber, WebView2 webView)
         {
-            string script = "MapPUTripWithStopNumber(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
+            string script = "MapPUTripWithStopNumber(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
                 EscapeScriptString(CleanString(description.Trim())) + "','" + stopNumber.ToString().Trim() + "');";
 
             Logging.WriteLogLine("DEBUG script: " + script);
@@ -252,7 +252,7 @@ namespace Utils
             string script = showInfoBox ? "MapDelTrips(" : "MapDelTripsWithoutInfoBox(";
             for (int i = 0; i < tripIds.Count; ++i)
             {
-                script = script + points[i].Latitude.ToString() + "," + points[i].Longitude.ToString() + ",'" +
+                script = script + points[i].Latitude.ToString(CultureInfo.InvariantCulture) + "," + points[i].Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                     EscapeScriptString(tripIds[i].Trim()) + "','" + EscapeScriptString(titles[i].Trim()) + "','" + EscapeScriptString(descriptions[i].Trim()) + "',";
             }
             script += ");";
@@ -269,7 +269,7 @@ namespace Utils
 
         public static async void MapDelTrip(string tripId, string description, GpsPoint point, WebView2 webView)
         {
-            string script = "MapDelTrip(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
+            string script = "MapDelTrip(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
                 EscapeScriptString(CleanString(description.Trim())) + "');";
 
             Logging.WriteLogLine("DEBUG script: " + script);
@@ -286,7 +286,7 @@ namespace Utils
 
         public static async void MapDelTripWithStopNumber(string tripId, string description, GpsPoint point, int stopNumber, WebView2 webView)
         {
-            string script = "MapDelTripWithStopNumber(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
+            string script = "MapDelTripWithStopNumber(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
                 EscapeScriptString(CleanString(description.Trim())) + "','" + stopNumber.ToString().Trim() + "');";
 
             Logging.WriteLogLine("DEBUG script: " + script);
@@ -303,7 +303,7 @@ namespace Utils
 
         public static async void MapPUDelTripWithStopNumber(string tripId, string description, GpsPoint point, int stopNumber, WebView2 webView)
         {
-            string script = "MapPUDelTripWithStopNumber(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
+            string script = "MapPUDelTripWithStopNumber(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" + EscapeScriptString(tripId.Trim()) + "','" +
                 EscapeScriptString(CleanString(description.Trim())) + "','" + stopNumber.ToString().Trim() + "');";
 
             Logging.WriteLogLine("DEBUG script: " + script);
@@ -320,7 +320,7 @@ namespace Utils
 
         public static async void MapPUTripInfobox(string tripId, string content, GpsPoint point, WebView2 webView)
         {
-            string script = "MapPUTripInfobox(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" +
+            string script = "MapPUTripInfobox(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                 EscapeScriptString(tripId.Trim()) + "','" + EscapeScriptString(content.Trim()) + "');";
             try
             {
@@ -334,7 +334,7 @@ namespace Utils
 
         public static async void MapDelTripInfobox(string tripId, string content, GpsPoint point, WebView2 webView)
         {
-            string script = "MapDelTripInfobox(" + point.Latitude.ToString() + "," + point.Longitude.ToString() + ",'" +
+            string script = "MapDelTripInfobox(" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture) + ",'" +
                 EscapeScriptString(tripId.Trim()) + "','" + EscapeScriptString(content.Trim()) + "');";
             try
             {
@@ -423,7 +423,7 @@ namespace Utils
         public static async void CentreMapOnPoint(GpsPoint point, WebView2 webView)
         {
             string script = "CentreMapOnPoint(";
-            script = script + point.Latitude.ToString() + "," + point.Longitude.ToString();
+            script = script + point.Latitude.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.ToString(CultureInfo.InvariantCulture);
             script += ");";
 
             await webView.CoreWebView2.ExecuteScriptAsync(script);
@@ -440,8 +440,8 @@ namespace Utils
                 string script = "MapRoute(";
                 foreach (Protocol.Data.Maps.Route.Step step in leg.Steps)
                 {
-                    script = script + "'" + step.StartLocation.Latitude.ToString() + "," + step.StartLocation.Longitude.ToString() + "',";
-                    script = script + "'" + step.EndLocation.Latitude.ToString() + "," + step.EndLocation.Longitude.ToString() + "',";
+                    script = script + "'" + step.StartLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + step.StartLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
+                    script = script + "'" + step.EndLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + step.EndLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
                 }
                 script += ");";
 
@@ -463,8 +463,8 @@ namespace Utils
             {
                 foreach (Protocol.Data.Maps.Route.Step leg in route.Steps)
                 {                  
-                    script = script + "'" + leg.StartLocation.Latitude.ToString() + "," + leg.StartLocation.Longitude.ToString() + "',";
-                    script = script + "'" + leg.EndLocation.Latitude.ToString() + "," + leg.EndLocation.Longitude.ToString() + "',";
+                    script = script + "'" + leg.StartLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + leg.StartLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
+                    script = script + "'" + leg.EndLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + leg.EndLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
                 }
             }
             script += ");";
@@ -484,8 +484,8 @@ namespace Utils
             string script = "MapRoute(";
             foreach (Protocol.Data.Maps.Route.Step leg in route.Steps)
             {
-                script = script + "'" + leg.StartLocation.Latitude.ToString() + "," + leg.StartLocation.Longitude.ToString() + "',";
-                script = script + "'" + leg.EndLocation.Latitude.ToString() + "," + leg.EndLocation.Longitude.ToString() + "',";
+                script = script + "'" + leg.StartLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + leg.StartLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
+                script = script + "'" + leg.EndLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + leg.EndLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "',";
             }
 
             script += ");";
