@@ -1138,6 +1138,7 @@ namespace Utils
                     // if (obj.getTitle() === tripId) {
                     if (obj.getTitle() === title || obj.getTitle() === tripId) {
                         map.entities.removeAt(i);
+                        i--;
                         // break;
                     }
                 }
@@ -1157,6 +1158,7 @@ namespace Utils
                     // if (obj.getTitle() === tripId) {
                     if (obj.getTitle() === title || obj.getTitle() === tripId) {
                         map.entities.removeAt(i);
+                        i--;
                         // break;
                     }
                 }
