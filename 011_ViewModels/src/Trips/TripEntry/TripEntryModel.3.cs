@@ -271,7 +271,7 @@ namespace ViewModels.Trips.TripEntry
 								// DetailedAddresses is keyed by the lower-cased company name, so
 								// names differing only in case collapse to one entry and the first
 								// detail seen wins.
-								if (Detail.Company.CompanyName.ToLower().IsNotNullOrWhiteSpace())
+								if (Detail.Company.CompanyName.IsNotNullOrWhiteSpace())
 									if (!DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
 							}
 							// Account companies go into the sorted map first, so on a lower-cased
@@ -308,7 +308,7 @@ namespace ViewModels.Trips.TripEntry
 									Suite = detail.Address.Suite
 								};
 
-								if (!Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
+								if (cbas.CompanyName.IsNotNullOrWhiteSpace() && !Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
 							}
 
 							// SortedDictionary yields keys in ordinal-sorted lower-case order, so
