@@ -137,7 +137,7 @@ namespace ViewModels.Trips.TripEntry
                                 {
                                     // Keys are lower-cased company names. The first detail per
                                     // name is kept, and blank names are skipped.
-                                    if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName.ToLower()) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
+                                    if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
                                 }
 
                                 foreach (CompanyByAccountSummary Cs in Csl)
@@ -175,7 +175,7 @@ namespace ViewModels.Trips.TripEntry
 
                                     // Keys are lower-cased, so names differing only in case
                                     // collapse to the first one added.
-                                    if (!Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
+                                    if (Strings.IsNotNullOrWhiteSpace(cbas.CompanyName) && !Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
                                 }
                             }
 
@@ -332,7 +332,7 @@ namespace ViewModels.Trips.TripEntry
                             {
                                 // Keys are lower-cased company names. The first detail per name is
                                 // kept, and blank names are skipped.
-                                if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName.ToLower()) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
+                                if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
                             }
 
                             foreach (CompanyByAccountSummary Cs in Csl)
@@ -364,7 +364,7 @@ namespace ViewModels.Trips.TripEntry
 
                                 // Keys are lower-cased, so names differing only in case collapse
                                 // to the first one added.
-                                if (!Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
+                                if (Strings.IsNotNullOrWhiteSpace(cbas.CompanyName) && !Sd.ContainsKey(cbas.CompanyName.ToLower())) Sd.Add(cbas.CompanyName.ToLower(), cbas);
                             }
 
                             Sd = ChooseAddressBook(Sd);
@@ -504,7 +504,7 @@ namespace ViewModels.Trips.TripEntry
                                 {
                                     // Keys are lower-cased company names. The first detail per
                                     // name is kept, and blank names are skipped.
-                                    if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName.ToLower()) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
+                                    if (Strings.IsNotNullOrWhiteSpace(Detail.Company.CompanyName) && !DetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower())) DetailedAddresses.Add(Detail.Company.CompanyName.ToLower(), Detail);
                                 }
                             }
 
@@ -545,7 +545,7 @@ namespace ViewModels.Trips.TripEntry
                                         Suite = A.Suite,
                                     };
 
-                                    if (!Sd.ContainsKey(Cbas.CompanyName.ToLower())) Sd.Add(Cbas.CompanyName.ToLower(), Cbas);
+                                    if (Strings.IsNotNullOrWhiteSpace(Cbas.CompanyName) && !Sd.ContainsKey(Cbas.CompanyName.ToLower())) Sd.Add(Cbas.CompanyName.ToLower(), Cbas);
                                 }
                             }
                             Sd = ChooseAddressBook(Sd);
