@@ -170,16 +170,14 @@ namespace ViewModels.RateWizard
 
 				// Conduct sanity check on the sortorders to see if we have any gaps and hopefully fix the right ones
 				SortedDictionary<int, ServiceLevel> sd = new SortedDictionary<int, ServiceLevel>();
-				// Renumbers the survivors as 0..Count-1 to close the gap left by the removal; only
-				// levels whose order changed are sent to the remote service, straight away rather
-				// than at save time, and the request is not awaited.
+				// Renumbers the survivors as 0..Count-1 to close the gap left by the removal;
+				// SaveServiceLevels sends them to the remote service when the user clicks Save.
 				for (int i = 0; i < newList.Count; i++)
 				{
 					ServiceLevel s = newList[i];
 					if (s.SortOrder != i)
 					{
 						s.SortOrder = (ushort)i;
-						Azure.Client.RequestAddUpdateServiceLevel(s);
 					}
 					sd.Add(i, s);
 				}
