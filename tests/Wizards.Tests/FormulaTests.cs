@@ -26,6 +26,18 @@ namespace Wizards.Tests
 		}
 
 		/// <summary>
+		/// A rate band with two conditions joined by And holds only when the shipment meets both.
+		/// </summary>
+		[Fact]
+		public void RateBandWithTwoConditionsChecksBoth()
+		{
+			const string Formula = "Total = 0\nIf Weight > 100 And Pieces > 3 Then\nTotal = 10\nEndif\nResult = Total";
+
+			Assert.Equal(10m, EvaluateRateFormulaHelper.EvaluateFullFormula(Formula, 4, 150, 0, true));
+			Assert.Equal(0m, EvaluateRateFormulaHelper.EvaluateFullFormula(Formula, 2, 150, 0, true));
+		}
+
+		/// <summary>
 		/// A charge formula that cannot be read costs nothing instead of failing the pricing.
 		/// </summary>
 		[Fact]
