@@ -20,6 +20,7 @@ namespace ViewModels.Customers.AddressBook
     private async Task<bool> AddUpdateAddressBook_V2(Csv csv)
     {
       List<ExtendedCompanyAddress> previousExtendedAddress = new List<ExtendedCompanyAddress>();
+      bool addressesSwapped = false;
       string previousSelectedAccountId = this.SelectedAccountId;
       if (this.IsGlobalSelected)
       {
@@ -33,6 +34,7 @@ namespace ViewModels.Customers.AddressBook
         if (!this.IsGlobalAddressBookSelected)
         {
           previousExtendedAddress.AddRange((IEnumerable<ExtendedCompanyAddress>) this.ExtendedAddresses);
+          addressesSwapped = true;
           this.ExtendedAddresses.Clear();
           foreach (CompanyDetail globalDetailedAddress in (IEnumerable<CompanyDetail>) this.GlobalAddressesModel.GlobalDetailedAddresses.Values)
           {
@@ -160,10 +162,13 @@ namespace ViewModels.Customers.AddressBook
           if (!this.IsGlobalAddressBookSelected)
           {
             this.SelectedAccountId = previousSelectedAccountId;
-            this.ExtendedAddresses.Clear();
-            foreach (ExtendedCompanyAddress address in previousExtendedAddress)
+            if (addressesSwapped)
             {
-              this.ExtendedAddresses.Add(address);
+              this.ExtendedAddresses.Clear();
+              foreach (ExtendedCompanyAddress address in previousExtendedAddress)
+              {
+                this.ExtendedAddresses.Add(address);
+              }
             }
           }
         }
