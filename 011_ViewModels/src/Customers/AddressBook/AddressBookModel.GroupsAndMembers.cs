@@ -257,7 +257,7 @@ namespace ViewModels.Customers.AddressBook
         {
             await SaveGroup(SelectedGroup, GroupAddressNames);
             SelectedGroup = string.Empty;
-            GroupAddressNames.Clear();
+            GroupAddressNames = new List<string>();
             NewGroupDescription = string.Empty;
             SelectedGroupTab = 0;
         }
@@ -273,8 +273,8 @@ namespace ViewModels.Customers.AddressBook
 
             try
             {
-                // Works from a snapshot, so later changes to the caller's list, such as the Clear
-                // in Execute_SaveGroup, do not affect the save.
+                // Works from a snapshot, so later changes to the caller's list do not affect the
+                // save.
                 var copyOfNames = new List<string>();
                 copyOfNames.AddRange(names);
 
