@@ -30,5 +30,20 @@ namespace Customers.Tests
 			Assert.False(Plain.IsChargeApplied || Plain.IsOverrideApplied);
 			Assert.Equal(7, Plain.GetAsCharge().SortIndex);
 		}
+
+		/// <summary>
+		/// A default charge whose ticks are cleared is saved without them, so it does not come back as a
+		/// default when the saved charges are loaded into the tab again.
+		/// </summary>
+		[Fact]
+		public void ClearedDefaultChargeIsSavedWithoutTicks()
+		{
+			var Dc = new DisplayCharge(new Charge { ChargeId = "FUEL", SortIndex = -3 });
+			Dc.IsChargeApplied = false;
+			Dc.IsOverrideApplied = false;
+
+			var Loaded = new DisplayCharge(Dc.GetAsCharge());
+			Assert.False(Loaded.IsChargeApplied || Loaded.IsOverrideApplied);
+		}
 	}
 }
