@@ -394,9 +394,9 @@ namespace ViewModels.Customers
         {
           foreach (CompanyDetail Detail in Cdl)
           {
-            // Leaves out blank names and the global book's own record. Detail.Company and
-            // CompanyName must not be null, or ToLower throws.
-            if (Detail.Company.CompanyName.ToLower().IsNotNullOrWhiteSpace() &&
+            // Leaves out blank names and the global book's own record. Detail.Company must not be
+            // null.
+            if (Detail.Company.CompanyName.IsNotNullOrWhiteSpace() &&
                 Detail.Company.CompanyNumber != GlobalAddressBookId && 
                 Detail.Company.CompanyName != GlobalAddressBookId && 
                 !GlobalDetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower()))
@@ -483,7 +483,7 @@ namespace ViewModels.Customers
             {
               Logging.WriteLogLine($"\tDEBUG {Detail.Company.CompanyName} - CompanyNumber: {Detail.Company.CompanyNumber} - Id: {Detail.Company.CompanyId}");
             }
-            if (Detail.Company.CompanyName.ToLower().IsNotNullOrWhiteSpace() &&
+            if (Detail.Company.CompanyName.IsNotNullOrWhiteSpace() &&
                 Detail.Company.CompanyNumber != GlobalAddressBookId && 
                 Detail.Company.CompanyName != GlobalAddressBookId && 
                 !GlobalDetailedAddresses.ContainsKey(Detail.Company.CompanyName.ToLower()))
