@@ -737,7 +737,7 @@ namespace ViewModels.RateWizard {
                 //double double
                 switch (parts.Length) {
                     case 13: {
-                            string pricingObject = parts[4].Substring(1);
+                            string pricingObject = parts[4].Substring(2);
                             string op = parts[5];
                             string value = parts[6].Replace(")", "");
                             if (decimal.TryParse(value, out val)) {
