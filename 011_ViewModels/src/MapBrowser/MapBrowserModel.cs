@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
@@ -314,7 +315,7 @@ namespace ViewModels.MapBrowser
         {
             var Points = onMap.GetGpsPoints();
             if (withLine && Points.Count > 1)
-                MapHelper.MapDriverWithLine(driver.StaffId, Points.Select(P => P.Latitude + "," + P.Longitude).ToList(), View.webView, driver.DisplayName, false);
+                MapHelper.MapDriverWithLine(driver.StaffId, Points.Select(P => P.Latitude.ToString(CultureInfo.InvariantCulture) + "," + P.Longitude.ToString(CultureInfo.InvariantCulture)).ToList(), View.webView, driver.DisplayName, false);
             else if (onMap.Last != null)
                 MapHelper.MapDriver(driver.StaffId, onMap.Last, View.webView, driver.DisplayName, false);
         }
