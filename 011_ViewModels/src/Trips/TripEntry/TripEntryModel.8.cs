@@ -248,7 +248,7 @@ namespace ViewModels.Trips.TripEntry {
       try {
         string requestQuery = BuildAddressQuery(country, region, city, postalCode, addressLine1);
         // o=xml asks the service for an XML reply, which GetPointD parses.
-        string requestUrl = $@"http://dev.virtualearth.net/REST/v1/Locations?{requestQuery}&o=xml&key={BingMapApiKey}";
+        string requestUrl = $@"https://dev.virtualearth.net/REST/v1/Locations?{requestQuery}&o=xml&key={BingMapApiKey}";
 
         XmlDocument xmlDoc = GetXmlResponse(requestUrl);
         (string latitude, string longitude) = GetPointD(xmlDoc);
