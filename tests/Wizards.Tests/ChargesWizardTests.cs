@@ -19,5 +19,16 @@ namespace Wizards.Tests
 			Assert.Equal(10m, EvaluateChargeFormulaHelper.EvaluateFullFormula(Formula, 4, 50, 0));
 			Assert.Equal(0m, EvaluateChargeFormulaHelper.EvaluateFullFormula(Formula, 1, 50, 0));
 		}
+
+		/// <summary>
+		/// A total line whose first group opens with a double bracket prices that group by the shipment too.
+		/// </summary>
+		[Fact]
+		public void DoubleBracketFormulaReadsItsFirstGroup()
+		{
+			const string Formula = "Total = 0\nIf Pieces > 0\nTotal = Total + ((Pieces / 10) - 2) * (Weight / 100)\nResult = Total";
+
+			Assert.Equal(6m, EvaluateChargeFormulaHelper.EvaluateFullFormula(Formula, 40, 300, 0));
+		}
 	}
 }
