@@ -92,27 +92,19 @@ namespace Utils.VirtualList.Abstracts
                     }
                 }
 
-                try
+                // A failed page fetch is thrown to the caller instead of ending the enumeration.
+                Task[] TaskArray;
+                Task.WaitAll(TaskArray = new[]
                 {
-                    Task[] TaskArray;
-                    Task.WaitAll(TaskArray = new[]
+                    Task.Run(async () =>
                     {
-                        Task.Run(async () =>
-                        {
-                            int Temp = Index;
-                            Current = await PreFetchItem(Temp);
-                        })
-                    });
+                        int Temp = Index;
+                        Current = await PreFetchItem(Temp);
+                    })
+                });
 
-                    // if task is complete then we should be able to retrieve it.
-                    Result = Index < TotalItems;
-                }
-                catch
-                {
-                    Result = false;
-                }
-
-                return Result;
+                // if task is complete then we should be able to retrieve it.
+                return Index < TotalItems;
             }
             finally
             {
