@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Filter;
@@ -25,6 +28,44 @@ namespace Lower.Tests
 			Assert.Equal("Perth", (string)Back[2][2]);
 		}
 
+		public class Line
+		{
+			public string Id { get; set; }
+			public string Note { get; set; }
+		}
+
+		[Fact]
+		public void CsvKeepsQuotedLineBreaksExtraCellsAndAppendedRows()
+		{
+			var Csv = new Csv("Id,Note\r\n1,\"two\r\nlines\"\r\n2,x\r\n");
+			Assert.Equal(3, Csv.RowCount);
+			Assert.Equal("two\nlines", (string)Csv[1][1]);
+			Assert.Equal("2", (string)Csv[2][0]);
+
+			Csv.RemoveAt(1);
+			Csv[Csv.AppendRow()][0] = "3";
+			Assert.Equal("2", (string)Csv[2][0]);
+
+			Assert.Equal(new[] { "a" }, Csv<Line>.Deserialise("Id,Note\r\na,b,\r\n").Select(l => l.Id));
+		}
+
+		[Fact]
+		public void CsvNumbersReadTheSameInAnyCulture()
+		{
+			var Culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				var Csv = new Csv("1.5,2.25");
+				Assert.Equal(1.5, (double)Csv[0][0]);
+				Assert.Equal(2.25m, (decimal)Csv[0][1]);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = Culture;
+			}
+		}
+
 		public class Person
 		{
 			public string Name { get; set; }
@@ -41,6 +82,40 @@ namespace Lower.Tests
 			Found = new FilterExpression<Person>().Evaluate(People, new[] { (false, "Age", "<", "35"), (true, "Name", "==", "Bob") },
 				new[] { ("Age", true) });
 			Assert.Equal(new[] { "Bob", "Ann" }, Found.Select(p => p.Name));
+		}
+
+		public class Stamp
+		{
+			public bool Done { get; set; }
+			public DateTimeOffset At { get; set; }
+		}
+
+		[Fact]
+		public void FilterSortsBoolsAndComparesOffsetsByInstant()
+		{
+			var Stamps = new[] { new Stamp { Done = true, At = new DateTimeOffset(2024, 1, 1, 8, 0, 0, TimeSpan.Zero) },
+				new Stamp { Done = false, At = new DateTimeOffset(2024, 1, 1, 9, 0, 0, TimeSpan.FromHours(2)) } };
+			var Found = new FilterExpression<Stamp>().Evaluate(Stamps, new[] { (false, "At", "==", "2024-01-01T10:00:00+02:00") });
+			Assert.Equal(new[] { true }, Found.Select(s => s.Done));
+			Found = new FilterExpression<Stamp>().Evaluate(Stamps, new (bool, string, string, string)[0], new[] { ("Done", false) });
+			Assert.Equal(new[] { false, true }, Found.Select(s => s.Done));
+			Found = new FilterExpression<Stamp>().Evaluate(Stamps, new (bool, string, string, string)[0], new[] { ("At", false) });
+			Assert.Equal(new[] { false, true }, Found.Select(s => s.Done));
+		}
+
+		public class Card
+		{
+			public List<string> Tags { get; set; } = new List<string> { "a" };
+			public DayOfWeek Day { get; set; }
+		}
+
+		[Fact]
+		public void DifferencesReadListsOfStringsAndReportEnumChanges()
+		{
+			var Changes = Utils.Properties.GetDifferences(new Card(), new Card { Day = DayOfWeek.Friday });
+			Assert.Equal(new[] { "Day" }, Changes.Select(c => c.Info.Name));
+			Changes = Utils.Properties.GetDifferences(new Card(), new Card { Tags = { "bb" } });
+			Assert.Equal(new[] { "Tags[1]." }, Changes.Select(c => c.ParentClass));
 		}
 
 		[Fact]
