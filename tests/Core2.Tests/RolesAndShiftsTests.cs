@@ -48,5 +48,17 @@ namespace Core2.Tests
 			Assert.True(Row.IsModified);
 			Assert.True(Edits > 0);
 		}
+
+		/// <summary>
+		/// A Saturday-night shift that runs into Sunday is active at a real time inside it and not after it.
+		/// </summary>
+		[Fact]
+		public void OvernightShiftIsActiveAtARealTime()
+		{
+			var Night = new StaffShift { ServiceLevel = "Rush", StartDay = DAY_OF_WEEK.SATURDAY, Start = new System.TimeSpan(22, 0, 0), EndDay = DAY_OF_WEEK.SUNDAY, End = new System.TimeSpan(6, 0, 0) };
+			var Sunday3am = new System.DateTimeOffset(2024, 1, 7, 3, 0, 0, System.TimeSpan.Zero);
+			Assert.True(ShiftExtensions.InShift(Night, "rush", Sunday3am));
+			Assert.False(ShiftExtensions.InShift(Night, "rush", Sunday3am.AddHours(4)));
+		}
 	}
 }
