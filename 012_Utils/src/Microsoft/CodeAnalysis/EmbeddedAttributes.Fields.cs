@@ -1,6 +1,6 @@
 namespace System.Runtime.CompilerServices
 {
-	// The fields that the constructors in EmbedIoAttribute.cs store.
+	// The fields that the constructors in EmbeddedAttributes.cs store.
 	internal sealed partial class NullableContextAttribute
 	{
 		public readonly byte Flag;
