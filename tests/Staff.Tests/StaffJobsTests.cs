@@ -8,7 +8,7 @@ using Server;
 using ViewModels.Staff.ShiftRates;
 using Xunit;
 
-namespace Core2.Tests
+namespace Staff.Tests
 {
 	/// <summary>
 	/// The stand-in server on 127.0.0.1 with carrier Demo, signed in as its administrator; shared by every class that uses it.

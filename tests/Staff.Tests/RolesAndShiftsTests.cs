@@ -4,7 +4,7 @@ using ViewModels.Roles;
 using ViewModels.Staff.ShiftRates;
 using Xunit;
 
-namespace Core2.Tests
+namespace Staff.Tests
 {
 	public class RolesAndShiftsTests
 	{
