@@ -230,16 +230,16 @@ namespace Ids
 				return new CancellationTokenSource();
 			}
 
-			async Task f()
+			async Task AwaitReply()
 			{
 				try
 				{
-					// GetResult blocks the pool thread that Task.Run gave to f until the long poll
+					// GetResult blocks the pool thread that Task.Run gave to AwaitReply until the long poll
 					// finishes, fails or is cancelled.
 					var Response = Tup.Resp.GetAwaiter().GetResult();
 
 					if( !Response.IsSuccessStatusCode )
-						kh();
+						ReportErrorAfterPause();
 					else
 					{
 						Response.EnsureSuccessStatusCode();
@@ -251,13 +251,13 @@ namespace Ids
 				}
 				catch
 				{
-					kh();
+					ReportErrorAfterPause();
 				}
 
 				// The 1 second delay before onError keeps a failing server from being hit in a
-				// tight reconnect loop. The delay runs on another pool thread so f can finish
+				// tight reconnect loop. The delay runs on another pool thread so AwaitReply can finish
 				// first.
-				void kh()
+				void ReportErrorAfterPause()
 				{
 					Task.Run( () => 
 					{
@@ -267,9 +267,9 @@ namespace Ids
 				}
 			}
 
-			// f runs in the background, so the method returns the cancellation source before any
+			// AwaitReply runs in the background, so the method returns the cancellation source before any
 			// reply arrives.
-			Task.Run( f );
+			Task.Run( AwaitReply );
 
 			return Tup.CToken;
 		}
