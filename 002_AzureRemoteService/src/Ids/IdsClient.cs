@@ -287,11 +287,11 @@ namespace Ids
 		}
 
 		/// <summary>
-		/// This keeps one long-poll loop per t/q/th slot. Each reply passes only the messages not
-		/// seen in the previous acknowledged batch to response, acknowledges every id, then listens
-		/// again. A failure also listens again.
+		/// This keeps one long-poll loop per connectionType/userName/timeToLiveHours slot. Each reply
+		/// passes only the messages not seen in the previous acknowledged batch to response,
+		/// acknowledges every id, then listens again. A failure also listens again.
 		/// </summary>
-		public CancellationTokenSource ListenTripUpdate( string endPoint, string authToken, string t, string q, string th, Action<List<TripUpdateMessage>> response )
+		public CancellationTokenSource ListenTripUpdate( string endPoint, string authToken, string connectionType, string userName, string timeToLiveHours, Action<List<TripUpdateMessage>> response )
 		{
 			// These are static, so a later ListenTripUpdate on any instance changes the endpoint
 			// and token that every listener and the send queue use for their next client.
@@ -299,26 +299,27 @@ namespace Ids
 			TripUpdateClientAuthToken = authToken;
 
 			var Args = new Dictionary<string, string>();
-			Args.Add( "t", t );
-			Args.Add( "q", q );
-			Args.Add( "th", th );
+			Args.Add( "t", connectionType );
+			Args.Add( "q", userName );
+			Args.Add( "th", timeToLiveHours );
 
-			// These three steps create the nested t, q and th entries on first use. A new th slot
-			// starts as null until the first listener stores its source.
-			if( !TripUpdateCancellationTokens.TryGetValue( t, out var d ) )
-				TripUpdateCancellationTokens.Add( t, d = new Dictionary<string, Dictionary<string, CancellationTokenSource>>() );
+			// These three steps create the nested connectionType, userName and timeToLiveHours entries
+			// on first use. A new timeToLiveHours slot starts as null until the first listener stores
+			// its source.
+			if( !TripUpdateCancellationTokens.TryGetValue( connectionType, out var UserNameTokens ) )
+				TripUpdateCancellationTokens.Add( connectionType, UserNameTokens = new Dictionary<string, Dictionary<string, CancellationTokenSource>>() );
 
-			if( !d.TryGetValue( q, out var dd ) )
-				d.Add( q, dd = new Dictionary<string, CancellationTokenSource>() );
+			if( !UserNameTokens.TryGetValue( userName, out var TimeToLiveTokens ) )
+				UserNameTokens.Add( userName, TimeToLiveTokens = new Dictionary<string, CancellationTokenSource>() );
 
-			if( !dd.TryGetValue( th, out var ddd ) )
-				dd.Add( th, null );
+			if( !TimeToLiveTokens.TryGetValue( timeToLiveHours, out var PreviousSource ) )
+				TimeToLiveTokens.Add( timeToLiveHours, null );
 
 			IdsClient Client = null;
 
 			// Each round disposes the previous round's client and takes a new one, so at most one
 			// client per loop is alive between rounds.
-			void f()
+			void ListenRound()
 			{
 				try
 				{
@@ -326,7 +327,7 @@ namespace Ids
 					Client = TripUpdateClient;
 
 					lock( TripUpdateCancellationTokens )
-						TripUpdateCancellationTokens[t][q][th] = Listener<Dictionary<string, string>, List<TripUpdatePacket>>( Client, Args, "ListenTripUpdateTripUpdateMessage", async packets =>
+						TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = Listener<Dictionary<string, string>, List<TripUpdatePacket>>( Client, Args, "ListenTripUpdateTripUpdateMessage", async packets =>
 						{
 							if( packets?.Count > 0 )
 							{
@@ -377,43 +378,44 @@ namespace Ids
 
 							// This runs after every reply, including an empty or null one, which
 							// keeps the long poll going.
-							f();
-						} , f );
+							ListenRound();
+						} , ListenRound );
 				}
 				catch( OperationCanceledException )
 				{
 					// Clearing the slot to null here lets a later ListenTripUpdate for the same
-					// t/q/th start a loop again.
+					// connectionType/userName/timeToLiveHours start a loop again.
 					lock( TripUpdateCancellationTokens )
-						TripUpdateCancellationTokens[t][q][th] = null;
+						TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = null;
 				}
 				catch
 				{
-					f();
+					ListenRound();
 				}
 			}
 
-			// ddd is the source stored before this call: null on first use. A loop is only started
-			// if there was none or the old one was not cancelled.
-			if( ddd == null || !ddd.IsCancellationRequested )
-				f();
+			// PreviousSource is the source stored before this call: null on first use. A loop is only
+			// started if there was none or the old one was not cancelled.
+			if( PreviousSource == null || !PreviousSource.IsCancellationRequested )
+				ListenRound();
 
-			// The returned value is the previously stored source, not the one f has just
+			// The returned value is the previously stored source, not the one ListenRound has just
 			// registered. It is null on the first call for a slot.
-			return ddd;
+			return PreviousSource;
 		}
 
 		/// <summary>
-		/// This queues one batch of messages tagged with t, q and th, then makes sure one
-		/// background task is sending the queue head-first. It returns before anything is sent.
+		/// This queues one batch of messages tagged with connectionType, userName and
+		/// timeToLiveHours, then makes sure one background task is sending the queue head-first. It
+		/// returns before anything is sent.
 		/// </summary>
-		public void SendTripUpdate( string t, string q, string th, List<TripUpdateMessage> sendList )
+		public void SendTripUpdate( string connectionType, string userName, string timeToLiveHours, List<TripUpdateMessage> sendList )
 		{
 			var cont = new SendTripUpdateTripUpdateMessageContainer();
 
-			cont.A.Add( "t", t );
-			cont.A.Add( "q", q );
-			cont.A.Add( "th", th );
+			cont.A.Add( "t", connectionType );
+			cont.A.Add( "q", userName );
+			cont.A.Add( "th", timeToLiveHours );
 
 			// The caller's list is stored by reference, not copied. Changes the caller makes
 			// before the container is sent will be sent too.
