@@ -127,7 +127,7 @@ namespace Filter {
                   // numbers and dates. For example, Id 1234 with "S" and "12" matches.
                   string xString = x as string ?? x.ToString()!;
                   if(xString == null) throw new Exception();
-                  bool ValueToUse1 = condition switch {
+                  bool Matches = condition switch {
                      CONDITION.STARTS_WITH => xString.StartsWith(ValueToUse!, StringComparison.OrdinalIgnoreCase),
                      CONDITION.ENDS_WITH   => xString.EndsWith(ValueToUse!, StringComparison.OrdinalIgnoreCase),
                      CONDITION.CONTAINS    => xString.ToUpper()!.Contains(ValueToUse!.ToUpper()),
@@ -135,7 +135,7 @@ namespace Filter {
                      _                     => throw new ArgumentOutOfRangeException("Expression")
                   };
 
-                  bb(ValueToUse1);
+                  FoldResult(Matches);
                   break;
                default: {
                   switch (x) {
@@ -143,86 +143,86 @@ namespace Filter {
                      case bool X: {
                         // A bool gives 0 when equal and -1 otherwise, so only == and != are
                         // meaningful. Here "<" is true whenever the values differ.
-                        decimal value2 = X == bool.Parse(ValueToUse) ? 0 : -1;
-                        bc(value2, condition);
+                        decimal comparison = X == bool.Parse(ValueToUse) ? 0 : -1;
+                        FoldComparison(comparison, condition);
                         break;
                      }
 
                      case string X: {
-                        decimal value2 = string.CompareOrdinal(X!, ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = string.CompareOrdinal(X!, ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case byte X: {
                         // Each case subtracts the parsed value and passes the sign of the
-                        // difference to bc. For example, Age 30 with "<=" and "40" gives -10, so
-                        // the term holds.
-                        decimal value2 = X - short.Parse(ValueToUse);
-                        bc(value2, condition);
+                        // difference to FoldComparison. For example, Age 30 with "<=" and "40"
+                        // gives -10, so the term holds.
+                        decimal comparison = X - short.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case sbyte X: {
-                        decimal value2 = X - sbyte.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - sbyte.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case short X: {
-                        decimal value2 = X - short.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - short.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case ushort X: {
-                        decimal value2 = X - int.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - int.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case int X: {
-                        decimal value2 = X - int.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - int.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case uint X: {
-                        decimal value2 = X - long.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - long.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case long X: {
-                        decimal value2 = X - long.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - long.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case ulong X: {
                         // Subtracting ulongs could wrap around, so this case compares directly and
                         // passes -1, 0 or 1.
                         ulong cmp = ulong.Parse(ValueToUse);
-                        bc(X < cmp ? -1 : X > cmp ? 1 : 0, condition);
+                        FoldComparison(X < cmp ? -1 : X > cmp ? 1 : 0, condition);
                         break;
                      }
                      case float X: {
-                        decimal value2 = (decimal)(X - float.Parse(ValueToUse));
-                        bc(value2, condition);
+                        decimal comparison = (decimal)(X - float.Parse(ValueToUse));
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case double X: {
-                        decimal value2 = (decimal)(X - double.Parse(ValueToUse));
-                        bc(value2, condition);
+                        decimal comparison = (decimal)(X - double.Parse(ValueToUse));
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case decimal X: {
-                        decimal value2 = X - decimal.Parse(ValueToUse);
-                        bc(value2, condition);
+                        decimal comparison = X - decimal.Parse(ValueToUse);
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case DateTime X: {
                         // Dates compare by Ticks, so the filter value is parsed by DateTime.Parse
                         // using the current culture.
-                        decimal value2 = X.Ticks - DateTime.Parse(ValueToUse).Ticks;
-                        bc(value2, condition);
+                        decimal comparison = X.Ticks - DateTime.Parse(ValueToUse).Ticks;
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      case DateTimeOffset X: {
-                        decimal value2 = X.UtcTicks - DateTimeOffset.Parse(ValueToUse).UtcTicks;
-                        bc(value2, condition);
+                        decimal comparison = X.UtcTicks - DateTimeOffset.Parse(ValueToUse).UtcTicks;
+                        FoldComparison(comparison, condition);
                         break;
                      }
                      default: {
@@ -236,8 +236,8 @@ namespace Filter {
                               // numeric difference is then used, so ordering follows the
                               // underlying values.
                               if (kp.Key == ValueToUse) {
-                                 decimal value2 = isEnum.Value - kp.Value;
-                                 bc(value2, condition);
+                                 decimal comparison = isEnum.Value - kp.Value;
+                                 FoldComparison(comparison, condition);
                                  found = true;
                                  break;
                               }
@@ -602,12 +602,12 @@ namespace Filter {
       /// Folds one term's result into Result, using OR while the Ors run and AND while the Ands
       /// run.
       /// </summary>
-      private void bb(bool val) {
+      private void FoldResult(bool val) {
          if (DoingOrs) Result |= val;
          else Result &= val;
       }
 
-      private void bc(decimal cmp, CONDITION condition) {
+      private void FoldComparison(decimal cmp, CONDITION condition) {
          bool rel;
          switch (condition) {
             case CONDITION.LESS_THAN_EQUAL_TO:
@@ -633,7 +633,7 @@ namespace Filter {
                break;
          }
 
-         bb(rel);
+         FoldResult(rel);
       }
 
       #endregion
