@@ -105,7 +105,7 @@ namespace ViewModelsBase
             Init();
         }
 
-        protected AViewModelBase(Func<string> onLoadData, Action<string> onSaveData, Action osStateChanged) : this(osStateChanged, onLoadData, onSaveData)
+        protected AViewModelBase(Func<string> onLoadData, Action<string> onSaveData, Action stateChanged) : this(stateChanged, onLoadData, onSaveData)
         {
         }
 
@@ -697,7 +697,7 @@ namespace ViewModelsBase
         protected ViewModelBase() { }
         protected ViewModelBase(Action stateChanged, Func<string> onLoadData, Action<string> onSaveData) : base(stateChanged, onLoadData, onSaveData) { }
         protected ViewModelBase(Func<string> onLoadData, Action<string> onSaveData) : base(null, onLoadData, onSaveData) { }
-        protected ViewModelBase(Func<string> onLoadData, Action<string> onSaveData, Action osStateChanged) : base(osStateChanged, onLoadData, onSaveData) { }
-        protected ViewModelBase(Func<Task<string>> onLoadData, Func<string, Task> onSaveData, Action osStateChanged) : base(osStateChanged, onLoadData, onSaveData) { }
+        protected ViewModelBase(Func<string> onLoadData, Action<string> onSaveData, Action stateChanged) : base(stateChanged, onLoadData, onSaveData) { }
+        protected ViewModelBase(Func<Task<string>> onLoadData, Func<string, Task> onSaveData, Action stateChanged) : base(stateChanged, onLoadData, onSaveData) { }
     }
 }
