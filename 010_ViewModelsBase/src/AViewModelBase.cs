@@ -127,8 +127,8 @@ namespace ViewModelsBase
             // A property qualifies only if it carries exactly one attribute of type t, with
             // inherited attributes included in the count.
             return PropertyMap.Select(PropertyInfo => new { PropertyInfo, Attr = PropertyInfo.Value.GetCustomAttributes(t, true) })
-                .Where(cf => cf.Attr.Length == 1)
-                .Select(cg => cg.PropertyInfo)
+                .Where(entry => entry.Attr.Length == 1)
+                .Select(entry => entry.PropertyInfo)
                 .ToDictionary(prop => prop.Key,
                 prop => prop.Value);
         }
