@@ -33,7 +33,7 @@ namespace EvraVex.Utils
             ComboBox lookupCombo,
             ref TextBox textBox,
             Func<int, (string Text, string[] SearchText)> getItemSearchText,
-            Action<(bool AnyMatches, bool Exactmatch)> onNoMatches)
+            Action<(bool AnyMatches, bool Exactmatch)> onSearchResult)
         {
             if (textBox == null)
                 textBox = lookupCombo.TextBox();
@@ -44,7 +44,7 @@ namespace EvraVex.Utils
             var _itemCollection = lookupCombo.Items;
             int count = _itemCollection.Count;
 
-            bool somethingSelected = false;
+            bool anyItemMatched = false;
             bool exactMatch = false;
             for (int i = 0; i < count; ++i)
             {
@@ -58,14 +58,14 @@ namespace EvraVex.Utils
                     // The typed text is upper-cased but the item search strings are not, so items
                     // must supply them in upper case to match.
                     var anyMatch = searchText.ToUpper().SubSet(searches);
-                    somethingSelected |= anyMatch;
+                    anyItemMatched |= anyMatch;
                     container.Visibility = anyMatch ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                 }
             }
 
             // An empty search shows every item, yet both flags are reported as false.
             var notEmpty = searchText.Length > 0;
-            onNoMatches((somethingSelected && notEmpty, exactMatch && notEmpty));
+            onSearchResult((anyItemMatched && notEmpty, exactMatch && notEmpty));
 
             // Puts the caret back where the user was typing, with nothing selected, so the next
             // keystroke does not replace the text.
