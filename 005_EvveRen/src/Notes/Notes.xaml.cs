@@ -41,10 +41,10 @@ namespace EvveRen.Notes
         /// </summary>
         public void Refresh()
         {
-            Dictionary<string, string> Temp = ItemsSourceDictionary;
+            Dictionary<string, string> NoteDictionary = ItemsSourceDictionary;
 
             ItemsSourceDictionary = null;
-            ItemsSourceDictionary = Temp;
+            ItemsSourceDictionary = NoteDictionary;
         }
 
         public static readonly DependencyProperty ColumnHeaderProperty = DependencyProperty.Register("ColumnHeader", typeof(string), typeof(Notes), new FrameworkPropertyMetadata(""));
@@ -119,14 +119,14 @@ namespace EvveRen.Notes
         {
             txt = txt.Trim();
 
-            string TempNameString = txt;
+            string UniqueName = txt;
             int Count = 1;
 
-            Dictionary<string, string> Temp = ItemsSourceDictionary;
-            while (Temp.ContainsKey(TempNameString))
-                TempNameString = $"{txt}_{Count++}";
+            Dictionary<string, string> NoteDictionary = ItemsSourceDictionary;
+            while (NoteDictionary.ContainsKey(UniqueName))
+                UniqueName = $"{txt}_{Count++}";
 
-            return TempNameString;
+            return UniqueName;
         }
 
         /// <summary>
@@ -153,10 +153,10 @@ namespace EvveRen.Notes
 
                 // The dictionary is changed in place, then reassigned through null so the list is
                 // rebuilt.
-                Dictionary<string, string> Temp = ItemsSourceDictionary;
-                Temp.Add(NoteName, "");
+                Dictionary<string, string> NoteDictionary = ItemsSourceDictionary;
+                NoteDictionary.Add(NoteName, "");
                 ItemsSourceDictionary = null;
-                ItemsSourceDictionary = Temp;
+                ItemsSourceDictionary = NoteDictionary;
 
                 NoteTextBox.Clear();
                 NoteList.SelectedIndex = NoteList.Items.IndexOf(NoteName);
