@@ -314,13 +314,12 @@ namespace EvveRen.Notes
             if (d is Notes n)
             {
                 ObservableCollection<string> ItemsSource = new ObservableCollection<string>();
-                ListBox ITL = n.NoteList;
 
                 if (e.NewValue is Dictionary<string, string> newDictionary)
                     foreach (string Key in from D in newDictionary orderby D.Key select D.Key)
                         ItemsSource.Add(Key);
 
-                ITL.ItemsSource = ItemsSource;
+                n.NoteList.ItemsSource = ItemsSource;
 
                 n.NoteTextBox.Clear();
             }
