@@ -31,7 +31,7 @@ namespace EvraVex.Utils
         #region CrossFade
 
         //In/Out with added depth:
-        public static UIElement FadeIn(this UIElement element, double duration, double power, Action completeCallback = null) => ShowHFadeInOutide(element, show: true, duration, power, completeCallback);
+        public static UIElement FadeIn(this UIElement element, double duration, double power, Action completeCallback = null) => ShowFadeInOut(element, show: true, duration, power, completeCallback);
 
         /// <summary>
         /// The FrameworkElement overloads keep a chained call typed as FrameworkElement. Without
@@ -39,7 +39,7 @@ namespace EvraVex.Utils
         /// </summary>
         public static FrameworkElement FadeIn(this FrameworkElement element, double duration, double power, Action completeCallback = null)
         {
-            ShowHFadeInOutide(element, show: true, duration, power, completeCallback);
+            ShowFadeInOut(element, show: true, duration, power, completeCallback);
             return element;
         }
 
@@ -61,11 +61,11 @@ namespace EvraVex.Utils
         /// Fading out uses EaseOut with the same power, so the drop comes at the start. Halfway
         /// through, opacity is already about 0.001.
         /// </summary>
-        public static UIElement FadeOut(this UIElement element, double duration, double power, Action completeCallback = null) => ShowHFadeInOutide(element, show: false, duration, power, completeCallback);
+        public static UIElement FadeOut(this UIElement element, double duration, double power, Action completeCallback = null) => ShowFadeInOut(element, show: false, duration, power, completeCallback);
 
         public static FrameworkElement FadeOut(this FrameworkElement element, double duration, double power, Action completeCallback = null)
         {
-            ShowHFadeInOutide(element, show: false, duration, power, completeCallback);
+            ShowFadeInOut(element, show: false, duration, power, completeCallback);
             return element;
         }
 
@@ -81,7 +81,7 @@ namespace EvraVex.Utils
         public static FrameworkElement FadeOut(this FrameworkElement element) => element.FadeOut(completeCallback: null);
 
         //Cross-fade with a custom opacity setting:
-        private static UIElement ShowHFadeInOutide(UIElement element, bool show, double duration, double power, Action completeCallback)
+        private static UIElement ShowFadeInOut(UIElement element, bool show, double duration, double power, Action completeCallback)
         {
             // The work is queued with InvokeAsync, so a fade can be requested from any thread.
             // This needs Application.Current, and the callback later runs on the UI thread.

@@ -41,7 +41,7 @@ namespace EvveRen.Animations
         /// <param name="completeCallback">Animation complete callback</param>
         public static UIElement FadeIn(this UIElement element, double duration, double power, Action completeCallback = null)
         {
-            return ShowHFadeInOutide(element, true, duration, power, completeCallback);
+            return ShowFadeInOut(element, true, duration, power, completeCallback);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace EvveRen.Animations
         {
             // The FrameworkElement overloads exist so a FrameworkElement receiver keeps its static
             // type through a chain instead of being widened to UIElement.
-            ShowHFadeInOutide(element, true, duration, power, completeCallback);
+            ShowFadeInOut(element, true, duration, power, completeCallback);
             return element;
         }
 
@@ -132,7 +132,7 @@ namespace EvveRen.Animations
         /// <param name="completeCallback">Animation complete callback</param>
         public static UIElement FadeOut(this UIElement element, double duration, double power, Action completeCallback = null)
         {
-            return ShowHFadeInOutide(element, false, duration, power, completeCallback);
+            return ShowFadeInOut(element, false, duration, power, completeCallback);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace EvveRen.Animations
         /// <param name="completeCallback">Animation complete callback</param>
         public static FrameworkElement FadeOut(this FrameworkElement element, double duration, double power, Action completeCallback = null)
         {
-            ShowHFadeInOutide(element, false, duration, power, completeCallback);
+            ShowFadeInOut(element, false, duration, power, completeCallback);
             return element;
         }
 
@@ -219,7 +219,7 @@ namespace EvveRen.Animations
         /// <param name="duration">Duration of animation</param>
         /// <param name="power">Easing power</param>
         /// <param name="completeCallback">Animation complete callback</param>
-        private static UIElement ShowHFadeInOutide(UIElement element, bool show, double duration, double power, Action completeCallback)
+        private static UIElement ShowFadeInOut(UIElement element, bool show, double duration, double power, Action completeCallback)
         {
             // All storyboard work is queued onto the application's UI dispatcher. The caller may
             // therefore be on any thread, but Application.Current must exist. The method returns
