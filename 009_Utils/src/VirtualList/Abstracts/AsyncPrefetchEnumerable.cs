@@ -98,8 +98,7 @@ namespace Utils.VirtualList.Abstracts
                 {
                     Task.Run(async () =>
                     {
-                        int Temp = Index;
-                        Current = await PreFetchItem(Temp);
+                        Current = await PreFetchItem(Index);
                     })
                 });
 
@@ -176,9 +175,9 @@ namespace Utils.VirtualList.Abstracts
                     {
                         if (cancellationToken.IsCancellationRequested)
                             break;
-                        ValueTuple<DateTime, T> Temp = (Now, Item);
-                        Items[index++] = Temp;
-                        OnUpdated(Temp);
+                        ValueTuple<DateTime, T> Entry = (Now, Item);
+                        Items[index++] = Entry;
+                        OnUpdated(Entry);
                     }
                 }
                 finally
