@@ -55,27 +55,27 @@ namespace Utils
           first = false;
         // Every char is a UTF-16 code unit, so each yields four hex digits before suppression; 'A'
         // gives "0041".
-        var bb = WordToHex(ch);
+        var hex = WordToHex(ch);
         if (zeroSuppress)
         {
           // Leading zeros are stripped and then padded back to an even digit count so whole bytes
           // show: "0041" becomes "41", "0100" becomes "0100", and "0000" becomes "00".
-          bb = bb.TrimStart('0');
+          hex = hex.TrimStart('0');
 
-          switch (bb.Length)
+          switch (hex.Length)
           {
             case 0:
-              bb = "00";
+              hex = "00";
               break;
 
             case 1:
             case 3:
-              bb = "0" + bb;
+              hex = "0" + hex;
               break;
           }
         }
 
-        buf.Append(bb);
+        buf.Append(hex);
       }
 
       return buf.ToString();
