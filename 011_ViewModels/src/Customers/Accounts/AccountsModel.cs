@@ -121,21 +121,19 @@ namespace ViewModels.Customers.Accounts
 				};
 			}
 
-			bool flag;
+			bool InError;
 
 			// Blank is tested before the match, so an empty password always shows the blank
 			// message, even when the confirmation differs.
-			flag = password == "";
-			bool flag2 = flag;
-			if (flag2)
+			InError = password == "";
+			if (InError)
 			{
 				PasswordErrorMessage = CannotBeBlank;
 			}
 			else
 			{
-				flag = password != confirmPassword;
-				bool flag3 = flag;
-				if (flag3)
+				InError = password != confirmPassword;
+				if (InError)
 				{
 					PasswordErrorMessage = MatchError;
 				}
@@ -152,9 +150,9 @@ namespace ViewModels.Customers.Accounts
 				}
 			}
 			
-			// The flag is true only for a blank or mismatched pair; a pair that matches clears the
+			// InError is true only for a blank or mismatched pair; a pair that matches clears the
 			// error here, and the format rules are not applied in this method.
-			PasswordInError = flag;
+			PasswordInError = InError;
 			DoSaveEnable();
 		}
 
