@@ -63,8 +63,6 @@ namespace ViewModels.Customers.Accounts
             DisplayAccountDiscount dad = new DisplayAccountDiscount();
             PackageType Type = PackageTypes.Where(P => P.PackageTypeId == rp.PackageTypeId).FirstOrDefault();
             ServiceLevel Level = ServiceLevels.Where(S => S.ServiceLevelId == rp.ServiceLevelId).FirstOrDefault();
-            int Type2 = rp.OverrideId;
-
             Protocol.Data.Zone FromZone = RawZones.Where(Z => Z.ZoneId == rp.FromZoneId).FirstOrDefault();
             Protocol.Data.Zone ToZone = RawZones.Where(Z => Z.ZoneId == rp.ToZoneId).FirstOrDefault();
 
@@ -78,7 +76,7 @@ namespace ViewModels.Customers.Accounts
                 // range of that list.
                 dad = new DisplayAccountDiscount()
                 {
-                    DiscountType = DiscountTypes[Type2],
+                    DiscountType = DiscountTypes[rp.OverrideId],
                     Package = Type.Description,
                     Service = Level.OldName,
                     StringValue = rcharge.ToString(),
