@@ -60,7 +60,7 @@ namespace ViewModels.Customers.Accounts
 		}
 
 		public Action<string> OnSetPassword = null;
-		public Func<(string value1, string value2)> OnGetPassword = null;
+		public Func<(string password, string confirmPassword)> OnGetPassword = null;
 		private string PasswordToCheck = "";
         public async Task DoUpdateDefaultCharges(bool showMessage = true)
         {
