@@ -376,80 +376,80 @@ namespace ViewModels.Customers.AddressBook
       try
       {
         Row row = csv[0];
-        string str1 = row[0].AsString.Trim();
-        Logging.WriteLogLine("Name " + str1);
-        string str2 = row[1].AsString.Trim();
-        Logging.WriteLogLine("LocationBarcode " + str2);
-        string str3 = row[2].AsString.Trim();
-        Logging.WriteLogLine("Street " + str3);
-        string str4 = row[3].AsString.Trim();
-        Logging.WriteLogLine("UnitSuite " + str4);
-        string str5 = row[4].AsString.Trim();
-        Logging.WriteLogLine("City " + str5);
-        string str6 = row[5].AsString.Trim();
-        Logging.WriteLogLine("Region " + str6);
-        string str7 = row[6].AsString.Trim();
-        Logging.WriteLogLine("Country " + str7);
-        string str8 = row[7].AsString.Trim();
-        Logging.WriteLogLine("PostalCode " + str8);
+        string addressNameHeader = row[0].AsString.Trim();
+        Logging.WriteLogLine("Name " + addressNameHeader);
+        string locationNumberHeader = row[1].AsString.Trim();
+        Logging.WriteLogLine("LocationBarcode " + locationNumberHeader);
+        string streetAddressHeader = row[2].AsString.Trim();
+        Logging.WriteLogLine("Street " + streetAddressHeader);
+        string unitSuiteHeader = row[3].AsString.Trim();
+        Logging.WriteLogLine("UnitSuite " + unitSuiteHeader);
+        string cityHeader = row[4].AsString.Trim();
+        Logging.WriteLogLine("City " + cityHeader);
+        string stateProvHeader = row[5].AsString.Trim();
+        Logging.WriteLogLine("Region " + stateProvHeader);
+        string countryHeader = row[6].AsString.Trim();
+        Logging.WriteLogLine("Country " + countryHeader);
+        string postalCodeHeader = row[7].AsString.Trim();
+        Logging.WriteLogLine("PostalCode " + postalCodeHeader);
         // Column 8 is read even when accounts are not in the file. A header with only eight
         // columns reads it as blank, because reading past the end of a row adds empty cells.
-        string str9 = row[8].AsString.Trim();
-        Logging.WriteLogLine("AccountId " + str9);
-        if (str1 != "Address Name")
+        string accountIdHeader = row[8].AsString.Trim();
+        Logging.WriteLogLine("AccountId " + accountIdHeader);
+        if (addressNameHeader != "Address Name")
         {
-          Logging.WriteLogLine("Address Name is wrong: " + str1);
-          items.Add("Found " + str1 + " - should be 'Address Name'");
+          Logging.WriteLogLine("Address Name is wrong: " + addressNameHeader);
+          items.Add("Found " + addressNameHeader + " - should be 'Address Name'");
           flag = false;
         }
-        if (str2 != "Location Number")
+        if (locationNumberHeader != "Location Number")
         {
-          Logging.WriteLogLine("LocationBarcode is wrong: " + str2);
-          items.Add("Found " + str2 + " - should be 'Location Number'");
+          Logging.WriteLogLine("LocationBarcode is wrong: " + locationNumberHeader);
+          items.Add("Found " + locationNumberHeader + " - should be 'Location Number'");
           flag = false;
         }
-        if (str3 != "Street Address")
+        if (streetAddressHeader != "Street Address")
         {
-          Logging.WriteLogLine("Street is wrong: " + str3);
-          items.Add("Found " + str3 + " - should be 'Street Address'");
+          Logging.WriteLogLine("Street is wrong: " + streetAddressHeader);
+          items.Add("Found " + streetAddressHeader + " - should be 'Street Address'");
           flag = false;
         }
-        if (str4 != "Unit/Suite")
+        if (unitSuiteHeader != "Unit/Suite")
         {
-          Logging.WriteLogLine("UnitSuite is wrong: " + str4);
-          items.Add("Found " + str4 + " - should be 'Unit/Suite'");
+          Logging.WriteLogLine("UnitSuite is wrong: " + unitSuiteHeader);
+          items.Add("Found " + unitSuiteHeader + " - should be 'Unit/Suite'");
           flag = false;
         }
-        if (str5 != "City")
+        if (cityHeader != "City")
         {
-          Logging.WriteLogLine("City is wrong: " + str5);
-          items.Add("Found " + str5 + " - should be 'City'");
+          Logging.WriteLogLine("City is wrong: " + cityHeader);
+          items.Add("Found " + cityHeader + " - should be 'City'");
           flag = false;
         }
-        if (str6 != "State/Prov")
+        if (stateProvHeader != "State/Prov")
         {
-          Logging.WriteLogLine("Region is wrong: " + str6);
-          items.Add("Found " + str6 + " - should be 'State/Prov'");
+          Logging.WriteLogLine("Region is wrong: " + stateProvHeader);
+          items.Add("Found " + stateProvHeader + " - should be 'State/Prov'");
           flag = false;
         }
-        if (str7 != "Country")
+        if (countryHeader != "Country")
         {
-          Logging.WriteLogLine("Country is wrong: " + str7);
-          items.Add("Found " + str7 + " - should be 'Country'");
+          Logging.WriteLogLine("Country is wrong: " + countryHeader);
+          items.Add("Found " + countryHeader + " - should be 'Country'");
           flag = false;
         }
-        if (str8 != "Postal Code/Zip")
+        if (postalCodeHeader != "Postal Code/Zip")
         {
-          Logging.WriteLogLine("PostalCode is wrong: " + str8);
-          items.Add("Found " + str8 + " - should be 'Postal Code/Zip'");
+          Logging.WriteLogLine("PostalCode is wrong: " + postalCodeHeader);
+          items.Add("Found " + postalCodeHeader + " - should be 'Postal Code/Zip'");
           flag = false;
         }
         // The account header is not compared with "AccountId". It only has to be non-blank, and
         // only when accounts come from the file.
-        if (this.IsAccountSpecifiedInFile && Strings.IsNullOrWhiteSpace(str9))
+        if (this.IsAccountSpecifiedInFile && Strings.IsNullOrWhiteSpace(accountIdHeader))
         {
-          Logging.WriteLogLine("AccountId is wrong: " + str9);
-          items.Add("Found " + str9 + " - should be 'AccountId'");
+          Logging.WriteLogLine("AccountId is wrong: " + accountIdHeader);
+          items.Add("Found " + accountIdHeader + " - should be 'AccountId'");
           flag = false;
         }
         if (!flag)
