@@ -344,18 +344,18 @@ namespace ViewModels.Customers.AddressBook
         Logging.WriteLogLine("AccountId is empty");
         items.Add("AccountId is empty");
       }
-      bool flag2 = false;
+      bool countryFound = false;
       // The country must equal one of the known countries, ignoring case and surrounding spaces. A
       // blank country fails this check too, so it reports two errors.
       foreach (string country in CountriesRegions.Countries)
       {
         if (line[6].AsString.TrimToLower() == country.TrimToLower())
         {
-          flag2 = true;
+          countryFound = true;
           break;
         }
       }
-      if (!flag2)
+      if (!countryFound)
       {
         flag = true;
         string str = "Country: " + line[6].AsString + " MUST be one of '";
