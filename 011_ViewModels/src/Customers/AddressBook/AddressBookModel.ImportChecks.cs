@@ -293,54 +293,54 @@ namespace ViewModels.Customers.AddressBook
       Row line,
       bool allowBlankLocationBarcode = false)
     {
-      bool flag = false;
+      bool failed = false;
       List<string> items = new List<string>();
       if (Strings.IsNullOrWhiteSpace(line[0].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("Address Name is empty");
         items.Add("Address Name is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[1].AsString) && !allowBlankLocationBarcode)
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("Location Number is empty");
         items.Add("Location Number is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[2].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("Street Address is empty");
         items.Add("Street Address is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[4].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("City is empty");
         items.Add("City is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[5].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("State/Prov is empty");
         items.Add("State/Prov is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[6].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("Country is empty");
         items.Add("Country is empty");
       }
       if (Strings.IsNullOrWhiteSpace(line[7].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("Postal Code/Zip is empty");
         items.Add("Postal Code/Zip is empty");
       }
       // The account column is required only when accounts come from the file.
       if (this.IsAccountSpecifiedInFile && Strings.IsNullOrWhiteSpace(line[8].AsString))
       {
-        flag = true;
+        failed = true;
         Logging.WriteLogLine("AccountId is empty");
         items.Add("AccountId is empty");
       }
@@ -357,7 +357,7 @@ namespace ViewModels.Customers.AddressBook
       }
       if (!countryFound)
       {
-        flag = true;
+        failed = true;
         string str = "Country: " + line[6].AsString + " MUST be one of '";
         foreach (string countries in CountriesRegions.Countries)
           str = str + countries + ", ";
@@ -365,12 +365,12 @@ namespace ViewModels.Customers.AddressBook
         Logging.WriteLogLine(msg);
         items.Add(msg);
       }
-      return (flag, items);
+      return (failed, items);
     }
 
     public ( bool headerOk, List<string> errors) CheckHeaders()
     {
-      bool flag = true;
+      bool headerOk = true;
       List<string> items = new List<string>();
       Csv csv = Csv.ReadFromFile(this.SelectedImportFile);
       try
@@ -400,49 +400,49 @@ namespace ViewModels.Customers.AddressBook
         {
           Logging.WriteLogLine("Address Name is wrong: " + addressNameHeader);
           items.Add("Found " + addressNameHeader + " - should be 'Address Name'");
-          flag = false;
+          headerOk = false;
         }
         if (locationNumberHeader != "Location Number")
         {
           Logging.WriteLogLine("LocationBarcode is wrong: " + locationNumberHeader);
           items.Add("Found " + locationNumberHeader + " - should be 'Location Number'");
-          flag = false;
+          headerOk = false;
         }
         if (streetAddressHeader != "Street Address")
         {
           Logging.WriteLogLine("Street is wrong: " + streetAddressHeader);
           items.Add("Found " + streetAddressHeader + " - should be 'Street Address'");
-          flag = false;
+          headerOk = false;
         }
         if (unitSuiteHeader != "Unit/Suite")
         {
           Logging.WriteLogLine("UnitSuite is wrong: " + unitSuiteHeader);
           items.Add("Found " + unitSuiteHeader + " - should be 'Unit/Suite'");
-          flag = false;
+          headerOk = false;
         }
         if (cityHeader != "City")
         {
           Logging.WriteLogLine("City is wrong: " + cityHeader);
           items.Add("Found " + cityHeader + " - should be 'City'");
-          flag = false;
+          headerOk = false;
         }
         if (stateProvHeader != "State/Prov")
         {
           Logging.WriteLogLine("Region is wrong: " + stateProvHeader);
           items.Add("Found " + stateProvHeader + " - should be 'State/Prov'");
-          flag = false;
+          headerOk = false;
         }
         if (countryHeader != "Country")
         {
           Logging.WriteLogLine("Country is wrong: " + countryHeader);
           items.Add("Found " + countryHeader + " - should be 'Country'");
-          flag = false;
+          headerOk = false;
         }
         if (postalCodeHeader != "Postal Code/Zip")
         {
           Logging.WriteLogLine("PostalCode is wrong: " + postalCodeHeader);
           items.Add("Found " + postalCodeHeader + " - should be 'Postal Code/Zip'");
-          flag = false;
+          headerOk = false;
         }
         // The account header is not compared with "AccountId". It only has to be non-blank, and
         // only when accounts come from the file.
@@ -450,18 +450,18 @@ namespace ViewModels.Customers.AddressBook
         {
           Logging.WriteLogLine("AccountId is wrong: " + accountIdHeader);
           items.Add("Found " + accountIdHeader + " - should be 'AccountId'");
-          flag = false;
+          headerOk = false;
         }
-        if (!flag)
+        if (!headerOk)
           items.Insert(0, ((string) Application.Current.TryFindResource((object) "AddressBookImportAddressesFormatErrorsInFileHeader")).Replace("@1", this.SelectedImportFile));
       }
       catch (Exception ex)
       {
         Logging.WriteLogLine("Exception thrown while reading file: " + this.SelectedImportFile + ": " + ex?.ToString());
         items.Add("Unable to read the file: " + this.SelectedImportFile);
-        flag = false;
+        headerOk = false;
       }
-      return (flag, items);
+      return (headerOk, items);
     }
   }
 }
