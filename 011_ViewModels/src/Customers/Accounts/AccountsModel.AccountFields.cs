@@ -694,7 +694,7 @@ namespace ViewModels.Customers.Accounts
 
 		#region GetAccountNamesAsync
 
-		//Issue #305: Name stripping is inconsistent
+		//Name stripping is inconsistent
 		public async Task<ObservableCollection<string>> GetAccountNamesAsync()
 		{
 			try
