@@ -491,12 +491,11 @@ namespace ViewModels.RateWizard
         private string Sha512HashString(string src)
         {
             StringBuilder sb = new StringBuilder();
-            // The variable is named sha256 but holds a SHA512 instance, so the result is 128 hex
-            // characters.
-            SHA512 sha256 = SHA512.Create();
+            // The SHA-512 hash is 64 bytes, so the result is 128 hex characters.
+            SHA512 sha512 = SHA512.Create();
 
             byte[] bytes = Encoding.UTF8.GetBytes(src);
-            byte[] hash = sha256.ComputeHash(bytes);
+            byte[] hash = sha512.ComputeHash(bytes);
 
             foreach (byte b in hash)
             {
