@@ -104,11 +104,11 @@ namespace ViewModels.Settings
     /// <summary>
     /// The collection class holds everything together.
     /// </summary>
-    public class OPreferences : AsyncObservableCollection<DisplayPreferences>
+    public class DisplayPreferencesCollection : AsyncObservableCollection<DisplayPreferences>
     {
         private readonly SettingsViewModel Owner;
 
-        public OPreferences(SettingsViewModel owner) => Owner = owner;
+        public DisplayPreferencesCollection(SettingsViewModel owner) => Owner = owner;
 
         public void Add(Preference preference) => base.Add(new DisplayPreferences(Owner, preference));
     }
@@ -117,15 +117,15 @@ namespace ViewModels.Settings
     {
         public Settings View = null;
 
-        public OPreferences Items
+        public DisplayPreferencesCollection Items
         {
-            get => Get(() => Items, new OPreferences(this));
+            get => Get(() => Items, new DisplayPreferencesCollection(this));
             set => Set(() => Items, value);
         }
 
-        public OPreferences OrigItems
+        public DisplayPreferencesCollection OrigItems
         {
-            get => Get(() => OrigItems, new OPreferences(this));
+            get => Get(() => OrigItems, new DisplayPreferencesCollection(this));
             set => Set(() => OrigItems, value);
         }
 
@@ -143,7 +143,7 @@ namespace ViewModels.Settings
 
             // Items is replaced before the await, so the bound list starts empty and fills as
             // preferences are added.
-            OPreferences Temp = Items = new OPreferences(this);
+            DisplayPreferencesCollection Temp = Items = new DisplayPreferencesCollection(this);
 
             Preferences Prefs = !IsInDesignMode ? await ((IdsClient)Azure.Client).RequestPreferences() : new Preferences();
 
@@ -163,7 +163,7 @@ namespace ViewModels.Settings
 
             // OrigItems holds the same DisplayPreferences objects as Items, not copies, so edits
             // to an item also appear in OrigItems.
-            OrigItems = new OPreferences(this);
+            OrigItems = new DisplayPreferencesCollection(this);
             foreach (DisplayPreferences Pref in Items)
                 OrigItems.Add(Pref);
 
@@ -241,11 +241,11 @@ namespace ViewModels.Settings
                 }
 
             // After a save, the current items become the new baseline that Cancel restores.
-            OrigItems = new OPreferences(this);
+            OrigItems = new DisplayPreferencesCollection(this);
             foreach (DisplayPreferences Item in Items)
                 OrigItems.Add(Item);
 
-            Items = new OPreferences(this);
+            Items = new DisplayPreferencesCollection(this);
             foreach (DisplayPreferences Item in OrigItems)
                 Items.Add(Item);
 
@@ -262,7 +262,7 @@ namespace ViewModels.Settings
 
             // Restores the baseline list. Because the items are shared with OrigItems, edited
             // values stay as they are; only list membership is reset.
-            Items = new OPreferences(this);
+            Items = new DisplayPreferencesCollection(this);
             foreach (DisplayPreferences Item in OrigItems)
                 Items.Add(Item);
 
