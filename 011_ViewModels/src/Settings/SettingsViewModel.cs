@@ -234,10 +234,10 @@ namespace ViewModels.Settings
             Logging.WriteLogLine("Saving preferences: " + DictChangedPreferences.Count + " changed: " + Names);
 
             if (!IsInDesignMode)
-                foreach (KeyValuePair<string, Preference> KeyVales in DictChangedPreferences.ToList())
+                foreach (KeyValuePair<string, Preference> ChangedPreference in DictChangedPreferences.ToList())
                 {
-                    Logging.WriteLogLine("Saving preference: " + KeyVales.Key);
-                    await ((IdsClient)Azure.Client).RequestUpdatePreference(KeyVales.Value);
+                    Logging.WriteLogLine("Saving preference: " + ChangedPreference.Key);
+                    await ((IdsClient)Azure.Client).RequestUpdatePreference(ChangedPreference.Value);
                 }
 
             // After a save, the current items become the new baseline that Cancel restores.
