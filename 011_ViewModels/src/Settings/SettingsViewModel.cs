@@ -143,7 +143,7 @@ namespace ViewModels.Settings
 
             // Items is replaced before the await, so the bound list starts empty and fills as
             // preferences are added.
-            DisplayPreferencesCollection Temp = Items = new DisplayPreferencesCollection(this);
+            DisplayPreferencesCollection NewItems = Items = new DisplayPreferencesCollection(this);
 
             Preferences Prefs = !IsInDesignMode ? await ((IdsClient)Azure.Client).RequestPreferences() : new Preferences();
 
@@ -158,7 +158,7 @@ namespace ViewModels.Settings
                 else
                     Logging.WriteLogLine("ERROR - Skipping Preference: " + Preference.Description + " already found");
 
-                Temp.Add(Preference);
+                NewItems.Add(Preference);
             }
 
             // OrigItems holds the same DisplayPreferences objects as Items, not copies, so edits
