@@ -56,10 +56,10 @@ namespace ViewModels.RateWizard
                     }
                     break;
                 case 1:
-                    int m;
-                    if (int.TryParse(raw.Substring(0, 1), out m))
+                    int hour;
+                    if (int.TryParse(raw.Substring(0, 1), out hour))
                     {
-                        result = new TimeSpan(m, 0, 0);
+                        result = new TimeSpan(hour, 0, 0);
                     }
                     break;
                 default:
