@@ -156,15 +156,15 @@ namespace SydeLor
                     if (latestVersionNumber > CurrentVersionNumber)
                     {
                         // retrieve the install.exe so we're ready to do it right away
-                        var client2 = new HttpClient
+                        var installerClient = new HttpClient
                         {
                             Timeout = new TimeSpan(0, 0, 15, 0)
                         };
 
                         byte[] installExeBytes;
-                        using (client2)
+                        using (installerClient)
                         {
-                            installExeBytes = client2.GetByteArrayAsync(InstallExeUri).Result;
+                            installExeBytes = installerClient.GetByteArrayAsync(InstallExeUri).Result;
                         }
 
                         // these files can accumulate - it's useful to see which versions were downloaded
