@@ -193,11 +193,11 @@ namespace SydeLor
             {
                 lock (CheckForUpdateTimer)
                 {
-                    var tmp = CheckForUpdateTimer;
+                    var timer = CheckForUpdateTimer;
                     CheckForUpdateTimer = null;
 
-                    tmp.Stop();
-                    tmp.Dispose();
+                    timer.Stop();
+                    timer.Dispose();
                 }
             }
         }
