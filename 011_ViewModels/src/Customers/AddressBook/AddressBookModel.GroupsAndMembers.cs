@@ -475,7 +475,7 @@ namespace ViewModels.Customers.AddressBook
         /// </summary>
         private void LoadAddressesGroupNames()
         {
-            var tmp = new List<string>();
+            var memberOf = new List<string>();
 
             MemberOfGroups.Clear();
             AvailableGroups.Clear();
@@ -504,10 +504,10 @@ namespace ViewModels.Customers.AddressBook
             if (sortMemberOfGroups.Count > 0)
             {
                 foreach (var key in sortMemberOfGroups.Keys)
-                    tmp.Add(sortMemberOfGroups[key]);
+                    memberOf.Add(sortMemberOfGroups[key]);
             }
 
-            MemberOfGroups = tmp;
+            MemberOfGroups = memberOf;
 
             var available = new List<string>();
             if (sortAvailableGroups.Count > 0)
