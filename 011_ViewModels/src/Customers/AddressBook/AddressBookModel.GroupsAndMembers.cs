@@ -157,19 +157,19 @@ namespace ViewModels.Customers.AddressBook
         {
             if (SelectedAddresses.Count > 0)
             {
-                List<string> tmp = new List<string>();
+                List<string> newNames = new List<string>();
 
-                tmp.AddRange(GroupAddressNames);
+                newNames.AddRange(GroupAddressNames);
 
                 foreach (var ca in SelectedAddresses)
                 {
-                    if (!tmp.Contains(ca.Ca.CompanyName))
-                        tmp.Add(ca.Ca.CompanyName);
+                    if (!newNames.Contains(ca.Ca.CompanyName))
+                        newNames.Add(ca.Ca.CompanyName);
                     else
                         Logging.WriteLogLine("Skipping " + ca.Ca.CompanyName + " - already in list");
                 }
 
-                GroupAddressNames = tmp;
+                GroupAddressNames = newNames;
             }
         }
 
@@ -181,13 +181,13 @@ namespace ViewModels.Customers.AddressBook
         {
             if (SelectedGroupMembers.Count > 0)
             {
-                List<string> tmp = new List<string>();
+                List<string> newNames = new List<string>();
                 foreach (var name in GroupAddressNames)
                 {
                     if (!SelectedGroupMembers.Contains(name))
-                        tmp.Add(name);
+                        newNames.Add(name);
                 }
-                GroupAddressNames = tmp;
+                GroupAddressNames = newNames;
             }
         }
 
