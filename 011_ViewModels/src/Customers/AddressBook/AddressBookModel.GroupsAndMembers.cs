@@ -644,8 +644,8 @@ namespace ViewModels.Customers.AddressBook
 
             try
             {
-                var l1 = BuildAddressQuery(country, region, city, postalCode, addressLine1);
-                var url = "https://dev.virtualearth.net/REST/v1/Locations?" + l1 + "&o=xml&key=" + BingMapApiKey;
+                var query = BuildAddressQuery(country, region, city, postalCode, addressLine1);
+                var url = "https://dev.virtualearth.net/REST/v1/Locations?" + query + "&o=xml&key=" + BingMapApiKey;
 
                 var response = GetXmlResponse(url);
 
