@@ -203,8 +203,8 @@ namespace ViewModels.Customers.Accounts
 
                     // The response is only logged. The address book and local refresh below run
                     // whatever the result is.
-                    var Tmp = await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
-                    Utils.Windows.Logging.WriteLogLine("Response: " + Tmp);
+                    var Response = await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
+                    Utils.Windows.Logging.WriteLogLine("Response: " + Response);
 
                     if (IsGlobalAddressBookActive)
                     {

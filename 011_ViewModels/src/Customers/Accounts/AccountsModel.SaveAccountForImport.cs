@@ -203,8 +203,8 @@ namespace ViewModels.Customers.Accounts
                         Password = PWord,
                         LoginEnabled = LoginUserEnabled
                     };
-                    var Tmp = await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
-                    Logging.WriteLogLine($"Response: {Tmp}");
+                    var Response = await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
+                    Logging.WriteLogLine($"Response: {Response}");
                     // The global address book gets the shipping record only; when it is not
                     // active, the main company is written to the local addresses further down.
                     if (IsGlobalAddressBookActive)
