@@ -124,10 +124,10 @@ namespace ViewModels.Customers
         { // it's definitely not there yet, so add it
           // A new list is assigned, not the old one changed in place, so Set sees a new value and
           // raises property change.
-          List<string> Tmp = new List<string>(1 + CompanyNames.Count) { companyName };
-          Tmp.AddRange(CompanyNames);
+          List<string> NewNames = new List<string>(1 + CompanyNames.Count) { companyName };
+          NewNames.AddRange(CompanyNames);
           CompanyNames = new List<string>();
-          CompanyNames.AddRange(Tmp.OrderBy(n => n.ToLower()));
+          CompanyNames.AddRange(NewNames.OrderBy(n => n.ToLower()));
         } // if
       } // if
 
@@ -326,9 +326,9 @@ namespace ViewModels.Customers
         {
           // The fallback keeps the account id, then "_" and random text, for 99 characters in all;
           // an accountId of 98 characters or more makes the length zero or negative.
-          string Tmp = accountId + "_" + RandomString(100 - (accountId.Length + 2));
-          Logging.WriteLogLine("ERROR Can't make a secondary id for " + secondaryId + " - using " + Tmp);
-          secondaryId = Tmp;
+          string FallbackId = accountId + "_" + RandomString(100 - (accountId.Length + 2));
+          Logging.WriteLogLine("ERROR Can't make a secondary id for " + secondaryId + " - using " + FallbackId);
+          secondaryId = FallbackId;
         }
       }
       return secondaryId;
