@@ -144,9 +144,9 @@ namespace ViewModels.Trips.Boards
         /// The state ReassignTripDriver works on: the status update to send, the trip and its new
         /// driver.
         /// </summary>
-        private sealed partial class tj
+        private sealed partial class ReassignDriverState
         {
-            internal Func<string, STATUS, Task> fva;
+            internal Func<string, STATUS, Task> sendDriverStatus;
             internal DisplayTrip trip;
             internal string newDriver;
         }

@@ -7,7 +7,7 @@ namespace ViewModels.Trips.Boards
 {
 	public partial class DriversBoardViewModel : AMessagingViewModel
 	{
-		private sealed partial class tj
+		private sealed partial class ReassignDriverState
 		{
 			/// <summary>
 			/// The old driver's copy is set back to active before the new driver gets the trip's
@@ -15,8 +15,8 @@ namespace ViewModels.Trips.Boards
 			/// </summary>
 			internal async void ReassignTripDriver()
 			{
-				await fva(trip.Driver, STATUS.ACTIVE);
-				await fva(newDriver, (STATUS)trip.Status);
+				await sendDriverStatus(trip.Driver, STATUS.ACTIVE);
+				await sendDriverStatus(newDriver, (STATUS)trip.Status);
 			}
 		}
 
