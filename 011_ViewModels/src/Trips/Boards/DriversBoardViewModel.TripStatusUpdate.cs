@@ -45,16 +45,16 @@ namespace ViewModels.Trips.Boards
 				lock (Owner.UpdateLock)
 				{
 					var removeTripFromDriver = "";
-					var unassignedTrips = Owner.Trips;
-					var unassignedTripIndex = unassignedTrips.Count;
+					var allTrips = Owner.Trips;
+					var tripIndex = allTrips.Count;
 					// Scans backwards so that removing at the current index leaves the indexes
 					// still to visit unchanged.
-					while (--unassignedTripIndex >= 0)
+					while (--tripIndex >= 0)
 					{
-						var trip = unassignedTrips[unassignedTripIndex];
+						var trip = allTrips[tripIndex];
 						if (trip.TripId != tripId) continue;
 						removeTripFromDriver = trip.Driver;
-						if (delete) unassignedTrips.RemoveAt(unassignedTripIndex);
+						if (delete) allTrips.RemoveAt(tripIndex);
 						break;
 					}
 
