@@ -249,7 +249,6 @@ namespace ViewModels.Trips.Boards {
         //	Copying the Preferences from the Global data store, so I can do my magic here.
         this.Prefs = GlobalDataModel.Preferences;
         Logging.WriteLogLine("Found " + Prefs?.Count + " preferences;");
-        string TempString = string.Empty;
 
         // With no preferences the decimal-weight flag keeps its current value rather than being
         // reset.
@@ -405,12 +404,12 @@ namespace ViewModels.Trips.Boards {
           break;
         // Numbers are matched as text, so a filter of "2" matches 2, 12 and 20.
         case "DialoguesDriversColumnPcs":
-          string TempString1 = trip.Pieces.ToString() ?? "";
-          if(TempString1.Contains(filter)) Matches = true;
+          string PiecesText = trip.Pieces.ToString() ?? "";
+          if(PiecesText.Contains(filter)) Matches = true;
           break;
         case "DialoguesDriversColumnWt":
-          string TempString2 = trip.Weight.ToString() ?? "";
-          if(TempString2.Contains(filter)) Matches = true;
+          string WeightText = trip.Weight.ToString() ?? "";
+          if(WeightText.Contains(filter)) Matches = true;
           break;
       }
       return Matches;
