@@ -432,33 +432,33 @@ namespace ViewModels.Trips.TripEntry
                         // All values are read into locals before any property is written. Each
                         // side then receives the other's original values, whatever order the
                         // setters run in.
-                        string TPup = SelectedPickupAddress;
-                        string TNpup = PickupName;
-                        string TPPhup = PickupPhone;
-                        string TNPBup = PickupLocationBarcode;
-                        string TPSup = PickupSuite;
-                        string TPStup = PickupStreet;
-                        string TPCup = PickupCity;
-                        string TPPSup = PickupProvState;
-                        string TPCyup = PickupCountry;
-                        string TPPZup = PickupPostalZip;
-                        string TPZup = PickupZone;
-                        string TPAup = PickupAddressNotes;
-                        string TNotup = PickupNotes;   
+                        string SelectedPickupAddressText = SelectedPickupAddress;
+                        string PickupNameText = PickupName;
+                        string PickupPhoneText = PickupPhone;
+                        string PickupLocationBarcodeText = PickupLocationBarcode;
+                        string PickupSuiteText = PickupSuite;
+                        string PickupStreetText = PickupStreet;
+                        string PickupCityText = PickupCity;
+                        string PickupProvStateText = PickupProvState;
+                        string PickupCountryText = PickupCountry;
+                        string PickupPostalZipText = PickupPostalZip;
+                        string PickupZoneText = PickupZone;
+                        string PickupAddressNotesText = PickupAddressNotes;
+                        string PickupNotesText = PickupNotes;   
                         
-                        string TPdel = SelectedDeliveryAddress;
-                        string TNdel = DeliveryName;
-                        string TPdph = DeliveryPhone;
-                        string TNBdel = DeliveryLocationBarcode;
-                        string TPSdel = DeliverySuite;
-                        string TPStdel = DeliveryStreet;
-                        string TPCdel = DeliveryCity;
-                        string TPPSdel = DeliveryProvState;
-                        string TPCydel = DeliveryCountry;
-                        string TPPZdel = DeliveryPostalZip;
-                        string TPZdel = DeliveryZone;
-                        string TPAdel = DeliveryAddressNotes;
-                        string Tnotdel = DeliveryNotes;
+                        string SelectedDeliveryAddressText = SelectedDeliveryAddress;
+                        string DeliveryNameText = DeliveryName;
+                        string DeliveryPhoneText = DeliveryPhone;
+                        string DeliveryLocationBarcodeText = DeliveryLocationBarcode;
+                        string DeliverySuiteText = DeliverySuite;
+                        string DeliveryStreetText = DeliveryStreet;
+                        string DeliveryCityText = DeliveryCity;
+                        string DeliveryProvStateText = DeliveryProvState;
+                        string DeliveryCountryText = DeliveryCountry;
+                        string DeliveryPostalZipText = DeliveryPostalZip;
+                        string DeliveryZoneText = DeliveryZone;
+                        string DeliveryAddressNotesText = DeliveryAddressNotes;
+                        string DeliveryNotesText = DeliveryNotes;
 
                         if (View != null)
                         {
@@ -467,86 +467,86 @@ namespace ViewModels.Trips.TripEntry
                             View.tbPickupAddressLocationBarcode.Text = string.Empty;
                             View.tbDeliveryAddressLocationBarcode.Text = string.Empty;
                         }
-                        string Tmp = TPdel;
-                        TPdel = TPup;
-                        TPup = Tmp;
+                        string Tmp = SelectedDeliveryAddressText;
+                        SelectedDeliveryAddressText = SelectedPickupAddressText;
+                        SelectedPickupAddressText = Tmp;
 
-                        Tmp = TNdel;
-                        TNdel = TNpup;
-                        TNpup = Tmp;
+                        Tmp = DeliveryNameText;
+                        DeliveryNameText = PickupNameText;
+                        PickupNameText = Tmp;
 
-                        Tmp = TPdph;
-                        TPdph = TPPhup;
-                        TPPhup = Tmp;
+                        Tmp = DeliveryPhoneText;
+                        DeliveryPhoneText = PickupPhoneText;
+                        PickupPhoneText = Tmp;
 
-                        Tmp = TNBdel;
-                        TNBdel = TNPBup;
-                        TNPBup = Tmp;
+                        Tmp = DeliveryLocationBarcodeText;
+                        DeliveryLocationBarcodeText = PickupLocationBarcodeText;
+                        PickupLocationBarcodeText = Tmp;
 
-                        Tmp = TPSdel;
-                        TPSdel = TPSup;
-                        TPSup = Tmp;
+                        Tmp = DeliverySuiteText;
+                        DeliverySuiteText = PickupSuiteText;
+                        PickupSuiteText = Tmp;
 
-                        Tmp = TPStdel;
-                        TPStdel = TPStup;
-                        TPStup = Tmp;
+                        Tmp = DeliveryStreetText;
+                        DeliveryStreetText = PickupStreetText;
+                        PickupStreetText = Tmp;
 
-                        Tmp = TPCdel;
-                        TPCdel = TPCup;
-                        TPCup = Tmp;
+                        Tmp = DeliveryCityText;
+                        DeliveryCityText = PickupCityText;
+                        PickupCityText = Tmp;
 
-                        Tmp = TPPSdel;
-                        TPPSdel = TPPSup;
-                        TPPSup = Tmp;
+                        Tmp = DeliveryProvStateText;
+                        DeliveryProvStateText = PickupProvStateText;
+                        PickupProvStateText = Tmp;
 
-                        Tmp = TPCydel;
-                        TPCydel = TPCyup;
-                        TPCyup = Tmp;
+                        Tmp = DeliveryCountryText;
+                        DeliveryCountryText = PickupCountryText;
+                        PickupCountryText = Tmp;
 
-                        Tmp = TPPZdel;
-                        TPPZdel = TPPZup;
-                        TPPZup = Tmp;
+                        Tmp = DeliveryPostalZipText;
+                        DeliveryPostalZipText = PickupPostalZipText;
+                        PickupPostalZipText = Tmp;
 
-                        Tmp = TPZdel;
-                        TPZdel = TPZup;
-                        TPZup = Tmp;
+                        Tmp = DeliveryZoneText;
+                        DeliveryZoneText = PickupZoneText;
+                        PickupZoneText = Tmp;
 
-                        Tmp = TPAdel;
-                        TPAdel = TPAup;
-                        TPAup = Tmp;
+                        Tmp = DeliveryAddressNotesText;
+                        DeliveryAddressNotesText = PickupAddressNotesText;
+                        PickupAddressNotesText = Tmp;
 
-                        Tmp = Tnotdel;
-                        Tnotdel = TNotup;
-                        TNotup = Tmp;
+                        Tmp = DeliveryNotesText;
+                        DeliveryNotesText = PickupNotesText;
+                        PickupNotesText = Tmp;
 
-                        SelectedPickupAddress = TPup;
-                        PickupName = TNpup;
-                        PickupPhone = TPPhup;
-                        PickupLocationBarcode = TNPBup;
-                        PickupSuite = TPSup;
-                        PickupStreet = TPStup;
-                        PickupCity = TPCup;
-                        PickupProvState = TPPSup;
-                        PickupCountry = TPCyup;
-                        PickupPostalZip = TPPZup;
-                        PickupZone = TPZup;
-                        PickupAddressNotes = TPAup;
-                        PickupNotes = TNotup;
+                        SelectedPickupAddress = SelectedPickupAddressText;
+                        PickupName = PickupNameText;
+                        PickupPhone = PickupPhoneText;
+                        PickupLocationBarcode = PickupLocationBarcodeText;
+                        PickupSuite = PickupSuiteText;
+                        PickupStreet = PickupStreetText;
+                        PickupCity = PickupCityText;
+                        PickupProvState = PickupProvStateText;
+                        PickupCountry = PickupCountryText;
+                        PickupPostalZip = PickupPostalZipText;
+                        PickupZone = PickupZoneText;
+                        PickupAddressNotes = PickupAddressNotesText;
+                        PickupNotes = PickupNotesText;
 
 
-                        SelectedDeliveryAddress = TPdel;
-                        DeliveryName = TNdel;
-                        DeliveryPhone = TPdph;
-                        DeliveryLocationBarcode = TNBdel;
-                        DeliverySuite = TPSdel;
-                        DeliveryStreet = TPStdel;
-                        DeliveryCity = TPCdel;
-                        DeliveryProvState = TPPSdel;
-                        DeliveryCountry = TPCydel;
-                        DeliveryPostalZip = TPPZdel;
-                        DeliveryZone = TPZdel;
-                        DeliveryAddressNotes = TPAdel;
-                        DeliveryNotes = Tnotdel;
+                        SelectedDeliveryAddress = SelectedDeliveryAddressText;
+                        DeliveryName = DeliveryNameText;
+                        DeliveryPhone = DeliveryPhoneText;
+                        DeliveryLocationBarcode = DeliveryLocationBarcodeText;
+                        DeliverySuite = DeliverySuiteText;
+                        DeliveryStreet = DeliveryStreetText;
+                        DeliveryCity = DeliveryCityText;
+                        DeliveryProvState = DeliveryProvStateText;
+                        DeliveryCountry = DeliveryCountryText;
+                        DeliveryPostalZip = DeliveryPostalZipText;
+                        DeliveryZone = DeliveryZoneText;
+                        DeliveryAddressNotes = DeliveryAddressNotesText;
+                        DeliveryNotes = DeliveryNotesText;
                     });
             }
         }
