@@ -666,13 +666,12 @@ namespace ViewModels.Trips.TripEntry
                     // the source trip.
                     CurrentTrip.Status = DisplayTrip.STATUS.NEW;
                     
-                    string StatFer;
-                    // The chained assignment sets Driver, DriverNotes and the local to an empty
-                    // string. DriverCode, POD and POP are then cleared from it.
-                    NewTrip.Driver = StatFer =  NewTrip.DriverNotes = string.Empty;
-                    DriverCode = StatFer;
-                    POD = StatFer = string.Empty;
-                    POP = StatFer;
+                    // The chained assignment sets Driver and DriverNotes to an empty string.
+                    // DriverCode, POD and POP are then cleared.
+                    NewTrip.Driver = NewTrip.DriverNotes = string.Empty;
+                    DriverCode = string.Empty;
+                    POD = string.Empty;
+                    POP = string.Empty;
 
                     if (View != null)
                     {
@@ -736,11 +735,10 @@ namespace ViewModels.Trips.TripEntry
                     SelectedDeliveryAddress = "";
 
                     CurrentTrip = NewTrip;
-                    string StatOver;
-                    POP = StatOver = "";
-                    POD = StatOver;
-                    DriverNotes = StatOver;
-                    PickupNotes = StatOver;
+                    POP = "";
+                    POD = "";
+                    DriverNotes = "";
+                    PickupNotes = "";
                     // Charges are replaced with an empty list, so the clone starts with no
                     // charges.
                     TripCharges = new List<TripCharge>();
@@ -754,10 +752,10 @@ namespace ViewModels.Trips.TripEntry
 
                     // The service level returns to the default, and the same value goes to both
                     // the form and the trip.
-                    ServiceLevel = NewTrip.ServiceLevel = StatOver =  GetServiceDefault();
-                    Reference  = NewTrip.Reference = StatOver = string.Empty;
-                    NewTrip.Driver = NewTrip.DriverNotes = StatOver = string.Empty;
-                    DriverCode = StatOver;
+                    ServiceLevel = NewTrip.ServiceLevel = GetServiceDefault();
+                    Reference  = NewTrip.Reference = string.Empty;
+                    NewTrip.Driver = NewTrip.DriverNotes = string.Empty;
+                    DriverCode = string.Empty;
 
                     if (View != null)
                     {
