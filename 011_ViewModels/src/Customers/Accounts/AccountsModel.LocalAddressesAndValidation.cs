@@ -447,17 +447,17 @@ namespace ViewModels.Customers.Accounts
 		{
 			return ctrl switch {
 				TextBox tb => IsTextBoxEmpty( tb ),
-				ComboBox cb => IsComboBoxSelected( cb ),
+				ComboBox cb => IsComboBoxEmpty( cb ),
 				DateTimePicker dtp => IsDateTimePickerEmpty( dtp ),
 				_ => true,
 			};
 		}
 		static bool IsTextBoxEmpty( TextBox tb ) => string.IsNullOrEmpty( tb.Text );
 		/// <summary>
-		/// Despite its name this returns true when nothing is selected, which is the empty case the
-		/// caller wants; SelectedIndex is -1 with no selection.
+		/// Returns true when nothing is selected, which is the empty case the caller wants;
+		/// SelectedIndex is -1 with no selection.
 		/// </summary>
-		static bool IsComboBoxSelected( System.Windows.Controls.Primitives.Selector cb ) => cb.SelectedIndex <= -1;
+		static bool IsComboBoxEmpty( System.Windows.Controls.Primitives.Selector cb ) => cb.SelectedIndex <= -1;
 		static bool IsDateTimePickerEmpty( InputBase dtp ) => string.IsNullOrEmpty( dtp.Text );
 
 		public void Execute_Filter(string filter)

@@ -319,7 +319,7 @@ namespace ViewModels.Trips.TripEntry
             return ctrl switch
             {
                 TextBox tb => IsTextBoxEmpty(tb),
-                ComboBox cb => IsComboBoxSelected(cb),
+                ComboBox cb => IsComboBoxEmpty(cb),
                 DateTimePicker dtp => IsDateTimePickerEmpty(dtp),
                 TimePicker tp => IsTimePickerEmpty(tp),
                 _ => true,
@@ -330,7 +330,7 @@ namespace ViewModels.Trips.TripEntry
         /// <summary>
         /// A combo box counts as empty when nothing is selected (index -1).
         /// </summary>
-        private static bool IsComboBoxSelected(System.Windows.Controls.Primitives.Selector cb) => cb.SelectedIndex <= -1;
+        private static bool IsComboBoxEmpty(System.Windows.Controls.Primitives.Selector cb) => cb.SelectedIndex <= -1;
         private static bool IsDateTimePickerEmpty(Xceed.Wpf.Toolkit.Primitives.InputBase dtp) => string.IsNullOrEmpty(dtp.Text);
         private static bool IsTimePickerEmpty(Xceed.Wpf.Toolkit.Primitives.InputBase tp) => string.IsNullOrEmpty(tp.Text);
 
