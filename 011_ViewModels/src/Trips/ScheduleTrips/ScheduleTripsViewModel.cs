@@ -787,9 +787,9 @@ namespace ViewModels.Trips.ScheduleTrips
       EnableMainSchedule = Type != TRIGGER_TYPE.EVERY && Type != TRIGGER_TYPE.ONCE;
       // This relies on the order of TRIGGER_TYPE: ONDATE and every value declared after it take a
       // trigger date, and earlier values do not.
-      bool ETG = Type >= TRIGGER_TYPE.ONDATE;
-      EnableTriggerDate = ETG;
-      if (ETG)
+      bool TakesTriggerDate = Type >= TRIGGER_TYPE.ONDATE;
+      EnableTriggerDate = TakesTriggerDate;
+      if (TakesTriggerDate)
       {
         // The checks build up step by step. The date is compared first, then the hour is added to
         // both sides, then the minute. With now at 14:30 and a trigger today at 14:20, the date
