@@ -577,7 +577,7 @@ namespace ViewModels.MapBrowser
 
         private void BtnRemoveChecked_Click(object sender, RoutedEventArgs e)
         {
-            List <Driver> uncheckedDrivers = new List <Driver>();
+            List <Driver> checkedDrivers = new List <Driver>();
             // Find all drivers that are checked in the lbSelectedDrivers list
             foreach (Visual visual in GetChildren(lbSelectedDrivers, true))
             {
@@ -585,17 +585,16 @@ namespace ViewModels.MapBrowser
                 if (chkBox?.IsChecked == true)
                 {
                     // The row CheckBox inherits the Driver item as its DataContext from the
-                    // ListBox template. The list is still built from CheckBoxes that were checked,
-                    // despite its name.
-                    uncheckedDrivers.Add((Driver)chkBox.DataContext);
+                    // ListBox template. The list is built from CheckBoxes that were checked.
+                    checkedDrivers.Add((Driver)chkBox.DataContext);
                     chkBox.IsChecked = false;
                 }
             }
             MapBrowserModel? M = Model;
-            if (uncheckedDrivers.Count > 0 && M != null)
+            if (checkedDrivers.Count > 0 && M != null)
             {
-                UncheckSelectedInDriversList(uncheckedDrivers);
-                M.RemoveSelected(uncheckedDrivers);
+                UncheckSelectedInDriversList(checkedDrivers);
+                M.RemoveSelected(checkedDrivers);
             }
         }
 
