@@ -76,12 +76,12 @@ namespace ViewModels.Convertors
                         // Each comma-separated entry must be "flag:x:y". Entries without exactly
                         // three parts are dropped, but a non-numeric x or y throws from int.Parse.
                         // A flag of "1" means the point joins the previous one with a line.
-                        List<(bool consectureivePoint, int X, int Y)> scaledPoints = points
+                        List<(bool joinsPrevious, int X, int Y)> scaledPoints = points
                             .Select(P => P.Split(':'))
-                            .Where(TurtlePoint => TurtlePoint.Length == 3)
-                            .Select(TurtlePoint => new { TurtlePoint, X = int.Parse(TurtlePoint[1]) })
-                            .Select(a => new { Parsed = a, Y = int.Parse(a.TurtlePoint[2]) })
-                            .Select(a => (consectureivePoint: a.Parsed.TurtlePoint[0] == "1", a.Parsed.X, a.Y))
+                            .Where(PointParts => PointParts.Length == 3)
+                            .Select(PointParts => new { PointParts, X = int.Parse(PointParts[1]) })
+                            .Select(a => new { Parsed = a, Y = int.Parse(a.PointParts[2]) })
+                            .Select(a => (joinsPrevious: a.Parsed.PointParts[0] == "1", a.Parsed.X, a.Y))
                             .ToList();
 
                         // Stays int.MaxValue when no point parsed. The shift below then goes far
@@ -111,7 +111,6 @@ namespace ViewModels.Convertors
                         Point lastPoint = new Point(PADDING, topOfSignature);
                         foreach (var point in scaledPoints)
                         {
-                            bool consecutivePoint = point.consectureivePoint;
                             var tX = (int)point.X;
                             var tY = (int)point.Y;
                             var newPoint = new Point
@@ -122,7 +121,7 @@ namespace ViewModels.Convertors
 
                             // A point with flag 0 starts a new stroke. It only moves the pen and
                             // draws nothing.
-                            if (consecutivePoint)
+                            if (point.joinsPrevious)
                                 graphics.DrawLine(pen, lastPoint, newPoint);
 
                             lastPoint = newPoint;
