@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using FrmInventory = ViewModels._Customers.Lanvaria.InventoryViewModel;
+using InventoryViewModel = ViewModels._Customers.Lanvaria.InventoryViewModel;
 
 namespace ViewModels.Convertors.Customers.Lanvaria
 {
@@ -26,13 +26,13 @@ namespace ViewModels.Convertors.Customers.Lanvaria
                 DeletedBrush = Globals.FindSolidColorBrush("DeletedBrush");
             }
 
-            if (value is FrmInventory.DisplayInventory.STATE state)
+            if (value is InventoryViewModel.DisplayInventory.STATE state)
             {
                 switch (state)
                 {
-                    case FrmInventory.DisplayInventory.STATE.DELETED: return DeletedBrush;
-                    case FrmInventory.DisplayInventory.STATE.MODIFIED: return ModifiedBrush;
-                    case FrmInventory.DisplayInventory.STATE.NEW: return NewBrush;
+                    case InventoryViewModel.DisplayInventory.STATE.DELETED: return DeletedBrush;
+                    case InventoryViewModel.DisplayInventory.STATE.MODIFIED: return ModifiedBrush;
+                    case InventoryViewModel.DisplayInventory.STATE.NEW: return NewBrush;
                 }
             }
             return Brushes.Transparent;
