@@ -56,7 +56,7 @@ namespace ViewModels.Convertors.Customers.Lanvaria
                 Remove = Globals.FindStringResource.Invoke("Remove") ?? "Remove";
                 Delete = Globals.FindStringResource.Invoke("Delete") ?? "Delete";
             }
-            return (value is bool outptuValue && outptuValue) ? Delete : Remove;
+            return (value is bool isDelete && isDelete) ? Delete : Remove;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
