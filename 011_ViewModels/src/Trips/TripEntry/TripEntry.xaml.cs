@@ -25,7 +25,6 @@ using Protocol.Data;
 using Utils;
 using Logging = Utils.Windows.Logging;
 
-using Protocols = Protocol;
 using System.Windows.Input;
 using Microsoft.Maps.MapControl.WPF;
 using static ViewModels.Trips.TripEntry.TripEntryModel;

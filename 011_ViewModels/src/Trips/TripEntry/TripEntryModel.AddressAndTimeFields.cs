@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using XamlViewModel.Wpf;
 using Xceed.Wpf.Toolkit;
-using Ids = SyviDex;
 using Strings = Utils.Strings;
 using Utils;
 

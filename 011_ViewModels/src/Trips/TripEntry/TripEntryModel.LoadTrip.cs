@@ -29,7 +29,6 @@ using Image = System.Windows.Controls.Image;
 using ComboBox = System.Windows.Controls.ComboBox;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
-using px = System.Drawing.Rectangle;
 using DataFormats = System.Windows.DataFormats;
 using static Protocol.Data.Constants;
 
