@@ -59,28 +59,27 @@ namespace ViewModels.Trips.TripEntry
 
                     // We want to load the most Valid company address
                     CompanyAddress latestcomp = await Model.GetLatestAddress(cd.Company.CompanyNumber);
-                    CompanyAddress tmp2 = latestcomp;
                     // The latest address replaces the defaults only when it has a company name and
                     // a region; otherwise the company record's own address is used.
-                    if (tmp2 != null && tmp2.CompanyName.IsNotNullOrWhiteSpace() && tmp2.Region.IsNotNullOrWhiteSpace())
+                    if (latestcomp != null && latestcomp.CompanyName.IsNotNullOrWhiteSpace() && latestcomp.Region.IsNotNullOrWhiteSpace())
                     {
-                        Model.PickupSuite = tmp2.Suite;
-                        Model.PickupStreet = tmp2.AddressLine1;
-                        Model.PickupCity = tmp2.City;
-                        Model.PickupLocation = tmp2.LocationBarcode;
-                        Model.PickupPostalZip = tmp2.PostalCode;
+                        Model.PickupSuite = latestcomp.Suite;
+                        Model.PickupStreet = latestcomp.AddressLine1;
+                        Model.PickupCity = latestcomp.City;
+                        Model.PickupLocation = latestcomp.LocationBarcode;
+                        Model.PickupPostalZip = latestcomp.PostalCode;
                         Model.PickupAddressNotes = cd.Company.Notes;
                         // Fills the zone only when it is empty, first from the latest address and
                         // then from the company's address.
                         if (Model.PickupZone.IsNullOrWhiteSpace())
                         {
-                            Model.PickupZone = tmp2.ZoneName;
+                            Model.PickupZone = latestcomp.ZoneName;
                             if (Model.PickupZone.IsNullOrWhiteSpace())
                             {
                                 Model.PickupZone = cd.Address.ZoneName;
                             }
                         }
-                        Model.PickupCountry = CountriesRegions.GetCountryName(tmp2.Country);
+                        Model.PickupCountry = CountriesRegions.GetCountryName(latestcomp.Country);
                         Model.WhenPickupCountryChanges();
                         // Unlike the other branches, the country is passed through GetCountryName
                         // again before the Countries.Contains check.
@@ -89,26 +88,26 @@ namespace ViewModels.Trips.TripEntry
                             // First tries a full region match for the country; failing that, tries
                             // reading the region as an abbreviation; failing both, keeps the raw
                             // region text.
-                            var tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.PickupCountry);
+                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
                             string region = tmp.Item1;
                             bool found = tmp.Item2;
                             if (found) Model.PickupProvState = region;
                             else
                             {
-                                region = CountriesRegions.FindRegionForAbbreviationAndCountry(tmp2.Region, Model.PickupCountry);
-                                Model.PickupProvState = region.IsNotNullOrWhiteSpace() ? region : tmp2.Region;
+                                region = CountriesRegions.FindRegionForAbbreviationAndCountry(latestcomp.Region, Model.PickupCountry);
+                                Model.PickupProvState = region.IsNotNullOrWhiteSpace() ? region : latestcomp.Region;
                             }
                         }
                         else
                         {
-                            Model.PickupProvState = tmp2.Region;
+                            Model.PickupProvState = latestcomp.Region;
                         }
                         // The latest address's zone is used here only when no zone was picked
                         // above.
-                        if (Model.PickupZone.IsNullOrWhiteSpace()) Model.PickupZone = tmp2.ZoneName;
+                        if (Model.PickupZone.IsNullOrWhiteSpace()) Model.PickupZone = latestcomp.ZoneName;
 
-                        Model.PickupName = tmp2.ContactName;
-                        Model.PickupPhone = tmp2.Phone;
+                        Model.PickupName = latestcomp.ContactName;
+                        Model.PickupPhone = latestcomp.Phone;
 
                         // The country change handler runs again here, after the region and contact
                         // have been set.
@@ -118,13 +117,13 @@ namespace ViewModels.Trips.TripEntry
                         // more for the current country.
                         if (Model.PickupProvState.IsNullOrWhiteSpace())
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.PickupCountry);
+                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
                             string region = tmp.Item1;
                             Model.PickupProvState = region;
 
                             if (cd != null)
                             {
-                                tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.PickupCountry);
+                                tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
                                 string region1 = tmp.Item1;
                                 Model.PickupProvState = region1;
                             }
@@ -211,58 +210,57 @@ namespace ViewModels.Trips.TripEntry
 
                     // We want to load the most Valid company address
                     CompanyAddress latestcomp = await Model.GetLatestAddress(cd.Company.CompanyNumber);
-                    CompanyAddress tmp2 = latestcomp;
-                    if (tmp2 != null && tmp2.CompanyName.IsNotNullOrWhiteSpace() && tmp2.Region.IsNotNullOrWhiteSpace())
+                    if (latestcomp != null && latestcomp.CompanyName.IsNotNullOrWhiteSpace() && latestcomp.Region.IsNotNullOrWhiteSpace())
                     {
-                        Model.DeliverySuite = tmp2.Suite;
-                        Model.DeliveryStreet = tmp2.AddressLine1;
-                        Model.DeliveryCity = tmp2.City;
-                        Model.DeliveryLocation = tmp2.LocationBarcode;
-                        Model.DeliveryPostalZip = tmp2.PostalCode;
+                        Model.DeliverySuite = latestcomp.Suite;
+                        Model.DeliveryStreet = latestcomp.AddressLine1;
+                        Model.DeliveryCity = latestcomp.City;
+                        Model.DeliveryLocation = latestcomp.LocationBarcode;
+                        Model.DeliveryPostalZip = latestcomp.PostalCode;
                         Model.DeliveryAddressNotes = cd.Company.Notes;
                         if (Model.DeliveryZone.IsNullOrWhiteSpace())
                         {
-                            Model.DeliveryZone = tmp2.ZoneName;
+                            Model.DeliveryZone = latestcomp.ZoneName;
                             if (Model.DeliveryZone.IsNullOrWhiteSpace()) Model.DeliveryZone = cd.Address.ZoneName;
                         }
-                        Model.DeliveryCountry = CountriesRegions.GetCountryName(tmp2.Country);
+                        Model.DeliveryCountry = CountriesRegions.GetCountryName(latestcomp.Country);
                         Model.WhenDeliveryCountryChanges();
                         // The country set from the latest address is checked as it is, with no
                         // second GetCountryName call.
                         if (CountriesRegions.Countries.Contains(Model.DeliveryCountry))
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.DeliveryCountry);
+                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
                             string region = tmp.Item1;
                             bool found = tmp.Item2;
                             if (found) Model.DeliveryProvState = region;
                             else
                             {
-                                region = CountriesRegions.FindRegionForAbbreviationAndCountry(tmp2.Region, Model.DeliveryCountry);
-                                Model.DeliveryProvState = region.IsNotNullOrWhiteSpace() ? region : tmp2.Region;
+                                region = CountriesRegions.FindRegionForAbbreviationAndCountry(latestcomp.Region, Model.DeliveryCountry);
+                                Model.DeliveryProvState = region.IsNotNullOrWhiteSpace() ? region : latestcomp.Region;
                             }
                         }
                         else
                         {
-                            Model.DeliveryProvState = tmp2.Region;
+                            Model.DeliveryProvState = latestcomp.Region;
                         }
                         // As on the pickup side, the latest address's zone is used only when no
                         // zone was picked above.
-                        if (Model.DeliveryZone.IsNullOrWhiteSpace()) Model.DeliveryZone = tmp2.ZoneName;
+                        if (Model.DeliveryZone.IsNullOrWhiteSpace()) Model.DeliveryZone = latestcomp.ZoneName;
 
-                        Model.DeliveryName = tmp2.ContactName;
-                        Model.DeliveryPhone = tmp2.Phone;
+                        Model.DeliveryName = latestcomp.ContactName;
+                        Model.DeliveryPhone = latestcomp.Phone;
 
                         Model.WhenDeliveryCountryChanges();
 
                         if (Model.DeliveryProvState.IsNullOrWhiteSpace())
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.DeliveryCountry);
+                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
                             string region = tmp.Item1;
                             Model.DeliveryProvState = region;
 
                             if (cd != null)
                             {
-                                tmp = CountriesRegions.FindRegionForCountry(tmp2.Region, Model.DeliveryCountry);
+                                tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
                                 string region1 = tmp.Item1;
                                 Model.DeliveryProvState = region1;
                             }
