@@ -88,9 +88,9 @@ namespace ViewModels.Trips.TripEntry
                             // First tries a full region match for the country; failing that, tries
                             // reading the region as an abbreviation; failing both, keeps the raw
                             // region text.
-                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
-                            string region = tmp.Item1;
-                            bool found = tmp.Item2;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
+                            string region = regionMatch.Item1;
+                            bool found = regionMatch.Item2;
                             if (found) Model.PickupProvState = region;
                             else
                             {
@@ -117,14 +117,14 @@ namespace ViewModels.Trips.TripEntry
                         // more for the current country.
                         if (Model.PickupProvState.IsNullOrWhiteSpace())
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
-                            string region = tmp.Item1;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
+                            string region = regionMatch.Item1;
                             Model.PickupProvState = region;
 
                             if (cd != null)
                             {
-                                tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
-                                string region1 = tmp.Item1;
+                                regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.PickupCountry);
+                                string region1 = regionMatch.Item1;
                                 Model.PickupProvState = region1;
                             }
                         }
@@ -152,9 +152,9 @@ namespace ViewModels.Trips.TripEntry
                         Model.PickupZone = cd.Company.ZoneName;
                         if (CountriesRegions.Countries.Contains(Model.PickupCountry))
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.PickupCountry);
-                            string region = tmp.Item1;
-                            bool found = tmp.Item2;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.PickupCountry);
+                            string region = regionMatch.Item1;
+                            bool found = regionMatch.Item2;
                             if (found) Model.PickupProvState = region;
                             else
                             {
@@ -229,9 +229,9 @@ namespace ViewModels.Trips.TripEntry
                         // second GetCountryName call.
                         if (CountriesRegions.Countries.Contains(Model.DeliveryCountry))
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
-                            string region = tmp.Item1;
-                            bool found = tmp.Item2;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
+                            string region = regionMatch.Item1;
+                            bool found = regionMatch.Item2;
                             if (found) Model.DeliveryProvState = region;
                             else
                             {
@@ -254,14 +254,14 @@ namespace ViewModels.Trips.TripEntry
 
                         if (Model.DeliveryProvState.IsNullOrWhiteSpace())
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
-                            string region = tmp.Item1;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
+                            string region = regionMatch.Item1;
                             Model.DeliveryProvState = region;
 
                             if (cd != null)
                             {
-                                tmp = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
-                                string region1 = tmp.Item1;
+                                regionMatch = CountriesRegions.FindRegionForCountry(latestcomp.Region, Model.DeliveryCountry);
+                                string region1 = regionMatch.Item1;
                                 Model.DeliveryProvState = region1;
                             }
                         }
@@ -283,9 +283,9 @@ namespace ViewModels.Trips.TripEntry
                         Model.DeliveryZone = cd.Company.ZoneName;
                         if (CountriesRegions.Countries.Contains(Model.DeliveryCountry))
                         {
-                            var tmp = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
-                            string region = tmp.Item1;
-                            bool found = tmp.Item2;
+                            var regionMatch = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
+                            string region = regionMatch.Item1;
+                            bool found = regionMatch.Item2;
                             if (found) Model.DeliveryProvState = region;
                             else
                             {
@@ -310,13 +310,13 @@ namespace ViewModels.Trips.TripEntry
                         // The province or state is set again from FindRegionForCountry only when
                         // a match is found; otherwise the abbreviation or raw-region result set
                         // above is kept.
-                        var tmp1 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
-                        string region1 = tmp1.Item1;
-                        if (tmp1.Item2) Model.DeliveryProvState = region1;
+                        var regionMatch1 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
+                        string region1 = regionMatch1.Item1;
+                        if (regionMatch1.Item2) Model.DeliveryProvState = region1;
 
-                        var tmp3 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
-                        string region2 = tmp3.Item1;
-                        if (tmp3.Item2) Model.DeliveryProvState = region2;
+                        var regionMatch2 = CountriesRegions.FindRegionForCountry(cd.Address.Region, Model.DeliveryCountry);
+                        string region2 = regionMatch2.Item1;
+                        if (regionMatch2.Item2) Model.DeliveryProvState = region2;
 
                         this.Dispatcher.Invoke(() =>
                         {
