@@ -190,20 +190,20 @@ namespace ViewModels.Trips.TripEntry
 				}
 				if (Company != null)
 				{
-					string tmp = Company.BillingCompany.CompanyName;
+					string CandidateName = Company.BillingCompany.CompanyName;
 					// The billing company name is tried first; the company's own name is used only
 					// when the billing name is not in CompanyFullNames. If neither matches,
 					// Customer keeps its old value.
-					if (CompanyFullNames.ContainsKey(tmp))
+					if (CompanyFullNames.ContainsKey(CandidateName))
 					{
-						Customer = tmp;
+						Customer = CandidateName;
 					}
 					else
 					{
-						tmp = Company.Company.CompanyName;
-						if (CompanyFullNames.ContainsKey(tmp))
+						CandidateName = Company.Company.CompanyName;
+						if (CompanyFullNames.ContainsKey(CandidateName))
 						{
-							Customer = tmp;
+							Customer = CandidateName;
 						}
 					}
 					// The combo index is the position of the key in CompanyFullNames, so the combo
