@@ -128,7 +128,7 @@ namespace ViewModels.Trips.TripEntry {
           // company is attached to the account that the first request creates, so the two calls
           // must stay in this order.
           await Task.Run(async () => {
-            string Tmp = await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
+            await Azure.Client.RequestAddUpdatePrimaryCompany(UpdatePrimaryCompany);
             await Azure.Client.RequestAddCustomerCompany(Acc);
           });
         }
