@@ -217,14 +217,14 @@ namespace ViewModels.Trips.TripEntry {
       if(CurrentTrip != null && CurrentTrip.Status == DisplayTrip.STATUS.VERIFIED) {
         Logging.WriteLogLine($"Posting trip {CurrentTrip.TripId}");
         TripUpdateList tul = new TripUpdateList();
-        // Tmp refers to the same object as CurrentTrip, not a copy, so the POSTED status and
+        // PostedTrip refers to the same object as CurrentTrip, not a copy, so the POSTED status and
         // broadcast flags also change the on-screen trip.
-        Trip Tmp = CurrentTrip;
-        Tmp.Status1 = Protocol.Data.STATUS.POSTED;
-        Tmp.BroadcastToDispatchBoard = true;
-        Tmp.BroadcastToDriver = true;
-        Tmp.BroadcastToDriverBoard = true;
-        tul.Trips.Add(Tmp);
+        Trip PostedTrip = CurrentTrip;
+        PostedTrip.Status1 = Protocol.Data.STATUS.POSTED;
+        PostedTrip.BroadcastToDispatchBoard = true;
+        PostedTrip.BroadcastToDriver = true;
+        PostedTrip.BroadcastToDriverBoard = true;
+        tul.Trips.Add(PostedTrip);
         // The post runs in the background and its result is not awaited, so this method returns
         // before the server has accepted the trip.
         Tasks.RunVoid(async () => { await Azure.Client.RequestAddUpdateTrips(tul); });
