@@ -118,8 +118,7 @@ namespace ViewModels.Trips.PricingPosting
                         // The name list is set on the UI thread, since it is bound to the view.
                         Dispatcher.Invoke(() => { this.ServiceLevels = Levels; });
                         CompleteServiceLevels.Clear();
-                        var Temps = Sls.Select(S => S).ToList();
-                        CompleteServiceLevels.AddRange(Temps);
+                        CompleteServiceLevels.AddRange(Sls.Select(S => S).ToList());
                     }
                 }
                 catch (Exception E)
