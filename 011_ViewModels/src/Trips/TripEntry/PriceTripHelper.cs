@@ -1117,7 +1117,7 @@ namespace ViewModels.Trips.TripEntry
                         split2 = split1[3].Split(new char[] { ')' });
                         // The text after the to-zone group's ')' holds the amount, so it is taken
                         // before that segment is split on commas.
-                        string splitc = split2[1].Trim().Trim();
+                        string amountText = split2[1].Trim().Trim();
                         split2 = split2[0].Split(new char[] { ',' });
                         if (split2.Length == 1 && split2[0].Trim().Length > 0)
                         {
@@ -1131,7 +1131,7 @@ namespace ViewModels.Trips.TripEntry
                             }
                         }
 
-                        split2 = (splitc).Split(new char[] { ' ' });
+                        split2 = (amountText).Split(new char[] { ' ' });
                         // The amount is read as the second space-separated word minus its first
                         // character. For example, a tail of "+ $2.50" gives "2.50". A tail with
                         // fewer than two words throws IndexOutOfRangeException.
@@ -1222,7 +1222,7 @@ namespace ViewModels.Trips.TripEntry
                         }
 
                         split2 = split1[4].Split(new char[] { ')' });
-                        string splitc = split2[1].Trim().Trim();
+                        string amountText = split2[1].Trim().Trim();
                         split2 = split2[0].Split(new char[] { ',' });
                         if (split2.Length == 1 && split2[0].Trim().Length > 0)
                         {
@@ -1236,7 +1236,7 @@ namespace ViewModels.Trips.TripEntry
                             }
                         }
 
-                        split2 = (splitc).Split(new char[] { ' ' });
+                        split2 = (amountText).Split(new char[] { ' ' });
                         string charge1 = split2[1].Substring(1);
 
                         bool r = decimal.TryParse(charge1, out decimal outt);
