@@ -841,8 +841,8 @@ namespace ViewModels.Trips.TripEntry
                                         formula = item.Formula;
                                     }
 
-                                    bool isC = !EvaluateRateFormulaHelper.IsFormula(formula);
-                                    ret = EvaluateRateFormulaHelper.EvaluateFullFormula(formula, tp.Pieces, tp.Weight, 0, isC);
+                                    bool isResultValueChecked = !EvaluateRateFormulaHelper.IsFormula(formula);
+                                    ret = EvaluateRateFormulaHelper.EvaluateFullFormula(formula, tp.Pieces, tp.Weight, 0, isResultValueChecked);
                                 }
                                 if (rd != null)
                                 {
