@@ -196,21 +196,20 @@ namespace Ids
 			return await Post<TRequest, TResponse>( requestObject, AuthorisationToken, action );
 		}
 
-		(CancellationTokenSource, ConfiguredTaskAwaitable<HttpResponseMessage>) Listen( string path, string json )
+		(CancellationTokenSource, ConfiguredTaskAwaitable<HttpResponseMessage>) Listen( string path, string json, CancellationTokenSource source )
 		{
-			// The long poll is cancelled after 285 seconds. That is before the default 300 second
-			// client Timeout, so the listener's own cancellation normally ends an idle poll.
-			var CToken = new CancellationTokenSource( new TimeSpan( 0, 0, 285 ) );
-			var Resp = PostAsync( path, new StringContent( json ), CToken.Token ).ConfigureAwait( false );
-			return (CToken, Resp);
+			// The long poll is cancelled through the listen loop's source. An idle poll ends at the
+			// client Timeout (300 seconds by default), which the loop takes as a failure.
+			var Resp = PostAsync( path, new StringContent( json ), source.Token ).ConfigureAwait( false );
+			return (source, Resp);
 		}
 
 		/// <summary>
 		/// This issues one long-poll request on the given client. It calls response with the parsed
-		/// reply on success, or onError about 1 second after any failure. It returns the request's
-		/// cancellation source straight away.
+		/// reply on success, or onError about 1 second after any failure, a cancelled request
+		/// included. It returns the given source, which cancels the request, straight away.
 		/// </summary>
-		CancellationTokenSource Listener<TRequest, TResponse>( IdsClient client, TRequest requestObject, string action, Action<TResponse> response, Action onError )
+		CancellationTokenSource Listener<TRequest, TResponse>( IdsClient client, CancellationTokenSource source, TRequest requestObject, string action, Action<TResponse> response, Action onError )
 		{
 			string Json = JsonConvert.SerializeObject( requestObject );
 
@@ -219,15 +218,14 @@ namespace Ids
 
 			try
 			{
-				Tup = client.Listen( "Actions/xyzzy.ajax/" + action + Auth, Json );
+				Tup = client.Listen( "Actions/xyzzy.ajax/" + action + Auth, Json, source );
 			}
 			catch
 			{
-				// If starting the request throws synchronously, onError runs on this thread. A
-				// fresh, never-cancelled source is returned so callers always get a non-null
-				// source.
+				// If starting the request throws synchronously, onError runs on this thread, and
+				// the given source is returned.
 				onError?.Invoke();
-				return new CancellationTokenSource();
+				return source;
 			}
 
 			async Task AwaitReply()
@@ -289,7 +287,8 @@ namespace Ids
 		/// <summary>
 		/// This keeps one long-poll loop per connectionType/userName/timeToLiveHours slot. Each reply
 		/// passes only the messages not seen in the previous acknowledged batch to response,
-		/// acknowledges every id, then listens again. A failure also listens again.
+		/// acknowledges every id, then listens again. A failure also listens again, until the loop's
+		/// source is cancelled.
 		/// </summary>
 		public CancellationTokenSource ListenTripUpdate( string endPoint, string authToken, string connectionType, string userName, string timeToLiveHours, Action<List<TripUpdateMessage>> response )
 		{
@@ -316,6 +315,9 @@ namespace Ids
 				TimeToLiveTokens.Add( timeToLiveHours, null );
 
 			IdsClient Client = null;
+			// One source serves the whole loop: it cancels the running long poll, and the round
+			// after a cancel ends the loop.
+			var Source = new CancellationTokenSource();
 
 			// Each round disposes the previous round's client and takes a new one, so at most one
 			// client per loop is alive between rounds.
@@ -324,10 +326,11 @@ namespace Ids
 				try
 				{
 					Client?.Dispose();
+					Source.Token.ThrowIfCancellationRequested();
 					Client = TripUpdateClient;
 
 					lock( TripUpdateCancellationTokens )
-						TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = Listener<Dictionary<string, string>, List<TripUpdatePacket>>( Client, Args, "ListenTripUpdateTripUpdateMessage", async packets =>
+						TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = Listener<Dictionary<string, string>, List<TripUpdatePacket>>( Client, Source, Args, "ListenTripUpdateTripUpdateMessage", async packets =>
 						{
 							if( packets?.Count > 0 )
 							{
