@@ -36,15 +36,37 @@ namespace Server.Tests
 			Client.ListenTripUpdate(EndPoint, "", "DispatchBoard", "ops-14090533", "1", _ => { });
 			try
 			{
-				await Task.Delay(500);
+				while (Volatile.Read(ref Polls) == 0)
+					await Task.Delay(100);
 				Client.CancelTripUpdateListen();
-				await Task.Delay(2000);
-				int After = Volatile.Read(ref Polls);
-				await Task.Delay(1500);
-				Assert.True(After > 0);
-				Assert.Equal(After, Volatile.Read(ref Polls));
+				await AssertPollsStopped();
 			}
 			finally { Host.Stop(); }
+		}
+
+		[Fact(Timeout = 30_000)]
+		public async Task ListenAgainGivesTheRunningLoopsSourceWhichCancelsIt()
+		{
+			var Client = new IdsClient(EndPoint);
+			var Token = Client.ListenTripUpdate(EndPoint, "", "DispatchBoard", "ops-14090534", "1", _ => { });
+			try
+			{
+				while (Volatile.Read(ref Polls) == 0)
+					await Task.Delay(100);
+				Assert.NotNull(Token);
+				Assert.Same(Token, Client.ListenTripUpdate(EndPoint, "", "DispatchBoard", "ops-14090534", "1", _ => { }));
+				Client.CancelTripUpdateListen(Token);
+				await AssertPollsStopped();
+			}
+			finally { Host.Stop(); }
+		}
+
+		private async Task AssertPollsStopped()
+		{
+			await Task.Delay(2000);
+			int After = Volatile.Read(ref Polls);
+			await Task.Delay(1500);
+			Assert.Equal(After, Volatile.Read(ref Polls));
 		}
 	}
 }

@@ -387,9 +387,11 @@ namespace Ids
 				catch( OperationCanceledException )
 				{
 					// Clearing the slot to null here lets a later ListenTripUpdate for the same
-					// connectionType/userName/timeToLiveHours start a loop again.
+					// connectionType/userName/timeToLiveHours start a loop again. A slot that a
+					// newer loop already holds is left to it.
 					lock( TripUpdateCancellationTokens )
-						TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = null;
+						if( TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] == Source )
+							TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours] = null;
 				}
 				catch
 				{
@@ -398,13 +400,14 @@ namespace Ids
 			}
 
 			// PreviousSource is the source stored before this call: null on first use. A loop is only
-			// started if there was none or the old one was not cancelled.
-			if( PreviousSource == null || !PreviousSource.IsCancellationRequested )
+			// started if there was none or the old one was cancelled.
+			if( PreviousSource == null || PreviousSource.IsCancellationRequested )
 				ListenRound();
 
-			// The returned value is the previously stored source, not the one ListenRound has just
-			// registered. It is null on the first call for a slot.
-			return PreviousSource;
+			// The returned value is the source of the slot's loop: the one ListenRound has just
+			// registered, or that of the loop already running.
+			lock( TripUpdateCancellationTokens )
+				return TripUpdateCancellationTokens[connectionType][userName][timeToLiveHours];
 		}
 
 		/// <summary>
