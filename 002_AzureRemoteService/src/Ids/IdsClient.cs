@@ -70,10 +70,10 @@ namespace Ids
 
 		readonly List<SendTripUpdateTripUpdateMessageContainer> TripUpdateSendList = new List<SendTripUpdateTripUpdateMessageContainer>();
 		/// <summary>
-		/// This is a boxed bool that doubles as the lock object. It is true while a drain task
-		/// started by SendTripUpdate is running, and false otherwise.
+		/// This is true while a drain task started by SendTripUpdate is running, and false
+		/// otherwise. It is read and written under the lock of TripUpdateSendList.
 		/// </summary>
-		private object SendTripUpdateLock = false;
+		private bool SendTripUpdateRunning = false;
 		private Task TripUpdateTask;
 
 		public IdsClient( string endPoint, int timeout = 300 )
@@ -433,12 +433,12 @@ namespace Ids
 			// Only the caller that finds the flag false starts a drain task. Every later caller
 			// has already queued its container above, so it just returns and the running task
 			// picks that container up.
-			lock( SendTripUpdateLock )
+			lock( TripUpdateSendList )
 			{
-				if( (bool)SendTripUpdateLock )
+				if( SendTripUpdateRunning )
 					return;
 
-				SendTripUpdateLock = true;
+				SendTripUpdateRunning = true;
 			}
 
 			TripUpdateTask = Task.Run( () =>
@@ -471,6 +471,7 @@ namespace Ids
 										// a new task.
 										TripUpdateSendList.RemoveAt( 0 );
 										Current = TripUpdateSendList.Count > 0 ? TripUpdateSendList[0] : null;
+										SendTripUpdateRunning = Current != null;
 									}
 								else
 									throw new Exception( "SendTripUpdateTripUpdateMessage Retry" );
@@ -481,15 +482,18 @@ namespace Ids
 								System.Threading.Thread.Sleep( 1000 );
 							}
 				}
-				finally
+				catch
 				{
-					// This clears the flag even if the loop throws, so the next SendTripUpdate can
-					// start a fresh drain task. Without it the queue would never be drained again.
-					lock( SendTripUpdateLock )
+					// The loop clears the flag itself when it sees the queue empty. This clears it
+					// when the task throws, so the next SendTripUpdate can start a fresh drain task.
+					// Without it the queue would never be drained again.
+					lock( TripUpdateSendList )
 					{
 						TripUpdateTask = null;
-						SendTripUpdateLock = false;
+						SendTripUpdateRunning = false;
 					}
+
+					throw;
 				}
 			} );
 		}
