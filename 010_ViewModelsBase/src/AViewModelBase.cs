@@ -556,17 +556,17 @@ namespace ViewModelsBase
             if (SettingsMap != null)
             {
                 string SaveData;
-                // The async loader takes precedence over the synchronous one. With neither loader
-                // set, nothing is loaded.
-                if (OnLoadDataAsync != null) SaveData = await OnLoadDataAsync();
-                else if (OnLoadData != null) SaveData = OnLoadData();
-                else return;
                 try
                 {
+                    // The async loader takes precedence over the synchronous one. With neither loader
+                    // set, nothing is loaded.
+                    if (OnLoadDataAsync != null) SaveData = await OnLoadDataAsync();
+                    else if (OnLoadData != null) SaveData = OnLoadData();
+                    else return;
                     if (SaveData.IsNotNullOrWhiteSpace())
                     {
-                        // Saved data is encrypted JSON. A decrypt or parse failure skips the whole
-                        // load, including AfterLoadSettings and Refresh.
+                        // Saved data is encrypted JSON. A loader, decrypt or parse failure skips the
+                        // whole load, including AfterLoadSettings and Refresh.
                         string SerializedObject = Utils.Encryption.Decrypt(SaveData);
                         JObject Settings = JsonConvert.DeserializeObject<JObject>(SerializedObject);
 

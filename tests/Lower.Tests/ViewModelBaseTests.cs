@@ -89,6 +89,21 @@ namespace Lower.Tests
 			}
 		}
 
+		public class UnreadableSettingsModel : ViewModelsBase.ViewModelBase
+		{
+			public UnreadableSettingsModel() : base(() => throw new IOException("Storage unavailable"), _ => { }) { }
+
+			[Setting]
+			public string Carrier
+			{
+				get => Get(() => Carrier, "DEMO");
+				set => Set(() => Carrier, value);
+			}
+		}
+
+		[Fact]
+		public void SettingsThatCannotBeReadLeaveTheDefaults() => Assert.Equal("DEMO", new UnreadableSettingsModel().Carrier);
+
 		[Fact]
 		public void StatusMapsToTheOlderSingleStatusAndBack()
 		{
