@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using AzureRemoteService;
@@ -141,10 +142,12 @@ namespace DordeVia
                 // send another sign-out.
                 Globals.Login.SignedIn = false;
 
-                // Window_Closed waits on this flag while the sign-out request is in flight.
+                // Window_Closed waits on this flag while the sign-out request is in flight. The request
+                // runs on the thread pool, since its continuations cannot reach the UI thread while
+                // Window_Closed holds it.
                 IsClosing = true;
 
-                await Azure.Client.RequestSignOut(new Protocol.Data.SignOut { Time = Globals.Login.AmountOfTimeLoggedIn }).ConfigureAwait(false);
+                await Task.Run(() => Azure.Client.RequestSignOut(new Protocol.Data.SignOut { Time = Globals.Login.AmountOfTimeLoggedIn })).ConfigureAwait(false);
 
                 IsClosing = false;
             }
