@@ -109,6 +109,8 @@ namespace DordeVia
                 Model.CloseAllPrograms();
 
                 ViewModels.Globals.DataContext.ResetDataContext();
+                ViewModels.Customers.GlobalAddressesModel.Close();
+                ViewModels.GlobalData.GlobalDataModel.Close();
 
                 MainWindow mainWindow = new MainWindow();
                 Window current = Application.Current.MainWindow;
