@@ -44,9 +44,20 @@ namespace Lower.Tests
 
 			Csv.RemoveAt(1);
 			Csv[Csv.AppendRow()][0] = "3";
-			Assert.Equal("2", (string)Csv[2][0]);
+			Assert.Equal("2", (string)Csv[1][0]);
 
 			Assert.Equal(new[] { "a" }, Csv<Line>.Deserialise("Id,Note\r\na,b,\r\n").Select(l => l.Id));
+		}
+
+		[Fact]
+		public void CsvRowsAfterARemovedRowMoveUp()
+		{
+			var Csv = new Csv("a\r\nb\r\nc\r\n,");
+			Csv.RemoveAt(1);
+			Csv.TrimEnd();
+			Assert.Equal(2, Csv.RowCount);
+			Assert.Equal("c", (string)Csv[1][0]);
+			Assert.Equal("\"a\"\r\n\"c\"\r\n", Csv.ToString());
 		}
 
 		[Fact]

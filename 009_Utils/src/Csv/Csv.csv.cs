@@ -12,9 +12,13 @@ namespace Utils.Csv
 	public partial class Csv
 	{
 		/// <summary>
-		/// Remove the row from the Csv
+		/// Remove the row from the Csv; the rows after it move up one index
 		/// </summary>
-		public void RemoveAt( int ndx ) => _Rows.RemoveAt( ndx );
+		public void RemoveAt( int ndx )
+		{
+			_Rows.RemoveAt( ndx );
+			_Rows.Renumber();
+		}
 
 		/// <summary>
 		/// Append a new Row and return the row index

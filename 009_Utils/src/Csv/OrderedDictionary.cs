@@ -20,7 +20,7 @@ namespace Utils.Csv
 			// list.
 			Dict.Add( index, data );
 		}
-		private readonly Dictionary<TIndex, TData> Dict = new Dictionary<TIndex, TData>();
+		protected readonly Dictionary<TIndex, TData> Dict = new Dictionary<TIndex, TData>();
 
 		/// <summary>
 		/// Returns if Hashed Dictionary contains the key

@@ -63,6 +63,15 @@ namespace Utils.Csv
 		}
 
 		/// <summary>
+		/// Give each row the index of its place in the file
+		/// </summary>
+		internal void Renumber()
+		{
+			Dict.Clear();
+			for( int ndx = 0; ndx < Count; ndx++ ) Dict.Add( ndx, ( (List<Row>)this )[ ndx ] );
+		}
+
+		/// <summary>
 		/// Add a row at the index provided
 		/// </summary>
 		internal void AddRow( int ndx, Row row )
