@@ -61,6 +61,14 @@ namespace Lower.Tests
 		}
 
 		[Fact]
+		public void CsvRowsAreReadInSortedOrder()
+		{
+			var Csv = new Csv("b\r\na");
+			Csv.Sort((x, y) => string.CompareOrdinal(x[0], y[0]));
+			Assert.Equal("a", (string)Csv[0][0]);
+		}
+
+		[Fact]
 		public void CsvNumbersReadTheSameInAnyCulture()
 		{
 			var Culture = CultureInfo.CurrentCulture;

@@ -28,7 +28,11 @@ namespace Utils.Csv
 		/// <summary>
 		/// Sort the Csv rows according to the passed func
 		/// </summary>
-		public void Sort( Comparison<Row> func ) => _Rows.Sort( func );
+		public void Sort( Comparison<Row> func )
+		{
+			_Rows.Sort( func );
+			_Rows.Renumber();
+		}
 
 		/// <summary>
 		/// Dump the Csv as a csv formatted string
