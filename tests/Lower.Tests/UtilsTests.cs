@@ -69,6 +69,14 @@ namespace Lower.Tests
 		}
 
 		[Fact]
+		public void CsvKeepsAQuoteThatEndsALine()
+		{
+			var Csv = new Csv("Size\r\n\"12\"\"\"\r\n\"\"\r\n1");
+			Assert.Equal("12\"", (string)Csv[1][0]);
+			Assert.Equal("", (string)Csv[2][0]);
+		}
+
+		[Fact]
 		public void CsvNumbersReadTheSameInAnyCulture()
 		{
 			var Culture = CultureInfo.CurrentCulture;

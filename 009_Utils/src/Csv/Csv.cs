@@ -35,9 +35,9 @@ namespace Utils.Csv
 
 			//Check for empty quoted cells -> ones we can't catch with the COMMA_IN_QUOTE
 			b.Replace( ",\"\",", ",," );
-			// An empty quoted cell at the end of a line collapses to nothing before the quote scan
-			// runs.
-			b.Replace( "\"\"\n", "\n" );
+			// An empty quoted cell after a comma at the end of a line collapses to nothing before the
+			// quote scan runs.
+			b.Replace( ",\"\"\n", ",\n" );
 
 			int Length = b.Length;
 
