@@ -45,5 +45,17 @@ namespace Wizards.Tests
 		{
 			Assert.Equal(0m, EvaluateChargeFormulaHelper.EvaluateFullFormula("Result = Weight *", 1, 10, 0));
 		}
+
+		/// <summary>
+		/// A charge formula with a bare Else prices the Else branch when its If does not hold.
+		/// </summary>
+		[Fact]
+		public void ChargeFormulaElseAppliesWhenItsIfFails()
+		{
+			const string Formula = "Total = 0\nIf Pieces > 20\nTotal = Pieces * 3\nResult = Total\nElse\nTotal = Weight * 2\nResult = Total";
+
+			Assert.Equal(90m, EvaluateChargeFormulaHelper.EvaluateFullFormula(Formula, 30, 50, 0));
+			Assert.Equal(100m, EvaluateChargeFormulaHelper.EvaluateFullFormula(Formula, 5, 50, 0));
+		}
 	}
 }

@@ -53,13 +53,11 @@ namespace ViewModels.ChargesWizard
       /// </summary>
       public static decimal EvaluateFormulaPiece(string formula, decimal pieces, decimal weight, decimal field) {
          decimal result = 0;
-         bool valid = false;
+         bool valid = true;
 
-         // if we are here we already know that there's a "IF" in there
          string[] pcs = formula.Split('\n');
-         // A segment with no If line keeps valid false, so its first Total line stops it; this is
-         // why an Else branch rebuilt with a leading Total = 0 only scores if it carries its own
-         // If.
+         // A segment with no If line is a bare Else branch, reached only when the branches before
+         // it gave nothing, so its Total lines count as they are.
          for(int i = 1; i<pcs.Length; i++) {
             string piece = pcs[i].Trim();
             if(piece.ToLower().StartsWith("if")) {
