@@ -242,15 +242,16 @@ namespace ViewModels.ChargesWizard
 
 		private void TbChargeId_PreviewKeyDown( object sender, KeyEventArgs e )
 		{
-			if( !IsAlphanumeric( e.Key ) )
+			if( !IsAlphanumeric( e.Key ) && e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Tab && ( e.Key < Key.End || e.Key > Key.Down ) )
 			{
 				e.Handled = true;
 			}
 		}
 
 		/// <summary>
-		/// Only letter keys and the top-row digit keys pass; numpad digits, Shift, Backspace,
-		/// Delete and arrow keys are all swallowed by the preview handler.
+		/// Only letter keys and the top-row digit keys pass, besides the editing and moving keys
+		/// (Backspace, Delete, Tab, Home, End and the arrows) that the preview handler lets
+		/// through; numpad digits and Shift are swallowed.
 		/// </summary>
 		private bool IsAlphanumeric( Key key ) { return ( key >= Key.A && key <= Key.Z ) || ( key >= Key.D0 && key <= Key.D9 ); }
 
