@@ -477,11 +477,11 @@ namespace ViewModels.ChargesWizard
 
 		private void BtnOverridesUpdate_Click( object sender, RoutedEventArgs e )
 		{
-			// An override needs a charge id plus either a package type or a service level. A null
-			// from an unselected combo is not equal to string.Empty and so passes this check.
-			if( Model.SelectedOverrideChargeId != string.Empty
-			&& ( Model.SelectedOverridePackage != string.Empty
-			|| Model.SelectedOverrideService != string.Empty ) )
+			// An override needs a charge id plus either a package type or a service level; a null
+			// from an unselected combo counts as none.
+			if( Model.SelectedOverrideChargeId.IsNotNullOrEmpty()
+			&& ( Model.SelectedOverridePackage.IsNotNullOrEmpty()
+			|| Model.SelectedOverrideService.IsNotNullOrEmpty() ) )
 			{
 				Model.UpdateOverrideChargeObject();
 				SetOverrideEnabledState( false );
