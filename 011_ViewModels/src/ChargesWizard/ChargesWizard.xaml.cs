@@ -519,6 +519,7 @@ namespace ViewModels.ChargesWizard
 		private void RbSelectOverridePackage_Checked( object sender, RoutedEventArgs e )
 		{
 			Model.IsPackageComboEnabled = true;
+			Model.IsSelectPackageChecked = true;
 		}
 
 		private void RbSelectOverridePackage_Unchecked( object sender, RoutedEventArgs e )
@@ -528,11 +529,13 @@ namespace ViewModels.ChargesWizard
 			// arguments.
 			RbSelectOverridePackage.IsChecked = false;
 			Model.IsPackageComboEnabled = false;
+			Model.IsSelectPackageChecked = false;
 		}
 
 		private void RbSelectOverrideService_Checked( object sender, RoutedEventArgs e )
 		{
 			Model.IsServiceComboEnabled = true;
+			Model.IsSelectPackageChecked = false;
 		}
 
 		private void RbSelectOverrideService_Unchecked( object sender, RoutedEventArgs e )
