@@ -85,10 +85,17 @@ namespace ViewModels.Customers.Accounts
                     }));
                 }
 
-                // Now add to our local collections
-                PackageOverrides.Add(Po);
+                // Now add to our local collections; an override already listed keeps its place and
+                // its display string is replaced
+                int Index = PackageOverrides.IndexOf(Po);
                 string S = FormatPackageOverride(SelectedOverrideBasePackageType, SelectedOverrideNewPackageType);
-                DisplayPackageOverrides.Add(S);
+                if (Index < 0)
+                {
+                    PackageOverrides.Add(Po);
+                    DisplayPackageOverrides.Add(S);
+                }
+                else
+                    DisplayPackageOverrides[Index] = S;
 
                 // The add runs on a worker thread and WaitAll blocks the caller until it returns,
                 // so the save has been sent before status is set to true.
