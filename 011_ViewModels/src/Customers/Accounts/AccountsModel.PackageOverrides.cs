@@ -322,10 +322,17 @@ namespace ViewModels.Customers.Accounts
                     return Client.RequestAddUpdatePackageRedirect(Pr);
                 }));
 
-                // Now add to our local collections
-                AccountDiscounts.Add(Pr);
+                // Now add to our local collections; a discount already listed keeps its place and
+                // its display row is replaced
+                int Index = AccountDiscounts.IndexOf(Pr);
                 DisplayAccountDiscount Dad = RedirectPackageToDisplayAccountDiscount(Pr);
-                DisplayAccountDiscounts.Add(Dad);
+                if (Index < 0)
+                {
+                    AccountDiscounts.Add(Pr);
+                    DisplayAccountDiscounts.Add(Dad);
+                }
+                else
+                    DisplayAccountDiscounts[Index] = Dad;
 
                 status = true;
             }
