@@ -31,8 +31,8 @@ namespace ViewModels.Customers.Accounts
         /// <summary>
         /// Saves the override chosen by description in the base and new pickers. With a
         /// SelectedPackageOverride it edits that object, otherwise it builds a new one with
-        /// SortIndex -1. Returns false, and changes nothing, when either description matches no
-        /// package type.
+        /// SortIndex -1; once saved, no override is selected. Returns false, and changes nothing,
+        /// when either description matches no package type.
         /// </summary>
         public bool AddUpdatePackageOverride()
         {
@@ -104,6 +104,7 @@ namespace ViewModels.Customers.Accounts
                     return Client.RequestAddUpdatePackageOverride(Po);
                 }));
 
+                SelectedPackageOverride = null;
                 status = true;
             }
 
@@ -207,8 +208,8 @@ namespace ViewModels.Customers.Accounts
 
         /// <summary>
         /// Saves a discount or charge for a package type, service level and zone pair. The service
-        /// level is matched on OldName, not on a display name. Returns false when either the
-        /// package type or the service level is not found.
+        /// level is matched on OldName, not on a display name. Once saved, no discount is selected.
+        /// Returns false when either the package type or the service level is not found.
         /// </summary>
         public bool AddUpdatePackageRedirect()
         {
@@ -334,6 +335,7 @@ namespace ViewModels.Customers.Accounts
                 else
                     DisplayAccountDiscounts[Index] = Dad;
 
+                SelectedPackageRedirect = null;
                 status = true;
             }
 
