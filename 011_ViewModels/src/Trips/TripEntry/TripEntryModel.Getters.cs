@@ -39,7 +39,7 @@ namespace ViewModels.Trips.TripEntry
                     // Sorting is case-insensitive, so "north" and "North" sort together; blank
                     // names are dropped after sorting.
                     names = zones
-                            .OrderBy(Z => Z.Name.ToLower())
+                            .OrderBy(Z => Z.Name?.ToLower())
                             .Where(Z => Z.Name.IsNotNullOrWhiteSpace())
                             .Select(Z => Z.Name)
                             .ToList();
