@@ -436,12 +436,16 @@ namespace ViewModels.Trips.Boards
         {
             Dispatcher.Invoke(delegate
             {
-                // A status update for a trip that is picked up, delivered or deleted takes it off
-                // the board; other statuses leave the board unchanged.
+                // A status update for a trip that is dispatched, picked up or delivered sets its
+                // status and device flags on the board, a deleted trip is taken off the board, and
+                // other statuses leave the board unchanged.
                 switch (status)
                 {
+                    case STATUS.DISPATCHED:
                     case STATUS.PICKED_UP:
                     case STATUS.DELIVERED:
+                        new TripStatusUpdate { Owner = this, tripId = tripId, status = status, status1 = status1, status2 = status2, receivedByDevice = receivedByDevice, readByDriver = readByDriver }.UpdateTrip(false);
+                        break;
                     case STATUS.DELETED:
                         lock (UpdateLock)
                         {
