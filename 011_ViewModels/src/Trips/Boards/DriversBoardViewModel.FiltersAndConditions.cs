@@ -237,6 +237,10 @@ namespace ViewModels.Trips.Boards
                                 try
                                 {
                                     DisplayTrip displayTrip = new DisplayTrip(trip, GetServiceLevel(trip.ServiceLevel));
+                                    // A trip given to another driver is first taken off the board,
+                                    // which drops the old copy from its old driver's group.
+                                    if (Trips.Any(T => T.TripId == tripId && T.Driver != trip.Driver))
+                                        RemoveTrip(tripId);
                                     int index = 0;
                                     bool found = false;
                                     foreach (var existingTrip in Trips)
@@ -279,8 +283,8 @@ namespace ViewModels.Trips.Boards
                                                 }
                                             }
                                             // Only the group matching the trip's current driver is
-                                            // searched, so when a trip changes driver its old
-                                            // group still holds the old copy.
+                                            // searched; a trip that changed driver has already
+                                            // left its old group above.
                                             if (!found2) trips.Add(displayTrip);
                                             break;
                                         }
