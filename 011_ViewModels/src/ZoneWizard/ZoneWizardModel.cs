@@ -975,13 +975,11 @@ namespace ViewModels.ZoneWizard
                 }
 
                 // Check Pcode exists - then reject the save
-                if (SelectedRoute.PostalCode != (newPcode == "" ? Strings.TrimToLower(PostalCode) :newPcode))
+                if (Strings.TrimToLower(SelectedRoute.PostalCode) != Strings.TrimToLower(newPcode == "" ? PostalCode : newPcode))
                 {
-                    string pcodeToCheck = newPcode == "" ? Strings.TrimToLower(PostalCode) : newPcode;
-                    // The stored codes are trimmed and lower-cased but pcodeToCheck is only
-                    // lowered when it comes from the textbox. A bulk value such as "AB2" can
-                    // therefore only match stored codes that lower to exactly "AB2", which is
-                    // impossible if it holds capitals.
+                    string pcodeToCheck = Strings.TrimToLower(newPcode == "" ? PostalCode : newPcode);
+                    // The stored codes and pcodeToCheck are both trimmed and lower-cased, so a
+                    // code differing only in case from another route's is taken as the same code.
                     var PcodeExists = RawRoutesLanvaria.Where(R => Strings.TrimToLower(R.PostalCode) == pcodeToCheck).FirstOrDefault();
 
                     if (PcodeExists != null)
@@ -1093,9 +1091,9 @@ namespace ViewModels.ZoneWizard
             else if (SelectedRoute != null)
             {
                 // Check Pcode exists - then reject the save
-                if (SelectedRoute.PostalCode != (newPcode == "" ? Strings.TrimToLower(PostalCode) : newPcode))
+                if (Strings.TrimToLower(SelectedRoute.PostalCode) != Strings.TrimToLower(newPcode == "" ? PostalCode : newPcode))
                 {
-                    string pcodeToCheck = newPcode == "" ? Strings.TrimToLower(PostalCode) : newPcode;
+                    string pcodeToCheck = Strings.TrimToLower(newPcode == "" ? PostalCode : newPcode);
                     var PcodeExists = RawRoutesGeneric.Where(R => Strings.TrimToLower(R.PostalCode) == pcodeToCheck).FirstOrDefault();
 
                     if (PcodeExists != null)
