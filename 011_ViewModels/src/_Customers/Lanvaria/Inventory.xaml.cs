@@ -206,7 +206,7 @@ namespace ViewModels._Customers.Lanvaria
         {
           DataGrid.CommitEdit();
 
-          InventoryViewModel.DisplayInventory A = new();
+          InventoryViewModel.DisplayInventory A = new() { State = InventoryViewModel.DisplayInventory.STATE.NEW };
 
           Model.Inventory.Add(A);
 
