@@ -198,9 +198,12 @@ namespace Ids
 
 		(CancellationTokenSource, ConfiguredTaskAwaitable<HttpResponseMessage>) Listen( string path, string json, CancellationTokenSource source )
 		{
-			// The long poll is cancelled through the listen loop's source. An idle poll ends at the
-			// client Timeout (300 seconds by default), which the loop takes as a failure.
-			var Resp = PostAsync( path, new StringContent( json ), source.Token ).ConfigureAwait( false );
+			// The long poll is cancelled through the listen loop's source, or after 285 seconds. That
+			// is before the default 300 second client Timeout, so the poll's own cancellation
+			// normally ends an idle poll.
+			var CToken = CancellationTokenSource.CreateLinkedTokenSource( source.Token );
+			CToken.CancelAfter( new TimeSpan( 0, 0, 285 ) );
+			var Resp = PostAsync( path, new StringContent( json ), CToken.Token ).ConfigureAwait( false );
 			return (source, Resp);
 		}
 
