@@ -453,9 +453,13 @@ namespace Ids
 					// The head of the queue is only read here, not removed. It stays queued until
 					// the server accepts it, so a failed send keeps its place and the order is
 					// preserved.
+					// A task that finds the queue already drained by the one before it clears the
+					// flag at once, so the next SendTripUpdate starts a task again.
 					lock( TripUpdateSendList )
 						if( TripUpdateSendList.Count > 0 )
 							Current = TripUpdateSendList[0];
+						else
+							SendTripUpdateRunning = false;
 
 					using( var c = TripUpdateClient )
 						while( Current != null )
