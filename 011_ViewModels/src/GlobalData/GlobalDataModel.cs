@@ -438,7 +438,7 @@ namespace ViewModels.GlobalData
                     Zones? Zones = await Azure.Client.RequestZones();
                     if (Zones?.Count > 0)
                     {
-                        Names = (from Z in Zones orderby Z.Name.ToLower() where Strings.IsNotNullOrWhiteSpace(Z.Name) select Z.Name).ToList();
+                        Names = (from Z in Zones orderby Z.Name?.ToLower() where Strings.IsNotNullOrWhiteSpace(Z.Name) select Z.Name).ToList();
                         // The blank first entry is added only when zones exist. When there are
                         // none, ZoneNames becomes an empty list.
                         Names.Insert(0, "");
