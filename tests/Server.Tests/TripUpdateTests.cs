@@ -11,7 +11,7 @@ namespace Server.Tests
 	/// </summary>
 	public class TripUpdateTests
 	{
-		private int Polls;
+		private int Polls, LatePolls;
 		private readonly HttpHost Host;
 		private readonly string EndPoint;
 
@@ -22,6 +22,8 @@ namespace Server.Tests
 				if (action == "ListenTripUpdateTripUpdateMessage")
 				{
 					Interlocked.Increment(ref Polls);
+					if (body.Contains("ops-14090535"))
+						Interlocked.Increment(ref LatePolls);
 					Thread.Sleep(100);
 				}
 				return (200, "[]");
@@ -56,6 +58,22 @@ namespace Server.Tests
 				Assert.NotNull(Token);
 				Assert.Same(Token, Client.ListenTripUpdate(EndPoint, "", "DispatchBoard", "ops-14090534", "1", _ => { }));
 				Client.CancelTripUpdateListen(Token);
+				await AssertPollsStopped();
+			}
+			finally { Host.Stop(); }
+		}
+
+		[Fact(Timeout = 30_000)]
+		public async Task ListenThatCannotStartTriesAgainAfterAPause()
+		{
+			var Client = new IdsClient(EndPoint);
+			Client.ListenTripUpdate("no address", "", "DispatchBoard", "ops-14090535", "1", _ => { });
+			try
+			{
+				Client.ListenTripUpdate(EndPoint, "", "DispatchBoard", "ops-14090536", "1", _ => { });
+				while (Volatile.Read(ref LatePolls) == 0)
+					await Task.Delay(100);
+				Client.CancelTripUpdateListen();
 				await AssertPollsStopped();
 			}
 			finally { Host.Stop(); }

@@ -398,7 +398,9 @@ namespace Ids
 				}
 				catch
 				{
-					ListenRound();
+					// A round that could not start, such as one whose client cannot be built, is
+					// tried again after the same 1 second pause as a failed poll.
+					Task.Delay( 1000 ).ContinueWith( _ => ListenRound() );
 				}
 			}
 
