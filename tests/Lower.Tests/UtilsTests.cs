@@ -159,5 +159,24 @@ namespace Lower.Tests
 			Assert.Equal(("", false), System.Convert.ToBase64String(Bytes).FromTimeLimitedToken());
 			Assert.False(Encryption.DecryptDetailed("not encrypted").Ok);
 		}
+
+		[Fact]
+		public void LogReadHoldsEveryLineWrittenBeforeIt()
+		{
+			var Name = "LogTest-" + Guid.NewGuid().ToString("N") + ".Txt";
+			var Log = new Utils.Windows.Logging(Name);
+			try
+			{
+				for (int I = 0; I < 2000; I++)
+					Console.WriteLine("line " + I);
+				Assert.Contains("line 1999", Log.Log);
+			}
+			finally
+			{
+				Log.Dispose();
+				foreach (var File in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Ids"), "*-" + Name))
+					System.IO.File.Delete(File);
+			}
+		}
 	}
 }

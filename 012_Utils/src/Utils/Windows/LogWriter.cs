@@ -22,6 +22,9 @@ namespace Utils.Windows
 			{
 				get
 				{
+					// The queued writes reach the file first, so the log read holds every line
+					// written so far.
+					Flush();
 					while (true)
 					{
 						try
@@ -167,6 +170,18 @@ namespace Utils.Windows
 						}
 					}, TaskScheduler.Default);
 				}
+			}
+
+			/// <summary>
+			/// Waits for every queued file write issued so far. The wait is outside the lock, which
+			/// the queued writes take.
+			/// </summary>
+			public override void Flush()
+			{
+				Task Last;
+				lock (LockObject)
+					Last = Pending;
+				Last.Wait();
 			}
 
 			public override void Close()
