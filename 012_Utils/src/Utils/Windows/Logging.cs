@@ -101,8 +101,6 @@ namespace Utils.Windows
 					// Flushes before any close so the exception text reaches the file even if the
 					// process ends.
 					Writer.Flush();
-					if (args.IsTerminating)
-						Writer.Close();
 					// The callback runs on a pool thread while this handler sleeps, bounding how
 					// long it may run before a terminating process exits.
 					Task.Run(() =>
@@ -111,6 +109,10 @@ namespace Utils.Windows
 					});
 					// give the OnUnhandledException some time to execute
 					Thread.Sleep(5000);
+					// Closed after the callback's time, as the callback writes to the log and
+					// reads it for the crash report.
+					if (args.IsTerminating)
+						Writer.Close();
 				}
 					
 			};
