@@ -583,13 +583,13 @@ namespace ViewModels.Customers
       if (!IsInDesignMode)
       {
         Logging.WriteLogLine("Getting Preferences");
-        // If the request returns null, Prefs is null and the Where below throws.
+        // A failed request returns null, which leaves the 120-minute default below.
         Prefs = await Azure.Client.RequestPreferences();
         Logging.WriteLogLine("Found " + Prefs?.Count + " preferences;");
 
         // The preference is found by matching its description text, so renaming that text on the
         // server brings back the 120-minute default.
-        Preference Pref = Prefs.Where(P => P.Description.Contains("Reload Global Address Book from Server period (default 120 mins)")).FirstOrDefault();
+        Preference Pref = Prefs?.Where(P => P.Description?.Contains("Reload Global Address Book from Server period (default 120 mins)") == true).FirstOrDefault();
         // Zero means not set; a negative value is not caught and would make the TimeSpan negative.
         if (Pref != null && Pref.IntValue != 0)
           TimerInterval = Pref.IntValue;
