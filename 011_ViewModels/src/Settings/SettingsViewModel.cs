@@ -147,7 +147,7 @@ namespace ViewModels.Settings
 
             Preferences Prefs = !IsInDesignMode ? await ((IdsClient)Azure.Client).RequestPreferences() : new Preferences();
 
-            foreach (Preference Preference in Prefs)
+            foreach (Preference Preference in Prefs ?? new Preferences())
             {
                 Logging.WriteLogLine("Loading Preference: " + Preference.Description);
 
