@@ -57,8 +57,8 @@ namespace ViewModels.Dialogues {
 
 			ModelWebReports = new WebReportsModel();
 
-			// Initialization is not awaited; CoreWebView2 stays null until it finishes, so
-			// printing before then throws.
+			// Initialization is not awaited here; CoreWebView2 stays null until it finishes, so
+			// printing awaits it first.
 			WebView2.EnsureCoreWebView2Async(null, null);
 
 			// here's where we will set the source to what we want HTML wise 
@@ -117,6 +117,7 @@ namespace ViewModels.Dialogues {
 			return printSettings;
 		}
 		private async void BtnPrint_Click(object sender, RoutedEventArgs e) {
+			await WebView2.EnsureCoreWebView2Async(null, null);
 			string printerName = PrinterName;
 			var printSettings = GetSelectedPrinterPrintSettings(printerName);
 
