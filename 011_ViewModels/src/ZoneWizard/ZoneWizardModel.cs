@@ -1013,8 +1013,8 @@ namespace ViewModels.ZoneWizard
                                     
                     // For an edit, the old postal code is deleted before the new row is added,
                     // because the Lanvaria store is keyed by postal code. If the add then fails,
-                    // the mapping is gone. A new row has no route selected.
-                    if(SelectedRoute != null)
+                    // the mapping is gone. A new row deletes none, whatever row is selected.
+                    if(IsNew == false && SelectedRoute != null)
                     { 
                         Logging.WriteLogLine("Deleting LanvariaRoute with pcode " + SelectedRoute.PostalCode);
 
@@ -1122,8 +1122,9 @@ namespace ViewModels.ZoneWizard
                 string pcode = newPcode == "" ? PostalCode : newPcode;
                 Logging.WriteLogLine("Saving : RouteName: " + RouteName + " ZoneName: " + ZoneName + " PostalCode: " + pcode);
 
-                // Check Pcode exists - then delete the pcode that exists first
-                if (SelectedRoute != null && Strings.IsNotNullOrWhiteSpace(SelectedRoute.PostalCode))
+                // Check Pcode exists - then delete the pcode that exists first; a new route
+                // replaces none, whatever row is selected
+                if (IsNew == false && SelectedRoute != null && Strings.IsNotNullOrWhiteSpace(SelectedRoute.PostalCode))
                 {
                     DeleteRoute();
                 }
