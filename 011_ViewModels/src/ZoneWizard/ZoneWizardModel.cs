@@ -1302,10 +1302,9 @@ namespace ViewModels.ZoneWizard
                 {
                     if (DisplayRoutes[i].PostalCode == PcodeToModify)
                     { 
-                        // SelectedRoute is the first row with the old code, not row i. The save
-                        // uses SelectedRoute for the delete and for the pcode check, so with
-                        // duplicates every pass acts on that first match.
-                        SelectedRoute = DisplayRoutes.Where(route => route.PostalCode == PcodeToModify).FirstOrDefault();
+                        // SelectedRoute is row i, which also fills the route fields from it. The
+                        // save uses SelectedRoute for the delete and for the pcode check.
+                        SelectedRoute = DisplayRoutes[i];
                         if (SelectedRoute != null)
                         {
                             Logging.WriteLogLine("Name: " + DisplayRoutes[i].Name + " Zone: " + DisplayRoutes[i].Zone + " Zone2: " + DisplayRoutes[i].Zone2 + " Pcode: " + DisplayRoutes[i].PostalCode + " -> " + newPcodeValue);
