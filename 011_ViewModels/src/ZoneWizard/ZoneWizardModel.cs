@@ -730,6 +730,7 @@ namespace ViewModels.ZoneWizard
                                         // The column positions follow the CSV_ROUTE, CSV_ZONE and
                                         // CSV_PCODE order: route, zone, postal code. A row with
                                         // fewer than three cells is not guarded against here.
+                                        PostcodesToZonesList Sent = new();
                                         for (int I = 1; I < CsvObj.RowCount; I++)
                                         {
                                             var Line = CsvObj[I];
@@ -742,11 +743,11 @@ namespace ViewModels.ZoneWizard
                                             if (Strings.IsNotNullOrWhiteSpace(Name) && Strings.IsNotNullOrWhiteSpace(Pcode))
                                             {
                                                 // if Route Exists - is it a genuine duplicate (no Route correction can take place)
-                                                if (DoesRouteExist(Name, Pcode) == false)
+                                                if (DoesRouteExist(Name, Pcode, Sent) == false)
                                                 {
                                                     // 15/02/2024 we need to check the pcode is unique, or this actually isn't a duplicate route..
                                                     // it is a duplicate route. if the pcode isn't unique
-                                                    if (IsPcodeUnique(Pcode) == false)
+                                                    if (IsPcodeUnique(Pcode, Sent) == false)
                                                     {
                                                         string PcodeMessage = LineDuplicateDuplicatePcodeMessageTemplate.Replace("@1", Pcode);
                                                         Error += PcodeMessage.Replace("@2", Csv[I])
@@ -762,6 +763,7 @@ namespace ViewModels.ZoneWizard
                                                             PostalCode = Pcode
                                                         };
                                                         await Azure.Client.RequestAddUpdatePostalZones(P);
+                                                        Sent.Add(P);
                                                     }
                                                 }
                                                 else
@@ -788,17 +790,18 @@ namespace ViewModels.ZoneWizard
 
         /// <summary>
         /// Compared ignoring case under the current culture, so "ab1" and "AB1" count as the same
-        /// code. Only rows shown in DisplayRoutes are searched.
+        /// code. Every loaded route is searched, whatever the filter shows, and so are the rows
+        /// this import has already sent.
         /// </summary>
-        private bool IsPcodeUnique(string pcode)
+        private bool IsPcodeUnique(string pcode, PostcodesToZonesList sent)
         {
-            bool Exists = DisplayRoutes.Where(D => string.Equals(D.PostalCode, pcode, StringComparison.CurrentCultureIgnoreCase)
+            bool Exists = (RawRoutesGeneric ?? new PostcodesToZonesList()).Concat(sent).Where(D => string.Equals(D.PostalCode, pcode, StringComparison.CurrentCultureIgnoreCase)
                             ).Any();
             return (Exists == false);
         }
-        private bool DoesRouteExist(string zone, string pcode)
+        private bool DoesRouteExist(string zone, string pcode, PostcodesToZonesList sent)
         {
-            bool Exists = DisplayRoutes.Where(D => string.Equals(D.Zone, zone, StringComparison.CurrentCultureIgnoreCase)
+            bool Exists = (RawRoutesGeneric ?? new PostcodesToZonesList()).Concat(sent).Where(D => string.Equals(D.Zone1, zone, StringComparison.CurrentCultureIgnoreCase)
                             && string.Equals(D.PostalCode, pcode, StringComparison.CurrentCultureIgnoreCase)
                 ).Any();
             return Exists;
